@@ -1,0 +1,682 @@
+using System;
+
+namespace evnerel.fusion {
+    /// <summary>
+    /// Wraps an expression and simplifies the code that is stored per nonzero. It folds constant
+    /// subtrees into NIL atoms, moves constant-only terms into the coefficient, and drops nonzeros
+    /// whose coefficient and code both end up zero.
+    /// </summary>
+    public class ExprOptimizeCode : BaseExpression
+    {
+        private Expression Expr;
+  
+        public ExprOptimizeCode(Expression expr) : base(expr.GetShape())
+        {
+            this.Expr = expr;
+        }//constructor
+
+        /// <summary>
+        /// Code is in postfix order per nonzero: ptr[i]..ptr[i+1] is the slice for nonzero i. Each
+        /// slice is first rebuilt as a tree of nodes in xs, then written back in postfix order from
+        /// target_ptr_base onward. pos_ok &gt;= 0 marks the first position that could not be
+        /// handled, and it stops every later nonzero from being processed.
+        /// </summary>
+        private static void Compress_code(WorkStack xs, int n, int[] code, int code_base, int[] ptr, int ptr_base, double[] fixterm, int fixterm_base,
+                                          double[] code_consts, int code_consts_base, int target_code_base, int target_const_base, int target_ptr_base) {
+            int m = ptr[ptr_base+n];
+            // Scratch space is sized from m, the total atom count. One nonzero never makes more
+            // nodes than it has atoms, so m+2 nodes and m+3 pointer slots are enough.
+            int nstack = xs.Alloci32(m+2);
+            int stackptr = 0;
+            int ccodes = xs.Alloci32(m+2);
+            int cptr   = xs.Alloci32(m+3);
+            int cconst = xs.Allocf64(m+2);
+            // Per-node record: coptim is the node kind, cconst its constant, and the cptr/ccodes
+            // pair lists the node's child indexes as in CSR.
+            int coptim = xs.Alloci32(m+2); //Associated optimizer code
+
+            int ccount = 0;
+
+            //No optimized code yet
+            int pos_ok = -1;
+
+            int[] ixs = xs.I32; double[] dxs = xs.F64;
+            int[] xs_i32 = ixs; double[] xs_f64 = dxs;
+            int[] src_i32 = ixs; int src_p32 = xs.Pi32; int src_p64 = xs.Pi64; int src_pf64 = xs.Pf64;
+            // The xs offsets are saved and then put back at the end, which frees every Alloc made
+            // above.
+            src_i32[target_ptr_base] = 0;
+            int target_p = 0;
+
+            for (int i = 0; i < n; ++i) {
+                int eptr = ptr[ptr_base+i+1];
+                int bptr = ptr[ptr_base+i];
+                if (pos_ok < 0) {
+                    stackptr = 0;
+                    ccount = 0;
+                    ixs[cptr] = 0;
+                    {
+                        int _0i=0;
+                        int _0imin=eptr-bptr;
+                        // Node kinds are set to a marker value that matches no real code, so that
+                        // stale kinds from the previous nonzero are not read as NIL.
+                        for (;_0i<_0imin;++_0i) xs_i32[coptim+_0i]= (-9999);
+                    }
+
+                    for (int pos = bptr; pos < eptr; ++pos) {
+                        int code_i = code[code_base+pos];
+                        double code_f64 = code_consts[code_consts_base+pos];
+                        if (code_i != BinCodeEnv.END) {
+                            if (code_i == BinCodeEnv.NIL) {
+                                xs_i32[coptim+ccount] = BinCodeEnv.NIL;
+                                dxs[cconst+ccount] = code_f64;
+                                ixs[cptr+ccount+1] = ixs[cptr+ccount];
+                                ixs[nstack+stackptr] = ccount;
+                                ++stackptr;
+                                ++ccount;
+                            }//if
+                            else if (code_i == BinCodeEnv.VAR) {
+                                ixs[coptim+ccount] = code_i;
+                                dxs[cconst+ccount] = code_f64;
+                                ixs[cptr+ccount+1] = ixs[cptr+ccount];
+                                ixs[nstack+stackptr] = ccount;
+                                ++stackptr;
+                                ++ccount;
+                            }//if
+                            else if (code_i == BinCodeEnv.ADD) {
+                                if (stackptr >= 2) {
+                                    int k2 = ixs[nstack+stackptr-1];
+                                    --stackptr;
+                                    int k1 = ixs[nstack+stackptr-1];
+                                    --stackptr;
+                                    if (ixs[coptim+k1] == BinCodeEnv.NIL && ixs[coptim+k2] == BinCodeEnv.NIL) {
+                                        ixs[coptim+ccount] = BinCodeEnv.NIL;
+                                        dxs[cconst+ccount] = dxs[cconst+k1] + dxs[cconst+k2];
+                                        ixs[cptr+ccount+1] = ixs[cptr+ccount];
+                                        ixs[nstack+stackptr] = ccount;
+                                        ++stackptr;
+                                        ++ccount;
+                                    }//if
+                                    else if (ixs[coptim+k1] == BinCodeEnv.NIL && dxs[cconst+k1] <= 0.0 && dxs[cconst+k1] >= 0.0) {
+                                        ixs[cptr+ccount+1] = ixs[cptr+ccount];
+                                        dxs[cconst+ccount] = 0.0;
+                                        ixs[nstack+stackptr] = k2;
+                                        ++stackptr;
+                                        ++ccount;
+                                    }//if
+                                    else if (ixs[coptim+k2] == BinCodeEnv.NIL && dxs[cconst+k2] <= 0.0 && dxs[cconst+k2] >= 0.0) {
+                                        ixs[cptr+ccount+1] = ixs[cptr+ccount];
+                                        ixs[nstack+stackptr] = k1;
+                                        ++stackptr;
+                                        ++ccount;
+                                    }//if
+                                    else {
+                                        // A general ADD node has two children, k1 and k2, in that
+                                        // order.
+                                        ixs[cptr+ccount+1] = ixs[cptr+ccount] + 2;
+                                        ixs[ccodes+ixs[cptr+ccount]] = k1;
+                                        ixs[ccodes+ixs[cptr+ccount]+1] = k2;
+                                        ixs[coptim+ccount] = code_i;
+                                        dxs[cconst+ccount] = code_f64;
+                                        ixs[nstack+stackptr] = ccount;
+                                        ++stackptr;
+                                        ++ccount;
+                                    } //if
+                                }//if
+                                else {
+                                    pos_ok = pos;
+                                }//if
+                            }//if
+                            else if (code_i == BinCodeEnv.MUL) {
+                                if (stackptr >= 2) {
+                                    int k2 = ixs[nstack+stackptr-1];
+                                    --stackptr;
+                                    int k1 = ixs[nstack+stackptr-1];
+                                    --stackptr;
+                                    if (ixs[coptim+k1] == BinCodeEnv.NIL && ixs[coptim+k2] == BinCodeEnv.NIL) {
+                                        ixs[coptim+ccount] = BinCodeEnv.NIL;
+                                        dxs[cconst+ccount] = dxs[cconst+k1] * dxs[cconst+k2];
+                                        ixs[cptr+ccount+1] = ixs[cptr+ccount];
+                                        ixs[nstack+stackptr] = ccount;
+                                        ++stackptr;
+                                        ++ccount;
+                                    } else if (ixs[coptim+k1] == BinCodeEnv.NIL && dxs[cconst+k1] <= 0.0 && dxs[cconst+k1] >= 0.0) {
+                                        ixs[cptr+ccount+1] = ixs[cptr+ccount];
+                                        ixs[coptim+ccount] = BinCodeEnv.NIL;
+                                        dxs[cconst+ccount] = 0.0;
+                                        ixs[nstack+stackptr] = ccount;
+                                        ++stackptr;
+                                        ++ccount;
+                                    } else if (ixs[coptim+k2] == BinCodeEnv.NIL && dxs[cconst+k2] <= 0.0 && dxs[cconst+k2] >= 0.0) {
+                                        ixs[cptr+ccount+1] = ixs[cptr+ccount];
+                                        ixs[coptim+ccount] = BinCodeEnv.NIL;
+                                        dxs[cconst+ccount] = 0.0;
+                                        ixs[nstack+stackptr] = ccount;
+                                        ++stackptr;
+                                        ++ccount;
+                                    } else if (ixs[coptim+k2] == BinCodeEnv.NIL && dxs[cconst+k2] <= 1.0 && dxs[cconst+k2] >= 1.0) {
+                                        // Multiplying by one forwards the other operand. The slot
+                                        // still reserves one ccodes entry even though nothing
+                                        // refers to it.
+                                        ixs[cptr+ccount+1] = ixs[cptr+ccount] + 1;
+                                        ixs[nstack+stackptr] = k1;
+                                        ++stackptr;
+                                        ++ccount;
+                                    } else if (ixs[coptim+k1] == BinCodeEnv.NIL && dxs[cconst+k1] <= 1.0 && dxs[cconst+k1] >= 1.0) {
+                                        ixs[cptr+ccount+1] = ixs[cptr+ccount] + 1;
+                                        ixs[nstack+stackptr] = k2;
+                                        ++stackptr;
+                                        ++ccount;
+                                    }//if
+                                    else {
+                                        ixs[cptr+ccount+1] = ixs[cptr+ccount] + 2;
+                                        ixs[ccodes+ixs[cptr+ccount]] = k1;
+                                        ixs[ccodes+ixs[cptr+ccount]+1] = k2;
+                                        ixs[coptim+ccount] = BinCodeEnv.MUL;
+                                        dxs[cconst+ccount] = code_f64;
+                                        ixs[nstack+stackptr] = ccount;
+                                        ++stackptr;
+                                        ++ccount;
+                                    }//if
+                                }//if
+                                else {
+                                    pos_ok = pos;
+                                }//if
+                            }
+                            else if (code_i == BinCodeEnv.NEG) {
+                                if (stackptr >= 1) {
+                                    int k1 = ixs[nstack+stackptr-1];
+                                    --stackptr;
+                                    if (ixs[coptim+k1] == BinCodeEnv.NIL) {
+                                        ixs[coptim+ccount] = BinCodeEnv.NIL;
+                                        dxs[cconst+ccount] = - (dxs[cconst+k1]);
+                                        ixs[cptr+ccount+1] = ixs[cptr+ccount];
+                                        ixs[nstack+stackptr] = ccount;
+                                        ++stackptr;
+                                        ++ccount;
+                                    }//if
+                                    else {
+                                        ixs[coptim+ccount] = code[code_base+pos];
+                                        ixs[cptr+ccount+1] = ixs[cptr+ccount]+1;
+                                        ixs[ccodes+ixs[cptr+ccount]] = k1;
+                                        ixs[nstack+stackptr] = ccount;
+                                        ++stackptr;
+                                        ++ccount;
+                                    }//if
+                                }//if
+                                else {
+                                    pos_ok = pos;
+                                }//if
+                            }
+                            else if (code_i == BinCodeEnv.INV) {
+                                if (stackptr >= 1) {
+                                    int k1 = ixs[nstack+stackptr-1];
+                                    --stackptr;
+                                    if (ixs[coptim+k1] == BinCodeEnv.NIL) {
+                                        ixs[coptim+ccount] = BinCodeEnv.NIL;
+                                        dxs[cconst+ccount] = 1.0/(dxs[cconst+k1]);
+                                        ixs[cptr+ccount+1] = ixs[cptr+ccount];
+                                        ixs[nstack+stackptr] = ccount;
+                                        ++stackptr;
+                                        ++ccount;
+                                    }//if
+                                    else {
+                                        ixs[coptim+ccount] = code[code_base+pos];
+                                        ixs[cptr+ccount+1] = ixs[cptr+ccount]+1;
+                                        ixs[ccodes+ixs[cptr+ccount]] = k1;
+                                        ixs[nstack+stackptr] = ccount;
+                                        ++stackptr;
+                                        ++ccount;
+                                    }//if
+                                }//if
+                                else {
+                                    pos_ok = pos;
+                                }//if
+                            }
+                            else if (code_i == BinCodeEnv.SUM) {
+                                // For SUM the constant holds the arity. An arity that is negative
+                                // or larger than the stack depth marks the code as invalid.
+                                int i_arity = (int) code_f64;
+                                if (i_arity < 0) {
+                                    pos_ok = pos;
+                                }//if
+                                else if (i_arity > stackptr) {
+                                    pos_ok = pos;
+                                }//if
+                                else if (i_arity == 0) {
+                                    ixs[coptim+ccount] = BinCodeEnv.NIL;
+                                    dxs[cconst+ccount] = 0.0;
+                                    ixs[cptr+ccount+1] = ixs[cptr+ccount];
+                                    ixs[nstack+stackptr] = ccount;
+                                    ++stackptr;
+                                    ++ccount;
+                                }//if
+                                else if (i_arity == 1) {
+                                    // A one-term SUM pushes a node of kind 0 with no children.
+                                    // Nothing folds it into its operand, which stays on the stack
+                                    // below it.
+                                    ixs[coptim+ccount] = 0;
+                                    ixs[cptr+ccount+1] = ixs[cptr+ccount];
+                                    ixs[nstack+stackptr] = ccount;
+                                    ++stackptr;
+                                    ++ccount;
+                                }//if
+                                else {
+                                    // Now we have at least two elements on the stack
+                                    // Remove those of them, which are constant
+                                    int[] indexes = new int[i_arity];
+                                    // The operands are read from top of stack downward, so indexes
+                                    // holds them in reverse order.
+                                    for (int q = 0; q < i_arity; ++q)   indexes[q] = xs_i32[nstack+stackptr-1-q];
+                                    stackptr -= i_arity;
+                                    // Gather all NIL atoms to the front
+                                    int front = 0;
+                                    int back = i_arity-1;
+                                    // Partitions the operands so that NIL constants come first. It
+                                    // is not a stable sort, but the order of terms in a sum does
+                                    // not affect its value.
+                                    while (front < back) {
+                                        while (front < back && xs_i32[coptim+indexes[front]] == BinCodeEnv.NIL)   ++front;
+                                        while (front < back && xs_i32[coptim+indexes[back]] != BinCodeEnv.NIL)   --back;
+                                        if (front < back) {
+                                            int indextemp;
+                                            indextemp = indexes[front];
+                                            indexes[front] = indexes[back];
+                                            indexes[back]  = indextemp;
+                                            ++front;
+                                            --back;
+                                        }//if
+                                    }//while
+
+                                    // Realize constant part of the sum
+                                    double sum = 0.0;
+                                    int num_nil = 0;
+                                    for (; num_nil < i_arity && xs_i32[coptim+indexes[num_nil]] == BinCodeEnv.NIL; ++num_nil)   sum += xs_f64[cconst+indexes[num_nil]];
+                                    // When there are constants, they collapse into one extra term.
+                                    // For 5 operands of which 2 are constant this gives 5-2+1 = 4
+                                    // terms.
+                                    int num_atm = num_nil > 0 ? i_arity-num_nil+1 : i_arity;
+
+                                    // Finally, append a new atom representing the constant term
+                                    if (num_nil < 2) {
+                                        // There are at most one NIL constant (apart from the composed one we will add)
+                                        for (int k = 0; k < i_arity; ++k) {
+                                            xs_i32[ccodes+xs_i32[cptr+ccount]+k] = indexes[k];
+                                        }//for
+                                        xs_i32[cptr+ccount+1] = ixs[cptr+ccount] + i_arity;
+                                        xs_i32[coptim+ccount] = BinCodeEnv.SUM;
+                                        xs_f64[cconst+ccount] = i_arity;
+                                        xs_i32[nstack+stackptr] = ccount;
+                                        ++stackptr;
+                                        ++ccount;
+                                    }//if
+                                    else {
+                                        // The folded constant is written as its own node before
+                                        // the SUM node. That is why ccount goes up twice on this
+                                        // path.
+                                        ixs[coptim+ccount] = BinCodeEnv.NIL;
+                                        dxs[cconst+ccount] = sum;
+                                        ixs[cptr+ccount+1] = ixs[cptr+ccount];
+                                        ccount++;
+
+                                        if (num_nil == i_arity) {
+                                            ixs[nstack+stackptr] = ccount-1;
+                                            ++stackptr;
+                                        }//if
+                                        else {
+                                            ixs[ccodes+ixs[cptr+ccount]] = ccount-1;
+
+                                            for (int k = num_nil; k < i_arity; ++k) {
+                                                ixs[ccodes+ixs[cptr+ccount]+k-num_nil+1] = indexes[k];
+                                            }//for
+
+                                            ixs[cptr+ccount+1] = ixs[cptr+ccount] + num_atm;
+                                            ixs[coptim+ccount] = BinCodeEnv.SUM;
+                                            dxs[cconst+ccount] = num_atm;
+                                            ixs[nstack+stackptr] = ccount;
+                                            ++ccount;
+                                            ++stackptr;
+                                        }//if
+                                    }//if
+                                }//if
+                            }//if
+                            else {
+                                pos_ok = pos;
+                            }//if
+                        }//if
+                    }//for
+                }//if
+
+                // A slice that is well formed must leave exactly one value. Any other stack depth
+                // marks the code as invalid.
+                if (pos_ok < 0 && stackptr != 1) {
+                    pos_ok = ccount;
+                }//if
+
+                if (pos_ok < 0) {
+                    int sstart = target_p;
+                    int sstop = sstart;
+
+                    // If the whole expression folded to a constant, the constant is added to the
+                    // nonzero's coefficient. A single code 10 atom with constant 0 is left as a
+                    // marker, which Eval later uses to drop the nonzero when its coefficient is
+                    // zero.
+                    if (ixs[coptim+ixs[nstack+stackptr-1]] == BinCodeEnv.NIL) {
+                        fixterm[fixterm_base+i] += dxs[cconst+ixs[nstack+stackptr-1]];
+                        xs_i32[target_code_base+sstop] = 10;
+                        xs_f64[target_const_base+sstop] = 0.0;
+                        ++sstop;
+                    }//if
+                    else {
+                        // A coefficient that is not zero is moved into the code as the atoms 3 and
+                        // 2(coef) so that it is not lost. The coefficient is then cleared.
+                        if (0.0 < fixterm[fixterm_base+i] || fixterm[fixterm_base+i] < 0.0) {
+                            xs_i32[target_code_base+sstop] = 3;
+                            ++sstop;
+                            xs_i32[target_code_base+sstop] = 2;
+                            xs_f64[target_const_base+sstop] = fixterm[fixterm_base+i];
+                            ++sstop;
+                            fixterm[fixterm_base+i] = 0.0;
+                        }//if
+
+                        // Walks the tree from the root, pushing children and emitting node kinds.
+                        // The result is reversed postfix, and the loop that follows turns it back
+                        // into postfix.
+                        while (stackptr > 0) {
+                            int sk0 = ixs[nstack+stackptr-1];
+                            --stackptr;
+                            int code0_i = ixs[coptim+sk0];
+                            double code0_f64 = dxs[cconst+sk0];
+                            xs_i32[target_code_base+sstop] = code0_i;
+                            xs_f64[target_const_base+sstop] = code0_f64;
+                            ++sstop;
+
+                            for (int spt = ixs[cptr+sk0]; spt < ixs[cptr+sk0+1]; ++spt) {
+                                ixs[nstack+stackptr] = ixs[ccodes+spt];
+                                ++stackptr;
+                            }//for
+                        }//while
+
+                        int _s  = sstart;
+                        int _se = sstop;
+                        _se--;
+                        for (; _s < _se; ++_s, --_se) {
+                            int tmpi32 = xs_i32[target_code_base+_s];
+                            double tmpf64 = xs_f64[target_const_base+_s];
+                            xs_i32[target_code_base+_s]  = xs_i32[target_code_base+_se];
+                            xs_f64[target_const_base+_s] = xs_f64[target_const_base+_se];
+                            xs_i32[target_code_base+_se]  = tmpi32;
+                            xs_f64[target_const_base+_se] = tmpf64;
+                        }//for
+                    }//if
+                    src_i32[target_ptr_base+(i+1)] = sstop;
+                    target_p = sstop;
+                }//if
+            }//for
+
+            xs.Pi32 = src_p32; xs.Pi64 = src_p64; xs.Pf64 = src_pf64;
+
+            // This runs after the xs offsets are restored, so the scratch space is freed even when
+            // the exception is thrown.
+            if (pos_ok >= 0)
+                throw new UnexpectedError("Internal error: Invalid parameterization code list");
+        }//private void compress_code
+
+
+        public override void Eval(WorkStack rs, WorkStack ws, WorkStack xs)
+        {
+            // ws and rs are swapped, so the child's result lands on ws and is popped from there,
+            // and the output of this step is written to rs.
+            this.Expr.Eval(ws, rs, xs);
+            ws.Pop_expr();
+            int nd = ws.Nd;
+            int shp = ws.Shape_base;
+            int nrows = ws.Nelem;
+            int nnz = ws.Nnz;
+            bool hassp = ws.Hassp;
+            int ncodeatoms = ws.Ncodeatom;
+            int ptr = ws.Ptr_base;
+            int sp = ws.Sp_base;
+            int idxs = ws.Nidxs_base;
+            int cof = ws.Cof_base;
+            int code = ws.Code_base;
+            int codeptr = ws.Codeptr_base;
+            int codeconsts = ws.Cconst_base;
+
+            int[] i32 = ws.I32;
+            long[] i64 = ws.I64;
+            double[] f64 = ws.F64;
+
+            // Without code atoms there is nothing to simplify, so the child's result is copied to
+            // rs unchanged.
+            if (ncodeatoms == 0) {
+                rs.Alloc_expr(nd,nrows,nnz,hassp,0);
+                int ptr_base1 = rs.Ptr_base;
+                int sp_base1 = rs.Sp_base;
+                int nidxs_base1 = rs.Nidxs_base;
+                int cof_base1 = rs.Cof_base;
+                int shape_base1 = rs.Shape_base;
+                int[] i32_ = rs.I32;
+                long[] i64_ = rs.I64;
+                double[] f64_ = rs.F64;
+
+                {
+                int _1i=0;
+                int _1imin=nrows+1;
+                for (;_1i<_1imin;++_1i) i32_[ptr_base1+_1i]= i32[ptr+_1i];
+                }
+                
+                {
+                int _2i=0;
+                int _2imin=nd;
+                for (;_2i<_2imin;++_2i) i32_[shape_base1+_2i]= i32[shp+_2i];
+                }
+                
+                {
+                int _3i=0;
+                int _3imin=nnz;
+                for (;_3i<_3imin;++_3i) i64_[nidxs_base1+_3i]= i64[idxs+_3i];
+                }
+                
+                {
+                int _4i=0;
+                int _4imin=nnz;
+                for (;_4i<_4imin;++_4i) f64_[cof_base1+_4i]= f64[cof+_4i];
+                }
+                
+                if (hassp) {
+                    {
+                        int _5i=0;
+                        int _5imin=nrows;
+                        for (;_5i<_5imin;++_5i) i64_[sp_base1+_5i]= i64[sp+_5i];
+                        }
+                }
+                }
+            else {
+                // Each nonzero can gain up to two extra atoms when its coefficient is moved into
+                // the code, hence ncodeatoms + 2*nnz.
+                int compressedcode = xs.Alloci32(ncodeatoms+nnz*2);
+                int compressedcodeptr = xs.Alloci32(nnz+1);
+                int compressedconsts = xs.Allocf64(ncodeatoms+nnz*2);
+                Compress_code(xs,nnz,
+                              i32,code,
+                              i32,codeptr,
+                              f64,cof,
+                              f64,codeconsts,
+                              compressedcode,compressedconsts,compressedcodeptr);
+
+                int[] i32_ = xs.I32;
+                double[] f64_ = xs.F64;
+
+                // Calculate size of result value
+                int totalcode = 0;
+                int totalnnz = 0;
+                int projelem = 0;
+                {
+                int _6i=0;
+                int _6imin=nrows;
+                for (;_6i<_6imin;++_6i) {
+                int rownnz = 0;
+                for (int pos = i32[ptr+_6i]; pos < i32[ptr+_6i+1]; ++pos) {
+                    // A nonzero with a nonzero coefficient is counted with one atom only, even
+                    // though its compressed code may hold more. The copy loop below relies on this
+                    // same count.
+                    if (f64[cof+pos] < 0.0 || 0.0 < f64[cof+pos]) {
+                        ++totalnnz;
+                        ++rownnz;
+                        ++totalcode;
+                    } else if (i32_[compressedcodeptr+pos+1] - i32_[compressedcodeptr+pos] > 1) {
+                        ++totalnnz;
+                        ++rownnz;
+                        totalcode += i32_[compressedcodeptr+pos+1] - i32_[compressedcodeptr+pos];
+                    } else if (i32_[compressedcode+i32_[compressedcodeptr+pos]] != 10)   {
+                        ++rownnz;
+                        ++totalcode;
+                        ++totalnnz;
+                    }//if
+                }//for
+                // Rows left with no nonzero are dropped from the result. The result becomes sparse
+                // whenever fewer rows remain than the dense size.
+                if (rownnz > 0)   ++projelem;
+                }
+                }
+                
+                bool hasspres = false;
+                {
+                    long size = 1;
+                    {
+                        int _7i=0;
+                        int _7imin=nd;
+                        for (;_7i<_7imin;++_7i) size *= i32[shp+_7i];
+                        }
+                    
+                    hasspres = size > projelem;
+                }
+
+                rs.Alloc_expr(nd,projelem,totalnnz,hasspres,totalcode);
+                int ptr_base2 = rs.Ptr_base;
+                int sp_base2 = rs.Sp_base;
+                int shape_base2 = rs.Shape_base;
+                int idxs_base2 = rs.Nidxs_base;
+                int cof_base2 = rs.Cof_base;
+                int code_base2 = rs.Code_base;
+                int codeptr_base2 = rs.Codeptr_base;
+                int codeconsts_base2 = rs.Cconst_base;
+                int[] i32_2 = rs.I32;
+                long[] i64_2 = rs.I64;
+                double[] f64_2 = rs.F64;
+
+                {
+                int _8i=0;
+                int _8imin=nd;
+                for (;_8i<_8imin;++_8i) i32_2[shape_base2+_8i]= i32[shp+_8i];
+                }
+                
+                // totalcode is zero only when every nonzero was counted on a zero-code path, and
+                // this copy then keeps the input layout.
+                if (totalcode == 0) {
+                    {
+                        int _9i=0;
+                        int _9imin=nnz;
+                        for (;_9i<_9imin;++_9i) i64_2[idxs_base2+_9i]= i64[idxs+_9i];
+                        }
+                    
+                    {
+                        int _10i=0;
+                        int _10imin=nnz;
+                        for (;_10i<_10imin;++_10i) f64_2[cof_base2+_10i]= f64[cof+_10i];
+                        }
+                    
+                    {
+                        int _11i=0;
+                        int _11imin=nrows+1;
+                        for (;_11i<_11imin;++_11i) i32_2[ptr_base2+_11i]= i32_2[ptr+_11i];}
+
+                    if (hassp) {
+                        
+                        {
+                            int _12i=0;
+                            int _12imin=nrows;
+                            for (;_12i<_12imin;++_12i) i64_2[sp_base2+_12i]= i64_2[sp+_12i];
+                            }
+                    
+                    }
+                    }
+                else {
+                    int consti = 0;
+                    int nnzi = 0;
+                    int rowi = 0;
+                    i32_2[ptr_base2] = 0;
+                    if (totalcode > 0) {
+                        i32_2[codeptr_base2] = 0;
+                    }//if
+                    {
+                    int _13i=0;
+                    int _13imin=nrows;
+                    for (;_13i<_13imin;++_13i) {
+                    int rownnz = 0;
+                    for (int pos = i32[ptr+_13i]; pos < i32[ptr+_13i+1]; ++pos) {
+                        if (f64[cof+pos] < 0.0 || 0.0 < f64[cof+pos]) {
+                            {
+                                i64_2[idxs_base2+nnzi]=i64[idxs+pos];
+                                f64_2[cof_base2+nnzi]=f64[cof+pos];
+                                // Only the first compressed atom is copied here, which keeps
+                                // consti in step with the count made earlier.
+                                i32_2[code_base2+consti]=i32_[compressedcode+i32_[compressedcodeptr+pos]];
+                                f64_2[codeconsts_base2+consti]=f64_[compressedconsts+i32_[compressedcodeptr+pos]];
+                                ++consti;
+                                i32_2[codeptr_base2+nnzi+1]=consti;
+                                ++nnzi;
+                                ++rownnz;
+                                }
+                            }
+                        else if (i32_[compressedcodeptr+pos+1] - i32_[compressedcodeptr+pos] > 1 || i32_[compressedcode+i32_[compressedcodeptr+pos]] != 10)  {
+                            {
+                                i64_2[idxs_base2+nnzi]=i64[idxs+pos];
+                                f64_2[cof_base2+nnzi]=0.0;
+                                {
+                                int _14j=i32_[compressedcodeptr+pos];
+                                int _14jmin=i32_[compressedcodeptr+pos+1];
+                                for (;_14j<_14jmin;++_14j) {
+                                    {
+                                        i32_2[code_base2+consti]=i32_[compressedcode+_14j];
+                                        f64_2[codeconsts_base2+consti]=f64_[compressedconsts+_14j];
+                                        ++consti;
+                                        }}
+                                }
+                                i32_2[codeptr_base2+nnzi+1]=consti;
+                                ++nnzi;
+                                ++rownnz;
+                                }
+                            }//if
+                    }//for
+                    if (rownnz > 0) {
+                    {
+                    i32_2[ptr_base2+rowi+1]=nnzi;
+                    // Sp is read from the input only when the result is sparse. When the input was
+                    // dense, the sp offset here refers to an input section that does not exist.
+                    if (hasspres)   i64_2[sp_base2+rowi]=i64[sp+_13i];
+                    ++rowi;
+                    }
+                    }//if
+                    }
+                    }
+                    // These checks confirm that the copy pass produced exactly the sizes that were
+                    // allocated from the counting pass.
+                    if (rowi != projelem)
+                        throw new evnerel.fusion.UnexpectedError("Internal: Incorrect result nelem");
+                    else if (nnzi != totalnnz)
+                        throw new evnerel.fusion.UnexpectedError("Internal: Incorrect result nnz");
+                    else if (consti != totalcode)
+                        throw new evnerel.fusion.UnexpectedError("Internal: Incorrect result num code atoms");
+                    else if (totalcode > 0 && i32_2[codeptr_base2+totalnnz] != totalcode) throw new evnerel.fusion.UnexpectedError("Internal: Incorrect codeptr");
+                }//if
+            }//if
+        }
+
+        public override String ToString()
+        {
+            return new evnerel.fusion.Utils.StringBuffer().A("ExprOptimizeCode(").A(Expr.ToString()).A(")").ToString();            
+        }//string
+    }//class
+}//namespace
