@@ -1551,5 +1551,229 @@ namespace evnerel
 #endregion
         #endregion
 
+
+        #region Task core
+        /// <summary>
+        /// Makes an empty task in the environment.
+        /// </summary>
+        public Task(Env env)
+        {
+            handle_res(MSK_XX_maketask(env.Native, 0, 0, out native_task));
+            dinf_data = new double[num_dinfitem];
+            iinf_data = new int[num_iinfitem];
+            liinf_data = new long[num_liinfitem];
+        }
+
+        /// <summary>
+        /// Makes a copy of a task: its data, parameters and solutions, not its callbacks or
+        /// streams.
+        /// </summary>
+        public Task(Task task)
+        {
+            handle_res(MSK_XX_clonetask(task.Native, out native_task));
+            dinf_data = new double[num_dinfitem];
+            iinf_data = new int[num_iinfitem];
+            liinf_data = new long[num_liinfitem];
+        }
+
+        internal IntPtr Native { get { return native_task; } }
+
+        /// <summary>
+        /// Throws an Error with the native library's last message unless r is ok.
+        /// </summary>
+        private void handle_res(rescode r)
+        {
+            if (r == rescode.ok)
+                return;
+            rescode lastrescode;
+            ulong msglen;
+            byte[] msg = new byte[1024];
+            MSK_XX_getlasterror64(native_task, out lastrescode, (ulong)msg.Length, out msglen, msg);
+            throw new Error(r, System.Text.Encoding.UTF8.GetString(msg, 0, Array.IndexOf(msg, (byte)0)));
+        }
+
+        /// <summary>
+        /// Deletes the native task and frees the handles that its callbacks and streams held.
+        /// </summary>
+        public void Dispose()
+        {
+            lock (this)
+            {
+                if (native_task != IntPtr.Zero)
+                    MSK_XX_deletetask(ref native_task);
+                native_task = IntPtr.Zero;
+                if (strmHandle != null)
+                    foreach (GCHandle h in strmHandle)
+                        if (h.IsAllocated) h.Free();
+                if (strmFuncHandle.IsAllocated) strmFuncHandle.Free();
+                if (callbackHandle.IsAllocated) callbackHandle.Free();
+                if (callbackFuncHandle.IsAllocated) callbackFuncHandle.Free();
+            }
+        }
+        #endregion
+
+        #region Wrappers used by the modelling layer
+        // Each wrapper locks the task, makes its native call and passes the result to handle_res,
+        // like the wrappers in Task.4.cs. Counts are taken from the array lengths.
+
+        public void appendvars(int num) { lock (this) { handle_res(MSK_XX_appendvars(Native, num)); } }
+        public void appendcons(int num) { lock (this) { handle_res(MSK_XX_appendcons(Native, num)); } }
+        public void appendbarvars(int[] dim) { lock (this) { handle_res(MSK_XX_appendbarvars(Native, dim.Length, dim)); } }
+        public void appendcone(conetype ct, double conepar, int[] submem) { lock (this) { handle_res(MSK_XX_appendcone(Native, ct, conepar, submem.Length, submem)); } }
+        public void putcone(int k, conetype ct, double conepar, int[] submem) { lock (this) { handle_res(MSK_XX_putcone(Native, k, ct, conepar, submem.Length, submem)); } }
+
+        public int getnumvar() { int n; lock (this) { handle_res(MSK_XX_getnumvar(Native, out n)); } return n; }
+        public int getnumcon() { int n; lock (this) { handle_res(MSK_XX_getnumcon(Native, out n)); } return n; }
+        public int getnumcone() { int n; lock (this) { handle_res(MSK_XX_getnumcone(Native, out n)); } return n; }
+        public int getnumbarvar() { int n; lock (this) { handle_res(MSK_XX_getnumbarvar(Native, out n)); } return n; }
+        public long getlenbarvarj(int j) { long n; lock (this) { handle_res(MSK_XX_getlenbarvarj(Native, j, out n)); } return n; }
+
+        public void putvarboundlist(int[] sub, boundkey[] bkx, double[] blx, double[] bux) { lock (this) { handle_res(MSK_XX_putvarboundlist(Native, sub.Length, sub, bkx, blx, bux)); } }
+        public void putvarboundlistconst(int[] sub, boundkey bkx, double blx, double bux) { lock (this) { handle_res(MSK_XX_putvarboundlistconst(Native, sub.Length, sub, bkx, blx, bux)); } }
+        public void putconboundlist(int[] sub, boundkey[] bkc, double[] blc, double[] buc) { lock (this) { handle_res(MSK_XX_putconboundlist(Native, sub.Length, sub, bkc, blc, buc)); } }
+        public void putconboundlistconst(int[] sub, boundkey bkc, double blc, double buc) { lock (this) { handle_res(MSK_XX_putconboundlistconst(Native, sub.Length, sub, bkc, blc, buc)); } }
+
+        /// <summary>
+        /// Replaces the rows sub[i] of A by asub/aval[ptrb[i] .. ptre[i]).
+        /// </summary>
+        public void putarowlist(int[] sub, long[] ptrb, long[] ptre, int[] asub, double[] aval) { lock (this) { handle_res(MSK_XX_putarowlist64(Native, sub.Length, sub, ptrb, ptre, asub, aval)); } }
+        /// <summary>
+        /// Replaces the columns sub[j] of A by asub/aval[ptrb[j] .. ptre[j]).
+        /// </summary>
+        public void putacollist(int[] sub, long[] ptrb, long[] ptre, int[] asub, double[] aval) { lock (this) { handle_res(MSK_XX_putacollist64(Native, sub.Length, sub, ptrb, ptre, asub, aval)); } }
+        /// <summary>
+        /// Sets the first num entries A(subi[k],subj[k]) = valij[k].
+        /// </summary>
+        public void putaijlist(long num, int[] subi, int[] subj, double[] valij) { lock (this) { handle_res(MSK_XX_putaijlist64(Native, num, subi, subj, valij)); } }
+
+        public void putclist(int[] subj, double[] val) { lock (this) { handle_res(MSK_XX_putclist(Native, subj.Length, subj, val)); } }
+        public void putcslice(int first, int last, double[] slice) { lock (this) { handle_res(MSK_XX_putcslice(Native, first, last, slice)); } }
+        public void putcfix(double cfix) { lock (this) { handle_res(MSK_XX_putcfix(Native, cfix)); } }
+        public void putobjsense(objsense sense) { lock (this) { handle_res(MSK_XX_putobjsense(Native, sense)); } }
+
+        /// <summary>
+        /// Sets barC_j to the weighted sum of the stored symmetric matrices sub.
+        /// </summary>
+        public void putbarcj(int j, long[] sub, double[] weights) { lock (this) { handle_res(MSK_XX_putbarcj(Native, j, sub.Length, sub, weights)); } }
+        /// <summary>
+        /// Sets barC from triplets (barvar, row, column) in the lower triangles.
+        /// </summary>
+        public void putbarcblocktriplet(int[] subj, int[] subk, int[] subl, double[] valjkl) { lock (this) { handle_res(MSK_XX_putbarcblocktriplet(Native, subj.Length, subj, subk, subl, valjkl)); } }
+        /// <summary>
+        /// Replaces the bar part of the rows subi[i] by barA(subi[i], subj[t]) = sum of weights times
+        /// matrices matidx over the terms t in [ptrb[i], ptre[i]).
+        /// </summary>
+        public void putbararowlist(int[] subi, long[] ptrb, long[] ptre, int[] subj, long[] nummat, long[] matidx, double[] weights) { lock (this) { handle_res(MSK_XX_putbararowlist(Native, subi.Length, subi, ptrb, ptre, subj, nummat, matidx, weights)); } }
+        /// <summary>
+        /// Sets barA(subi[k], subj[k]) to the weighted sum of matrices matidx[alphaptrb[k] .. alphaptre[k]).
+        /// </summary>
+        public void putbaraijlist(int[] subi, int[] subj, long[] alphaptrb, long[] alphaptre, long[] matidx, double[] weights) { lock (this) { handle_res(MSK_XX_putbaraijlist(Native, subi.Length, subi, subj, alphaptrb, alphaptre, matidx, weights)); } }
+
+        public void putvarname(int j, string name) { lock (this) { handle_res(MSK_XX_putvarname(Native, j, Utils.String_to_UTF8(name))); } }
+        public void putconname(int i, string name) { lock (this) { handle_res(MSK_XX_putconname(Native, i, Utils.String_to_UTF8(name))); } }
+        public void putconename(int j, string name) { lock (this) { handle_res(MSK_XX_putconename(Native, j, Utils.String_to_UTF8(name))); } }
+        /// <summary>
+        /// Names the variables subj from fmt, where %0, %1, ... stand for the element's index in
+        /// each dimension of dims; sp, if not null, holds the elements' linear indices.
+        /// </summary>
+        public void generatevarnames(int[] subj, string fmt, int[] dims, long[] sp) { lock (this) { handle_res(MSK_XX_generatevarnames(Native, subj.Length, subj, Utils.String_to_UTF8(fmt), dims.Length, dims, sp)); } }
+        public void generateconnames(int[] subi, string fmt, int[] dims, long[] sp) { lock (this) { handle_res(MSK_XX_generateconnames(Native, subi.Length, subi, Utils.String_to_UTF8(fmt), dims.Length, dims, sp)); } }
+
+        /// <summary>
+        /// Optimizes the task and returns the termination code.
+        /// </summary>
+        public rescode optimize() { rescode trm; lock (this) { handle_res(MSK_XX_optimizetrm(Native, out trm)); } return trm; }
+        /// <summary>
+        /// Optimizes the task on the server and returns the termination code.
+        /// </summary>
+        public rescode optimizermt(string server, string port) { rescode trm; lock (this) { handle_res(MSK_XX_optimizermt(Native, Utils.String_to_UTF8(server), Utils.String_to_UTF8(port), out trm)); } return trm; }
+        public bool solutiondef(soltype whichsol) { int isdef; lock (this) { handle_res(MSK_XX_solutiondef(Native, whichsol, out isdef)); } return isdef != 0; }
+        public double getprimalobj(soltype whichsol) { double v; lock (this) { handle_res(MSK_XX_getprimalobj(Native, whichsol, out v)); } return v; }
+        public double getdualobj(soltype whichsol) { double v; lock (this) { handle_res(MSK_XX_getdualobj(Native, whichsol, out v)); } return v; }
+
+        public double getdouinf(dinfitem whichdinf) { double v; lock (this) { handle_res(MSK_XX_getdouinf(Native, whichdinf, out v)); } return v; }
+        public int getintinf(iinfitem whichiinf) { int v; lock (this) { handle_res(MSK_XX_getintinf(Native, whichiinf, out v)); } return v; }
+        public long getlintinf(liinfitem whichliinf) { long v; lock (this) { handle_res(MSK_XX_getlintinf(Native, whichliinf, out v)); } return v; }
+
+        /// <summary>
+        /// Writes the task to a file.
+        /// </summary>
+        public void writedata(string filename) { lock (this) { handle_res(MSK_XX_writedata(Native, Utils.String_to_UTF8(filename))); } }
+
+        /// <summary>
+        /// Sends what the task writes to whichstream to s; null unlinks the stream.
+        /// </summary>
+        public unsafe void linkfunctotaskstream(streamtype whichstream, Stream s)
+        {
+            lock (this)
+            {
+                if (strmCB == null)
+                {
+                    strmCB = new Stream[1 + (int)streamtype.log];
+                    strmHandle = new GCHandle[strmCB.Length];
+                    strmFuncHandle = GCHandle.Alloc(new StreamCBType(stream_dispatch));
+                }
+                int i = (int)whichstream;
+                if (strmHandle[i].IsAllocated)
+                {
+                    MSK_XX_unlinkfuncfromtaskstream(Native, whichstream);
+                    strmHandle[i].Free();
+                }
+                strmCB[i] = s;
+                if (s != null)
+                {
+                    strmHandle[i] = GCHandle.Alloc(s);
+                    handle_res(MSK_XX_linkfunctotaskstream(Native, whichstream, GCHandle.ToIntPtr(strmHandle[i]), (StreamCBType)strmFuncHandle.Target));
+                }
+            }
+        }
+
+        private static unsafe void stream_dispatch(IntPtr handle, byte* msg)
+        {
+            ((Stream)GCHandle.FromIntPtr(handle).Target).streamCB(Utils.UTF8_to_String(msg));
+        }
+
+        /// <summary>
+        /// Registers a progress callback; null removes it.
+        /// </summary>
+        public void putcallbackfunc(Progress cb) { lock (this) { pgsCB = cb; register_callbacks(); } }
+        /// <summary>
+        /// Registers a callback that receives the information items; null removes it.
+        /// </summary>
+        public void putcallbackfunc(DataCallback cb) { lock (this) { dataCB = cb; register_callbacks(); } }
+
+        private unsafe void register_callbacks()
+        {
+            numcbs = (pgsCB != null ? 1 : 0) + (dataCB != null ? 1 : 0);
+            if (numcbs > 0 && !callbackHandle.IsAllocated)
+            {
+                callbackHandle = GCHandle.Alloc(this);
+                callbackFuncHandle = GCHandle.Alloc(new CallbackType(callback_dispatch));
+                MSK_XX_putcallbackfunc(Native, (CallbackType)callbackFuncHandle.Target, GCHandle.ToIntPtr(callbackHandle));
+            }
+            else if (numcbs == 0 && callbackHandle.IsAllocated)
+            {
+                MSK_XX_putcallbackfunc(Native, null, IntPtr.Zero);
+                callbackHandle.Free();
+                callbackFuncHandle.Free();
+            }
+        }
+
+        private static unsafe int callback_dispatch(IntPtr ignore_task, IntPtr handle, callbackcode caller, double* dinf, int* iinf, long* linf)
+        {
+            Task t = (Task)GCHandle.FromIntPtr(handle).Target;
+            int r = 0;
+            if (t.pgsCB != null)
+                r = t.pgsCB.progress(caller);
+            if (r == 0 && t.dataCB != null)
+            {
+                Marshal.Copy((IntPtr)dinf, t.dinf_data, 0, num_dinfitem);
+                Marshal.Copy((IntPtr)iinf, t.iinf_data, 0, num_iinfitem);
+                Marshal.Copy((IntPtr)linf, t.liinf_data, 0, num_liinfitem);
+                r = t.dataCB.callback(caller, t.dinf_data, t.iinf_data, t.liinf_data);
+            }
+            return r;
+        }
+        #endregion
     }
 }

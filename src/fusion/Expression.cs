@@ -575,3 +575,18 @@ namespace evnerel.fusion
         }
     }
 }
+namespace evnerel.fusion {
+  /// <summary>
+  /// An expression that evaluates onto the work stacks. Implemented by BaseExpression (every
+  /// Expr* class and every variable) and by ParameterImpl.
+  /// </summary>
+  public interface Expression {
+    void Eval(WorkStack rs, WorkStack ws, WorkStack xs);
+    int[] GetShape();
+    int GetDim(int d);
+    int GetND();
+    long GetSize();
+    Expression Slice(int[] firsta, int[] lasta);
+    Expression Slice(int first, int last);
+  }
+}

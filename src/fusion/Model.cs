@@ -628,7 +628,7 @@ namespace evnerel.fusion
       Vars[Natvarmap_blockid[nidx]].ElementName(Natvarmap_idx[nidx], sb);
     }
 
-    public virtual evnerel.fusion.Task GetTask()
+    public virtual evnerel.Task GetTask()
     {
       return Task_get();
     }

@@ -1,0 +1,5 @@
+namespace evnerel.fusion {
+  public class DeletionError : System.Exception {
+    public DeletionError(string msg) : base(msg) { }
+  }
+}

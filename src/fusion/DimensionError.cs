@@ -1,0 +1,5 @@
+namespace evnerel.fusion {
+  public class DimensionError : System.Exception {
+    public DimensionError(string msg) : base(msg) { }
+  }
+}

@@ -1,0 +1,5 @@
+namespace evnerel.fusion {
+  public class DomainError : System.Exception {
+    public DomainError(string msg) : base(msg) { }
+  }
+}

@@ -1,0 +1,5 @@
+namespace evnerel.fusion {
+  public enum QConeKey {
+    InQCone, InRotatedQCone, InPExpCone, InPPowCone, InDExpCone, InDPowCone
+  }
+}

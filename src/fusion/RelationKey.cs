@@ -1,0 +1,5 @@
+namespace evnerel.fusion {
+  public enum RelationKey {
+    IsFree, LessThan, GreaterThan, EqualsTo
+  }
+}

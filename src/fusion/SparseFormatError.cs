@@ -1,0 +1,5 @@
+namespace evnerel.fusion {
+  public class SparseFormatError : System.Exception {
+    public SparseFormatError(string msg) : base(msg) { }
+  }
+}

@@ -1,0 +1,5 @@
+namespace evnerel.fusion {
+  public class UpdateError : System.Exception {
+    public UpdateError(string msg) : base(msg) { }
+  }
+}
