@@ -10,7 +10,6 @@
 #include <cmath>
 #include <cstddef>
 #include <cstdio>
-#include <cstdlib>
 #include <limits>
 #include <vector>
 
@@ -146,79 +145,40 @@ bool in_dual(const Cone &K, const double *z) {
   }
 }
 
-// Gradient g and (for non-orthant blocks) the dense Hessian H of the barrier at interior x.
-void barrier_grad_hess(const Cone &K, const double *x, double *g, Vec *H) {
+// Gradient g of the barrier at interior x.
+void barrier_grad(const Cone &K, const double *x, double *g) {
   const int d = K.dim;
-  if (H) H->assign((size_t)d * d, 0.0);
   switch (K.kind) {
     case CONE_NONNEG:
       for (int i = 0; i < d; ++i) g[i] = -1 / x[i];
-      if (H) H->clear();
       return;
-    case CONE_QUAD: {
+    case CONE_QUAD: {  // -log(x0^2 - |x1..|^2)
       double det = quad_det(x, d);
-      Vec Jx(x, x + d);
-      for (int i = 1; i < d; ++i) Jx[i] = -x[i];
-      for (int i = 0; i < d; ++i) g[i] = -2 * Jx[i] / det;
-      if (H)
-        for (int j = 0; j < d; ++j)
-          for (int i = 0; i < d; ++i)
-            (*H)[i + j * d] = 4 * Jx[i] * Jx[j] / (det * det) -
-                              (i == j ? (i == 0 ? 2 / det : -2 / det) : 0.0);
+      for (int i = 0; i < d; ++i) g[i] = (i == 0 ? -2 : 2) * x[i] / det;
       return;
     }
-    case CONE_PSD: {
-      const int k = K.ord;
+    case CONE_PSD: {  // -log det X
       Vec S;
-      smat(k, x, S);
-      if (!spd_inverse(k, S)) return;
-      svec(k, S, g);
+      smat(K.ord, x, S);
+      if (!spd_inverse(K.ord, S)) return;
+      svec(K.ord, S, g);
       for (int i = 0; i < d; ++i) g[i] = -g[i];
-      if (H) {  // H e_j = svec(S^-1 E_j S^-1)
-        Vec e(d, 0.0), E;
-        for (int j = 0; j < d; ++j) {
-          e[j] = 1;
-          smat(k, e.data(), E);
-          svec(k, matmul(k, matmul(k, S, E), S), H->data() + (size_t)j * d);
-          e[j] = 0;
-        }
-      }
       return;
     }
-    case CONE_EXP:
-    case CONE_POW: {
-      // barrier -log(u(x)) - c0 log x0 - c1 log x1
-      Vec du(d, 0.0), d2u((size_t)d * d, 0.0);
-      double u, c0, c1;
-      if (K.kind == CONE_EXP) {
-        double L = std::log(x[0] / x[1]);
-        u = x[1] * L - x[2];
-        du[0] = x[1] / x[0], du[1] = L - 1, du[2] = -1;
-        d2u[0] = -x[1] / (x[0] * x[0]);
-        d2u[1] = d2u[3] = 1 / x[0];
-        d2u[4] = -1 / x[1];
-        c0 = c1 = 1;
-      } else {
-        double a = K.a;
-        double phi = std::exp(2 * a * std::log(x[0]) + (2 - 2 * a) * std::log(x[1]));
-        u = phi - dot(x + 2, x + 2, d - 2);
-        du[0] = 2 * a * phi / x[0], du[1] = (2 - 2 * a) * phi / x[1];
-        for (int i = 2; i < d; ++i) du[i] = -2 * x[i], d2u[i + i * d] = -2;
-        d2u[0] = 2 * a * (2 * a - 1) * phi / (x[0] * x[0]);
-        d2u[1 + d] = (2 - 2 * a) * (1 - 2 * a) * phi / (x[1] * x[1]);
-        d2u[1] = d2u[d] = 2 * a * (2 - 2 * a) * phi / (x[0] * x[1]);
-        c0 = 1 - a, c1 = a;
-      }
-      for (int i = 0; i < d; ++i) g[i] = -du[i] / u;
-      g[0] -= c0 / x[0];
-      g[1] -= c1 / x[1];
-      if (H) {
-        for (int j = 0; j < d; ++j)
-          for (int i = 0; i < d; ++i)
-            (*H)[i + j * d] = du[i] * du[j] / (u * u) - d2u[i + j * d] / u;
-        (*H)[0] += c0 / (x[0] * x[0]);
-        (*H)[1 + d] += c1 / (x[1] * x[1]);
-      }
+    case CONE_EXP: {  // -log(x1 log(x0/x1) - x2) - log x0 - log x1
+      double L = std::log(x[0] / x[1]), u = x[1] * L - x[2];
+      g[0] = -x[1] / x[0] / u - 1 / x[0];
+      g[1] = -(L - 1) / u - 1 / x[1];
+      g[2] = 1 / u;
+      return;
+    }
+    case CONE_POW: {  // -log(psi^2 - |w|^2) - (1-a) log x0 - a log x1, psi = x0^a x1^(1-a)
+      const double a = K.a;
+      double psi = std::exp(a * std::log(x[0]) + (1 - a) * std::log(x[1]));
+      double om = std::sqrt(dot(x + 2, x + 2, d - 2)), u = (psi - om) * (psi + om);
+      g[0] = -2 * a * psi * psi / (x[0] * u) - (1 - a) / x[0];
+      g[1] = -2 * (1 - a) * psi * psi / (x[1] * u) - a / x[1];
+      for (int i = 2; i < d; ++i) g[i] = 2 * x[i] / u;
       return;
     }
   }
@@ -418,16 +378,24 @@ void central_point(const Cone &K, double *s) {
   }
   if (K.kind == CONE_EXP) s[0] = 1.3, s[1] = 0.8, s[2] = -0.8;
   else s[0] = s[1] = 1.0;
-  Vec g(d), H, step(d), t(d);
-  for (int it = 0; it < 50; ++it) {  // damped Newton on F(s) + |s|^2/2
-    barrier_grad_hess(K, s, g.data(), &H);
-    for (int i = 0; i < d; ++i) g[i] += s[i], H[i + i * d] += 1;
+  Vec g(d), H((size_t)d * d), R, step(d), t(d);
+  for (int it = 0; it < 50; ++it) {  // damped Newton on F(s) + |s|^2/2, Hessian R R' + I
+    barrier_grad(K, s, g.data());
+    int k = barrier_factor(K, s, R);
+    for (int j = 0; j < d; ++j)
+      for (int i = 0; i < d; ++i) {
+        double v = (i == j) ? 1.0 : 0.0;
+        for (int l = 0; l < k; ++l) v += R[(size_t)l * d + i] * R[(size_t)l * d + j];
+        H[i + j * d] = v;
+      }
+    for (int i = 0; i < d; ++i) g[i] += s[i];
     if (norm_inf(g) < 1e-15 || !spd_inverse(d, H)) break;
     for (int i = 0; i < d; ++i) step[i] = -dot(&H[(size_t)i * d], g.data(), d);
     double a = 1;
     for (;; a *= 0.5) {
       for (int i = 0; i < d; ++i) t[i] = s[i] + a * step[i];
-      if (in_primal(K, t.data()) || a < 1e-10) break;
+      if (in_primal(K, t.data())) break;
+      if (a < 1e-10) return;
     }
     std::copy(t.begin(), t.end(), s);
   }
@@ -440,12 +408,13 @@ struct Point {
   double tau = 1, kap = 1;
 };
 
+// r = r + ca * a + cb * b
 void axpy_point(Point &r, const Point &a, double ca, const Point &b, double cb) {
   auto f = [](Vec &o, const Vec &u, double cu, const Vec &v, double cv) {
     for (size_t i = 0; i < o.size(); ++i) o[i] += cu * u[i] + cv * v[i];
   };
-  f(r.x, a.x, ca, b.x, cb), f(r.y, a.y, ca, b.y, cb), f(r.z, a.z, ca, b.z, cb),
-      f(r.s, a.s, ca, b.s, cb);
+  f(r.x, a.x, ca, b.x, cb), f(r.y, a.y, ca, b.y, cb), f(r.z, a.z, ca, b.z, cb);
+  f(r.s, a.s, ca, b.s, cb);
   r.tau += ca * a.tau + cb * b.tau;
   r.kap += ca * a.kap + cb * b.kap;
 }
@@ -460,17 +429,14 @@ class Solver {
   const ConicSettings &S;
   int n = 0, p = 0, m = 0, N = 0, nu = 0;
   std::vector<Cone> cones;
-  Vec K, Kf;  // KKT matrix (unregularized) and factorization of the regularized one
+  std::vector<Scale> scales;  // H(s) = L L' per block at the current iterate
+  double rmu = 1;             // sqrt(mu) at the current iterate
+  Vec K, Kf;                  // scaled KKT matrix and factorization of a regularized copy
   std::vector<int> ipiv;
-  double reg = 0;
-  Vec d1;  // KKT solution for rhs [-c; b; h]
+  Vec d1;                     // KKT solution (x, y, z) for rhs [-c; b; h]
   Vec rx, ry, rz;
   double rt = 0;
 
-  Vec Ax(const Vec &x) const { return mat(P.A, p, x); }
-  Vec Gx(const Vec &x) const { return mat(P.G, m, x); }
-  Vec ATy(const Vec &y) const { return matT(P.A, p, y); }
-  Vec GTz(const Vec &z) const { return matT(P.G, m, z); }
   Vec mat(const Vec &M, int rows, const Vec &v) const {
     Vec r(rows, 0.0);
     for (int i = 0; i < rows; ++i) r[i] = dot(&M[(size_t)i * n], v.data(), n);
@@ -483,34 +449,38 @@ class Solver {
         for (int j = 0; j < n; ++j) r[j] += M[(size_t)i * n + j] * v[i];
     return r;
   }
-
+  void apply(int mode, const double *in, double *out) const {  // block-diagonal L, L', L^-1
+    for (size_t k = 0; k < cones.size(); ++k)
+      apply_scale(cones[k], scales[k], mode, in + cones[k].off, out + cones[k].off);
+  }
   void residuals(const Point &q);
   double mu_of(const Point &q) const { return (dot(q.s, q.z) + q.tau * q.kap) / (nu + 1); }
   double proximity(const Point &q) const;
   bool factor(const Point &q, double mu);
-  void kkt_solve(Vec &rhs) const;
-  Point direction(const Point &q, double eta, const Vec &rs, double rk, double mu) const;
+  void kkt_solve(Vec &rhs, const Vec *rs = nullptr) const;
+  Point direction(const Point &q, double eta, const Vec &rs, double rk) const;
 };
 
 void Solver::residuals(const Point &q) {
-  rx = ATy(q.y);
-  Vec gz = GTz(q.z);
+  rx = matT(P.A, p, q.y);
+  Vec gz = matT(P.G, m, q.z);
   for (int j = 0; j < n; ++j) rx[j] += gz[j] + P.c[j] * q.tau;
-  ry = Ax(q.x);
+  ry = mat(P.A, p, q.x);
   for (int i = 0; i < p; ++i) ry[i] = -ry[i] + P.b[i] * q.tau;
-  rz = Gx(q.x);
+  rz = mat(P.G, m, q.x);
   for (int i = 0; i < m; ++i) rz[i] = -rz[i] + P.h[i] * q.tau - q.s[i];
   rt = -dot(P.c, q.x) - dot(P.b, q.y) - dot(P.h, q.z) - q.kap;
 }
 
-// Largest per-block proximity ||z + mu g(s)||_{H(s)^-1} / mu (and |tau kappa / mu - 1|);
-// infinity if the point is not strictly inside the cones.
+// Largest per-block proximity ||L^-1 (z + mu g(s))|| / mu = ||z + mu g||_{H^-1} / mu, and
+// |tau kappa / mu - 1|; infinity unless the point is strictly inside the cones.
 double Solver::proximity(const Point &q) const {
   if (!(q.tau > 0 && q.kap > 0)) return kInf;
   double mu = mu_of(q);
   if (!(mu > 0)) return kInf;
   double prox = std::fabs(q.tau * q.kap / mu - 1);
-  Vec g, Hi;
+  Vec g, t;
+  Scale sc;
   for (const Cone &C : cones) {
     const double *s = &q.s[C.off], *z = &q.z[C.off];
     if (!in_primal(C, s) || !in_dual(C, z)) return kInf;
@@ -518,23 +488,27 @@ double Solver::proximity(const Point &q) const {
       for (int i = 0; i < C.dim; ++i) prox = std::max(prox, std::fabs(s[i] * z[i] / mu - 1));
       continue;
     }
-    g.resize(C.dim);
-    barrier_grad_hess(C, s, g.data(), nullptr);
-    if (!barrier_hess_inv(C, s, Hi)) return kInf;
+    g.resize(C.dim), t.resize(C.dim);
+    barrier_grad(C, s, g.data());
     for (int i = 0; i < C.dim; ++i) g[i] = z[i] + mu * g[i];
-    double v = 0;
-    for (int j = 0; j < C.dim; ++j) v += g[j] * dot(&Hi[(size_t)j * C.dim], g.data(), C.dim);
+    if (!make_scale(C, s, sc)) return kInf;
+    apply_scale(C, sc, APPLY_LINV, g.data(), t.data());
+    double v = norm(t) / mu;
     if (!(v == v)) return kInf;
-    prox = std::max(prox, std::sqrt(std::max(v, 0.0)) / mu);
-    if (getenv("DBGPROX")) { fprintf(stderr, "    blk %d kind %d prox %g s=", C.off, C.kind, std::sqrt(std::max(v, 0.0)) / mu); for (int i=0;i<C.dim;++i) fprintf(stderr, " %.17g", s[i]); fprintf(stderr, " z="); for (int i=0;i<C.dim;++i) fprintf(stderr, " %.17g", z[i]); fprintf(stderr, "\n"); }
+    prox = std::max(prox, v);
   }
-  if (getenv("DBGPROX")) fprintf(stderr, "   tk %g mu %g\n", std::fabs(q.tau * q.kap / mu - 1), mu);
   return prox;
 }
 
-// KKT matrix [[0, A', G'], [A, 0, 0], [G, 0, -W^-1]] with W = mu H(s); the factorization is
-// of a slightly regularized copy, with iterative refinement against the exact one.
+// Scaled KKT matrix [[0, A', Gs'], [A, 0, 0], [Gs, 0, -I]] with Gs = sqrt(mu) L' G, i.e. the
+// system [[0, A', G'], [A, 0, 0], [G, 0, -W^-1]] for W = mu H(s) = (sqrt(mu) L)(sqrt(mu) L)'
+// in the variable v = (sqrt(mu) L)^-1 dz. A slightly regularized copy is factorized (LDL'),
+// with iterative refinement against the exact matrix.
 bool Solver::factor(const Point &q, double mu) {
+  scales.resize(cones.size());
+  for (size_t k = 0; k < cones.size(); ++k)
+    if (!make_scale(cones[k], &q.s[cones[k].off], scales[k])) return false;
+  rmu = std::sqrt(mu);
   K.assign((size_t)N * N, 0.0);
   auto at = [&](int i, int j) -> double & { return K[(size_t)i + (size_t)j * N]; };
   double scale = 1;
@@ -544,27 +518,22 @@ bool Solver::factor(const Point &q, double mu) {
       at(j, n + i) = at(n + i, j) = v;
       scale = std::max(scale, std::fabs(v));
     }
-  for (int i = 0; i < m; ++i)
-    for (int j = 0; j < n; ++j) {
-      double v = P.G[(size_t)i * n + j];
+  Vec col(m), scol(m);
+  for (int j = 0; j < n; ++j) {
+    for (int i = 0; i < m; ++i) col[i] = P.G[(size_t)i * n + j];
+    apply(APPLY_LT, col.data(), scol.data());
+    for (int i = 0; i < m; ++i) {
+      double v = rmu * scol[i];
       at(j, n + p + i) = at(n + p + i, j) = v;
       scale = std::max(scale, std::fabs(v));
     }
-  Vec Hi;
-  for (const Cone &C : cones) {
-    if (!barrier_hess_inv(C, &q.s[C.off], Hi)) return false;
-    int o = n + p + C.off;
-    if (C.kind == CONE_NONNEG) {
-      for (int i = 0; i < C.dim; ++i) at(o + i, o + i) = -Hi[i] / mu;
-    } else {
-      for (int j = 0; j < C.dim; ++j)
-        for (int i = 0; i < C.dim; ++i) at(o + i, o + j) = -Hi[i + (size_t)j * C.dim] / mu;
-    }
   }
-  reg = 1e-11 * scale;
+  for (int i = 0; i < m; ++i) at(n + p + i, n + p + i) = -1;
+  double reg = 1e-11 * scale;
   Kf = K;
-  for (int i = 0; i < N; ++i) Kf[(size_t)i * N + i] += (i < n ? reg : -reg);
+  for (int i = 0; i < n + p; ++i) Kf[(size_t)i * N + i] += (i < n ? reg : -reg);
   ipiv.assign(N, 0);
+  if (N == 0) return true;
   int info = 0, lwork = -1;
   double wq = 0;
   dsytrf_("L", &N, Kf.data(), &N, ipiv.data(), &wq, &lwork, &info, 1);
@@ -574,8 +543,14 @@ bool Solver::factor(const Point &q, double mu) {
   return info == 0;
 }
 
-void Solver::kkt_solve(Vec &rhs) const {
+// Solve the KKT system for the unscaled rhs (x, y, r) with the z row G dx - W^-1 dz = r - W^-1 rs
+// (rs optional); returns (dx, dy, dz). Scaled z row: sqrt(mu) L' r - L^-1 rs / sqrt(mu).
+void Solver::kkt_solve(Vec &rhs, const Vec *rs) const {
   if (N == 0) return;
+  Vec t(m), u(m);
+  apply(APPLY_LT, &rhs[n + p], t.data());
+  if (rs) apply(APPLY_LINV, rs->data(), u.data());
+  for (int i = 0; i < m; ++i) rhs[n + p + i] = rmu * t[i] - (rs ? u[i] / rmu : 0.0);
   const int one = 1;
   int info = 0;
   Vec sol = rhs, r(N), best;
@@ -586,33 +561,29 @@ void Solver::kkt_solve(Vec &rhs) const {
     for (int j = 0; j < N; ++j) {
       double v = sol[j];
       if (v == 0) continue;
-      const double *col = &K[(size_t)j * N];
-      for (int i = 0; i < N; ++i) r[i] -= col[i] * v;
+      const double *c = &K[(size_t)j * N];
+      for (int i = 0; i < N; ++i) r[i] -= c[i] * v;
     }
     double rn = norm_inf(r);
-    if (rn < bestres) bestres = rn, best = sol;
-    else break;  // refinement stopped helping
+    if (!(rn < bestres)) break;  // refinement stopped helping
+    bestres = rn, best = sol;
     if (rn <= 1e-15 * (1 + rhsn)) break;
     dsytrs_("L", &N, &one, Kf.data(), &N, ipiv.data(), r.data(), &N, &info, 1);
     for (int i = 0; i < N; ++i) sol[i] += r[i];
   }
   rhs = best;
+  apply(APPLY_L, &best[n + p], t.data());
+  for (int i = 0; i < m; ++i) rhs[n + p + i] = rmu * t[i];
 }
 
 // Newton direction: linear residuals scaled by -eta, dz + mu H ds = rs, kap dtau + tau dkap = rk.
-Point Solver::direction(const Point &q, double eta, const Vec &rs, double rk, double mu) const {
+// Solved as d = d2 + dtau d1 with the tau equation eliminated last.
+Point Solver::direction(const Point &q, double eta, const Vec &rs, double rk) const {
   Vec rhs(N);
   for (int j = 0; j < n; ++j) rhs[j] = -eta * rx[j];
   for (int i = 0; i < p; ++i) rhs[n + i] = eta * ry[i];
-  // last block: eta rz - W^-1 rs, with W^-1 = Hi / mu taken from the matrix itself
   for (int i = 0; i < m; ++i) rhs[n + p + i] = eta * rz[i];
-  for (const Cone &C : cones)
-    for (int j = C.off; j < C.off + C.dim; ++j) {
-      const double *col = &K[(size_t)(n + p + j) * N + n + p];
-      int lo = C.kind == CONE_NONNEG ? j : C.off, hi = C.kind == CONE_NONNEG ? j + 1 : C.off + C.dim;
-      for (int i = lo; i < hi; ++i) rhs[n + p + i] += col[i] * rs[j];
-    }
-  kkt_solve(rhs);
+  kkt_solve(rhs, &rs);
   const double *x2 = rhs.data(), *y2 = x2 + n, *z2 = y2 + p;
   const double *x1 = d1.data(), *y1 = x1 + n, *z1 = y1 + p;
   double num = -eta * rt + dot(P.c.data(), x2, n) + dot(P.b.data(), y2, p) +
@@ -625,24 +596,9 @@ Point Solver::direction(const Point &q, double eta, const Vec &rs, double rk, do
   for (int j = 0; j < n; ++j) d.x[j] += d.tau * x1[j];
   for (int i = 0; i < p; ++i) d.y[i] += d.tau * y1[i];
   for (int i = 0; i < m; ++i) d.z[i] += d.tau * z1[i];
-  d.s = Gx(d.x);
+  d.s = mat(P.G, m, d.x);  // ds from the linear equation, so residuals shrink exactly
   for (int i = 0; i < m; ++i) d.s[i] = -d.s[i] + P.h[i] * d.tau + eta * rz[i];
   d.kap = (rk - q.kap * d.tau) / q.tau;
-  if (getenv("DBGDIR")) {
-    Vec gg(m); double worst = 0;
-    for (const Cone &C : cones) {
-      Vec H; barrier_grad_hess(C, &q.s[C.off], &gg[C.off], &H);
-      for (int i = 0; i < C.dim; ++i) {
-        double v = d.z[C.off + i] - rs[C.off + i];
-        if (C.kind == CONE_NONNEG) v += mu * d.s[C.off + i] / (q.s[C.off+i]*q.s[C.off+i]);
-        else for (int j = 0; j < C.dim; ++j) v += mu * H[i + j * C.dim] * d.s[C.off + j];
-        worst = std::max(worst, std::fabs(v) / (1e-300 + norm_inf(rs)));
-        if (getenv("DBGDIR")[0]=='2') fprintf(stderr, "   blk kind %d i %d rel err %g\n", C.kind, i, std::fabs(v) / (1e-300 + norm_inf(rs)));
-      }
-    }
-    fprintf(stderr, "  dir eta=%g comp eq rel err %g\n", eta, worst);
-  }
-  (void)mu;
   return d;
 }
 
@@ -652,15 +608,14 @@ int Solver::run(ConicResult &res) {
     if (S.log) S.log(msg);
   };
   res = ConicResult();
-  res.x.assign(n, 0.0), res.y.assign(p, 0.0), res.z.assign(m, 0.0), res.s.assign(m, 0.0);
-  // validate sizes
+  res.x.assign(std::max(n, 0), 0.0), res.y.assign(std::max(p, 0), 0.0);
+  res.z.assign(std::max(m, 0), 0.0), res.s.assign(std::max(m, 0), 0.0);
   int off = 0;
   for (const ConeBlock &B : P.cones) {
     Cone C{B.kind, B.dim, off, B.dim, B.alpha};
     if (B.kind == CONE_PSD) C.dim = B.dim * (B.dim + 1) / 2;
     bool bad = B.kind < CONE_NONNEG || B.kind > CONE_POW || B.dim < 0 ||
-               (B.kind == CONE_EXP && B.dim != 3) ||
-               (B.kind == CONE_QUAD && B.dim < 1) ||
+               (B.kind == CONE_EXP && B.dim != 3) || (B.kind == CONE_QUAD && B.dim < 1) ||
                (B.kind == CONE_POW && (B.dim < 3 || !(B.alpha > 0 && B.alpha < 1)));
     if (bad) {
       say("conic_solve: invalid cone block");
@@ -671,55 +626,48 @@ int Solver::run(ConicResult &res) {
     off += C.dim;
     nu += cone_nu(C);
   }
-  if (off != m || (int)P.c.size() != n || (int)P.A.size() != p * n || (int)P.b.size() != p ||
-      (int)P.G.size() != m * n || (int)P.h.size() != m || n < 0 || p < 0 || m < 0) {
+  if (n < 0 || p < 0 || m < 0 || off != m || (int)P.c.size() != n ||
+      P.A.size() != (size_t)p * n || (int)P.b.size() != p || P.G.size() != (size_t)m * n ||
+      (int)P.h.size() != m) {
     say("conic_solve: inconsistent problem dimensions");
     return res.status = CONIC_UNKNOWN;
   }
 
   Point q;
-  q.x.assign(n, 0.0), q.y.assign(p, 0.0), q.z.assign(m, 0.0), q.s.assign(m, 0.0);
+  q.x.assign(n, 0.0), q.y.assign(p, 0.0), q.s.assign(m, 0.0);
   for (const Cone &C : cones) central_point(C, &q.s[C.off]);
   q.z = q.s;
-  q.tau = q.kap = 1;
 
   const double nb = norm(P.b), nh = norm(P.h), nc = norm(P.c);
-  const double beta = getenv("BETA") ? atof(getenv("BETA")) : 0.8;
-  static const double alphas[] = {0.9999, 0.999, 0.995, 0.99, 0.98, 0.97, 0.95, 0.93, 0.9,
-                                  0.85,   0.8,   0.75,  0.7,  0.65, 0.6,  0.5,  0.4,  0.3,
-                                  0.2,    0.1,   0.05,  0.02, 0.01, 0.0};
-  say("iter      pobj            dobj            mu        pres      dres      gap       "
-      "step");
+  const double beta = 0.4;  // neighbourhood size (per block)
+  static const double alphas[] = {0.9999, 0.999, 0.995, 0.99, 0.98, 0.97, 0.95, 0.93,
+                                  0.9,    0.85,  0.8,   0.75, 0.7,  0.65, 0.6,  0.5,
+                                  0.4,    0.3,   0.2,   0.1,  0.05, 0.02, 0.01, 0.0};
+  const double loose = 1e-6;  // acceptance when progress stalls close to the optimum
+  say("iter  pobj             dobj             mu        pres      dres      gap       step");
   int status = CONIC_UNKNOWN, iter = 0, stall = 0;
   double last_step = 0;
-  // best "nearly optimal" acceptance at a stall
-  const double loose = 1e-6;
   for (;; ++iter) {
     residuals(q);
     double mu = mu_of(q);
     double pobj = dot(P.c, q.x) / q.tau, dobj = -(dot(P.b, q.y) + dot(P.h, q.z)) / q.tau;
-    double pres = std::max(norm(ry) / q.tau / (1 + nb), 0.0);
-    pres = std::max(pres, norm(rz) / q.tau / (1 + nh));  // |Gx/tau + s/tau - h|
-    Vec dr = ATy(q.y), gz = GTz(q.z);
-    for (int j = 0; j < n; ++j) dr[j] = (dr[j] + gz[j]) / q.tau + P.c[j];
-    double dres = norm(dr) / (1 + nc);
+    double pres = std::max(norm(ry) / (1 + nb), norm(rz) / (1 + nh)) / q.tau;
+    Vec aty = matT(P.A, p, q.y), gtz = matT(P.G, m, q.z), t(n);
+    for (int j = 0; j < n; ++j) t[j] = aty[j] + gtz[j];
+    double dres = norm(rx) / q.tau / (1 + nc);
     double gap = std::fabs(pobj - dobj) / std::max(1.0, std::fabs(pobj));
-    // infeasibility measures
-    double byhz = dot(P.b, q.y) + dot(P.h, q.z), cx = dot(P.c, q.x);
-    double pinf = kInf, dinf = kInf;
-    if (byhz < 0) {
-      Vec t = ATy(q.y);
-      for (int j = 0; j < n; ++j) t[j] += gz[j];
-      pinf = norm(t) / (-byhz);
-    }
+    // infeasibility certificates: (y, z) with b'y + h'z < 0, A'y + G'z ~ 0; x with c'x < 0,
+    // Ax ~ 0, Gx + s ~ 0
+    double byhz = dot(P.b, q.y) + dot(P.h, q.z), cx = dot(P.c, q.x), pinf = kInf, dinf = kInf;
+    if (byhz < 0) pinf = norm(t) / -byhz;
     if (cx < 0) {
-      Vec ax = Ax(q.x), gx = Gx(q.x);
+      Vec ax = mat(P.A, p, q.x), gx = mat(P.G, m, q.x);
       for (int i = 0; i < m; ++i) gx[i] += q.s[i];
-      dinf = std::max(norm(ax), norm(gx)) / (-cx);
+      dinf = std::max(norm(ax), norm(gx)) / -cx;
     }
     if (S.log) {
       char buf[200];
-      std::snprintf(buf, sizeof buf, "%4d %+.8e %+.8e %.2e  %.2e  %.2e  %.2e  %.3f", iter, pobj,
+      std::snprintf(buf, sizeof buf, "%4d %+.9e %+.9e %.2e  %.2e  %.2e  %.2e  %.4f", iter, pobj,
                     dobj, mu, pres, dres, gap, last_step);
       S.log(buf);
     }
@@ -730,11 +678,11 @@ int Solver::run(ConicResult &res) {
     double tinf = std::max(S.tol_infeas, 1e-13);
     if (pinf <= tinf) { status = CONIC_PRIMAL_INFEASIBLE; break; }
     if (dinf <= tinf) { status = CONIC_DUAL_INFEASIBLE; break; }
-    bool stop_now = iter >= S.max_iter || stall >= 3;
-    if (stop_now) {
+    if (iter >= S.max_iter || stall >= 3) {
       if (pres <= loose && dres <= loose && gap <= loose) status = CONIC_OPTIMAL;
       else if (pinf <= loose && q.tau < q.kap) status = CONIC_PRIMAL_INFEASIBLE;
       else if (dinf <= loose && q.tau < q.kap) status = CONIC_DUAL_INFEASIBLE;
+      if (status == CONIC_UNKNOWN) say(iter >= S.max_iter ? "iteration limit" : "no progress");
       break;
     }
     if (iter > 0 && S.callback && S.callback(iter, pobj, dobj, mu) != 0) {
@@ -742,24 +690,53 @@ int Solver::run(ConicResult &res) {
       break;
     }
 
-    // ---- Newton step ----
-    if (!factor(q, mu)) { ++stall; continue; }
+    // ---- Newton step: predictor and centering directions from one factorization ----
+    if (!factor(q, mu)) {
+      ++stall;
+      continue;
+    }
     d1.assign(N, 0.0);
     for (int j = 0; j < n; ++j) d1[j] = -P.c[j];
     for (int i = 0; i < p; ++i) d1[n + i] = P.b[i];
     for (int i = 0; i < m; ++i) d1[n + p + i] = P.h[i];
     kkt_solve(d1);
     Vec rs(m), g(m);
-    for (const Cone &C : cones) barrier_grad_hess(C, &q.s[C.off], &g[C.off], nullptr);
+    for (const Cone &C : cones) barrier_grad(C, &q.s[C.off], &g[C.off]);
     for (int i = 0; i < m; ++i) rs[i] = -q.z[i];
-    Point da = direction(q, 1.0, rs, -q.tau * q.kap, mu);
+    Point da = direction(q, 1.0, rs, -q.tau * q.kap);
     for (int i = 0; i < m; ++i) rs[i] = -(q.z[i] + mu * g[i]);
-    Point dc = direction(q, 0.0, rs, mu - q.tau * q.kap, mu);
+    Point dc = direction(q, 0.0, rs, mu - q.tau * q.kap);
+    // second-order term of the central path along the predictor: z'' + mu H s'' = 2 mu H s' -
+    // mu D3F[s', s'] (third derivative by central differences of g inside the Dikin ellipsoid)
+    Point d2;
+    {
+      Vec gp, gm, t1, t2, sp, sm;
+      for (size_t k = 0; k < cones.size(); ++k) {
+        const Cone &C = cones[k];
+        const double *u = &da.s[C.off], *s0 = &q.s[C.off];
+        t1.resize(C.dim), t2.resize(C.dim), gp.resize(C.dim), gm.resize(C.dim);
+        sp.resize(C.dim), sm.resize(C.dim);
+        apply_scale(C, scales[k], APPLY_LT, u, t1.data());
+        apply_scale(C, scales[k], APPLY_L, t1.data(), t2.data());  // H u
+        double un = norm(t1), eps = un > 0 ? 1e-3 / un : 0;
+        for (int i = 0; i < C.dim; ++i) sp[i] = s0[i] + eps * u[i], sm[i] = s0[i] - eps * u[i];
+        if (un > 0) {
+          barrier_grad(C, sp.data(), gp.data());
+          barrier_grad(C, sm.data(), gm.data());
+        }
+        for (int i = 0; i < C.dim; ++i) {
+          double third = un > 0 ? (gp[i] - 2 * g[C.off + i] + gm[i]) / (eps * eps) : 0.0;
+          rs[C.off + i] = 2 * mu * t2[i] - mu * third;
+        }
+      }
+      d2 = direction(q, 0.0, rs, -2 * da.tau * da.kap);
+    }
+    // largest predictor weight a whose combined step q + a da + (1 - a) dc stays central
     bool moved = false;
     for (double a : alphas) {
       Point t = q;
       axpy_point(t, da, a, dc, 1 - a);
-      if (getenv("DBGLS")) fprintf(stderr, "  a=%g prox=%g cur=%g\n", a, proximity(t), proximity(q));
+      axpy_point(t, d2, 0.5 * a * a, d2, 0.0);
       if (proximity(t) <= beta) {
         q = t, moved = true, last_step = a;
         break;
@@ -767,17 +744,13 @@ int Solver::run(ConicResult &res) {
     }
     if (!moved) {  // damped pure centering
       double p0 = proximity(q);
-      for (double a = 0.5; a > 1e-4; a *= 0.5) {
+      for (double a = 0.5; a > 1e-4 && !moved; a *= 0.5) {
         Point t = q;
         axpy_point(t, dc, a, dc, 0.0);
-        if (proximity(t) < p0) {
-          q = t, moved = true, last_step = 0;
-          break;
-        }
+        if (proximity(t) < p0) q = t, moved = true, last_step = 0;
       }
     }
-    if (!moved || last_step < 1e-3) ++stall;
-    else stall = 0;
+    stall = (!moved || last_step < 1e-3) ? stall + 1 : 0;
   }
 
   res.status = status;
@@ -786,12 +759,12 @@ int Solver::run(ConicResult &res) {
     double sc = -(dot(P.b, q.y) + dot(P.h, q.z));
     for (int i = 0; i < p; ++i) res.y[i] = q.y[i] / sc;
     for (int i = 0; i < m; ++i) res.z[i] = q.z[i] / sc;
-    res.pobj = kInf, res.dobj = kInf;
+    res.pobj = res.dobj = kInf;
   } else if (status == CONIC_DUAL_INFEASIBLE) {
     double sc = -dot(P.c, q.x);
     for (int j = 0; j < n; ++j) res.x[j] = q.x[j] / sc;
     for (int i = 0; i < m; ++i) res.s[i] = q.s[i] / sc;
-    res.pobj = -kInf, res.dobj = -kInf;
+    res.pobj = res.dobj = -kInf;
   } else {
     for (int j = 0; j < n; ++j) res.x[j] = q.x[j] / q.tau;
     for (int i = 0; i < p; ++i) res.y[i] = q.y[i] / q.tau;

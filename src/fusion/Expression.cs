@@ -169,7 +169,7 @@ namespace evnerel.fusion
                     long outidx = 0;
                     /* convert to permuted index */
                     for (int j = 0; j < nd; ++j)
-                        outidx += (i / dimsmul[Dperm[j]]) % iref[dimsbase + Dperm[j]] * dimsmulperm[j];
+                        outidx += (i / dimsmulperm[j]) % iref[dimsbase + Dperm[j]] * dimsmul[Dperm[j]];
 
                     for (int p = iref[ptrbase + outidx], p2end = iref[ptrbase + outidx + 1]; p < p2end; ++p)
                     {
