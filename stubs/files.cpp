@@ -15,11 +15,19 @@ static void put_term(std::ostream &o, const BarTerm &b) {
   o << '\n';
 }
 
+// Reads a number written by writedata; strtod also takes "inf" and "-inf".
+struct Num { double &v; };
+static std::istream &operator>>(std::istream &in, Num &&n) {
+  std::string s;
+  if (in >> s) n.v = strtod(s.c_str(), nullptr);
+  return in;
+}
+
 static bool get_term(std::istream &in, BarTerm &b) {
-  size_t n;
+  size_t n = 0;
   if (!(in >> n)) return false;
   b.mat.resize(n); b.w.resize(n);
-  for (size_t k = 0; k < n; ++k) in >> b.mat[k] >> b.w[k];
+  for (size_t k = 0; k < n; ++k) in >> b.mat[k] >> Num{b.w[k]};
   return (bool)in;
 }
 
@@ -75,25 +83,25 @@ int task_read(Task *t, const char *filename) {
   r.cbfunc = t->cbfunc; r.cbhandle = t->cbhandle;
   std::copy(t->strmfunc, t->strmfunc + STREAMTYPE_LOG + 1, r.strmfunc);
   std::copy(t->strmhandle, t->strmhandle + STREAMTYPE_LOG + 1, r.strmhandle);
-  size_t n;
-  in >> key >> std::quoted(r.taskname) >> std::quoted(r.objname) >> key >> r.sense >> r.cfix >> key >> r.numvar;
+  size_t n = 0;
+  in >> key >> std::quoted(r.taskname) >> std::quoted(r.objname) >> key >> r.sense >> Num{r.cfix} >> key >> r.numvar;
   r.bkx.resize(r.numvar); r.blx.resize(r.numvar); r.bux.resize(r.numvar); r.c.resize(r.numvar); r.vartype.resize(r.numvar); r.varnames.resize(r.numvar);
-  for (int j = 0; j < r.numvar; ++j) in >> r.bkx[j] >> r.blx[j] >> r.bux[j] >> r.c[j] >> r.vartype[j] >> std::quoted(r.varnames[j]);
+  for (int j = 0; j < r.numvar; ++j) in >> r.bkx[j] >> Num{r.blx[j]} >> Num{r.bux[j]} >> Num{r.c[j]} >> r.vartype[j] >> std::quoted(r.varnames[j]);
   in >> key >> r.numcon;
   r.bkc.resize(r.numcon); r.blc.resize(r.numcon); r.buc.resize(r.numcon); r.connames.resize(r.numcon); r.arows.resize(r.numcon); r.qcon.resize(r.numcon);
   for (int i = 0; i < r.numcon; ++i) {
-    in >> r.bkc[i] >> r.blc[i] >> r.buc[i] >> std::quoted(r.connames[i]) >> n;
-    for (size_t k = 0; k < n; ++k) { int j; double v; in >> j >> v; r.arows[i][j] = v; }
+    in >> r.bkc[i] >> Num{r.blc[i]} >> Num{r.buc[i]} >> std::quoted(r.connames[i]) >> n;
+    for (size_t k = 0; k < n; ++k) { int j; double v = 0; in >> j >> Num{v}; r.arows[i][j] = v; }
     in >> n;
-    for (size_t k = 0; k < n; ++k) { int a, b; double v; in >> a >> b >> v; r.qcon[i][{a, b}] = v; }
+    for (size_t k = 0; k < n; ++k) { int a, b; double v = 0; in >> a >> b >> Num{v}; r.qcon[i][{a, b}] = v; }
   }
   in >> key >> n;
-  for (size_t k = 0; k < n; ++k) { int a, b; double v; in >> a >> b >> v; r.qobj[{a, b}] = v; }
+  for (size_t k = 0; k < n; ++k) { int a, b; double v = 0; in >> a >> b >> Num{v}; r.qobj[{a, b}] = v; }
   in >> key >> n;
   r.cones.resize(n); r.conenames.resize(n);
   for (size_t k = 0; k < n; ++k) {
-    size_t m;
-    in >> r.cones[k].type >> r.cones[k].par >> std::quoted(r.conenames[k]) >> m;
+    size_t m = 0;
+    in >> r.cones[k].type >> Num{r.cones[k].par} >> std::quoted(r.conenames[k]) >> m;
     r.cones[k].sub.resize(m);
     for (size_t q = 0; q < m; ++q) in >> r.cones[k].sub[q];
   }
@@ -103,10 +111,10 @@ int task_read(Task *t, const char *filename) {
   in >> key >> n;
   r.symmats.resize(n);
   for (auto &m : r.symmats) {
-    size_t nz;
+    size_t nz = 0;
     in >> m.dim >> nz;
     m.subi.resize(nz); m.subj.resize(nz); m.val.resize(nz);
-    for (size_t q = 0; q < nz; ++q) in >> m.subi[q] >> m.subj[q] >> m.val[q];
+    for (size_t q = 0; q < nz; ++q) in >> m.subi[q] >> m.subj[q] >> Num{m.val[q]};
   }
   in >> key >> n;
   for (size_t k = 0; k < n; ++k) { int i, j; in >> i >> j; get_term(in, r.bara[{i, j}]); }

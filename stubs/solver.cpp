@@ -1,9 +1,11 @@
 // Part of the stand-in for the native optimizer library: the conic interior-point method.
 //
 // Homogeneous self-dual embedding, nonsymmetric-cone style (one barrier per block, central
-// path z = -mu g(s)), dense KKT solves through LAPACK. Each iteration computes an affine
-// (predictor) direction and a centering direction from one factorization and takes the
-// largest combined step that stays inside a neighbourhood of the central path.
+// path z = -mu g(s), tau kappa = mu), dense KKT solves through LAPACK. Each iteration factors
+// one scaled KKT matrix and computes a predictor direction, its second-order (curvature) term
+// and a centering direction; it then takes the largest predictor weight a for which
+// q + a dpred + a^2/2 dcurv + (1 - a) dcent stays in a neighbourhood of the central path
+// (||z + mu g(s)||_{H(s)^-1} <= beta mu per block).
 #include "solver.h"
 
 #include <algorithm>

@@ -87,12 +87,12 @@ namespace evnerel.Tests
         [Fact]
         public void T11_QuadraticAndRotatedCones()
         {
-            // min x0 + x3, (x0,x1,x2) in Q, x1 + x2 = 2, (x3,x4,x5) in Qr, x4 = 1, x5 = x1.
+            // min x0 + x3, (x0,x1,x2) in Q, x1 + x2 = 2, (x3,x4,x5) in Qr, x4 = 1, x5 = x4.
             using (Task t = TaskTests.NewTask(6, 2))
             {
                 t.putvarboundlistconst(new[] { 0, 1, 2, 3, 5 }, boundkey.fr, -inf, inf);
                 t.putvarboundlistconst(new[] { 4 }, boundkey.fx, 1, 1);
-                Rows(t, new double[,] { { 0, 1, 1, 0, 0, 0 }, { 0, -1, 0, 0, 0, 1 } });
+                Rows(t, new double[,] { { 0, 1, 1, 0, 0, 0 }, { 0, 0, 0, 0, -1, 1 } });
                 t.putconboundlist(new[] { 0, 1 }, new[] { boundkey.fx, boundkey.fx }, new double[] { 2, 0 }, new double[] { 2, 0 });
                 t.putclist(new[] { 0, 3 }, new double[] { 1, 1 });
                 t.appendcone(conetype.quad, 0, new int[0]);

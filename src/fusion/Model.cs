@@ -2825,6 +2825,8 @@ namespace evnerel.fusion
     /// <returns></returns>
     private evnerel.fusion.Constraint Constraint_(String name, evnerel.fusion.Expression expr, evnerel.fusion.PSDDomain dom)
     {
+      if (name.Length > 0 && HasConstraint(name))
+        throw new NameError("Duplicate constraint name '" + name + "'");
       int[] shape = expr.GetShape();
 
       // Scalable domain, no shape checking
@@ -2854,7 +2856,7 @@ namespace evnerel.fusion
 
       // The expression is optionally symmetrized and then reduced to its lower triangle, so there
       // is one row per triangle element per matrix.
-      evnerel.fusion.ExprOptimizeCode et_opt = new evnerel.fusion.ExprOptimizeCode(new evnerel.fusion.ExprCompress(new evnerel.fusion.ExprDenseTril(cone1,cone2,(dom.Key == PSDKey.IsSymPSD)? new evnerel.fusion.ExprSymmetrize(cone1,cone2,expr) : expr)));
+      evnerel.fusion.ExprOptimizeCode et_opt = new evnerel.fusion.ExprOptimizeCode(new evnerel.fusion.ExprCompress(new evnerel.fusion.ExprDenseTril(swapped? cone1 : cone2,swapped? cone2 : cone1,(dom.Key == PSDKey.IsSymPSD)? new evnerel.fusion.ExprSymmetrize(cone1,cone2,expr) : expr)));
       et_opt.Eval(Rs,Ws,Xs);
 
       int[]    rsi32     = Rs.I32;
@@ -2972,7 +2974,7 @@ namespace evnerel.fusion
                       asymj[cur] = barvaridxs[(i*dim[2]+k)*dim[4]+m];
                       // Stores the matrix element as slackidx so duals and values are read from
                       // the semidefinite solution.
-                      Natconmap_slackidx[natidxs[cur]] = -(Natbarvar_ptr[asymj[cur]]+j*(j+1)/2+l)-1;
+                      Natconmap_slackidx[natidxs[cur]] = -(Natbarvar_ptr[asymj[cur]]+l*dim[1]-l*(l-1)/2+j-l)-1;
                     }
                   }
         else
@@ -2985,7 +2987,7 @@ namespace evnerel.fusion
                     {
                       asymv[cur] = symmatidx[l*(l+1)/2+j];
                       asymj[cur] = barvaridxs[(i*dim[2]+k)*dim[4]+m];
-                      Natconmap_slackidx[natidxs[cur]] = -(Natbarvar_ptr[asymj[cur]]+l*(l+1)/2+j)-1;
+                      Natconmap_slackidx[natidxs[cur]] = -(Natbarvar_ptr[asymj[cur]]+j*dim[1]-j*(j-1)/2+l-j)-1;
                     }
                   }
         Task_putbaraijlist(asymi,asymj,asymv);

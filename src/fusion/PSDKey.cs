@@ -1,5 +1,5 @@
 namespace evnerel.fusion {
   public enum PSDKey {
-    IsSymPSD
+    IsSymPSD, IsTrilPSD
   }
 }
