@@ -102,7 +102,7 @@ namespace evnerel.Tests
             // v = (1,-1,0)/sqrt(2); the dual of the trace row is that eigenvalue.
             using (Model M = new Model("f7v"))
             {
-                Variable X = M.Variable(3, Domain.InPSDCone());
+                Variable X = M.Variable(3, Domain.IsSymPSD());
                 Constraint tr = M.Constraint(new ExprInner(X, new long[] { 0, 4, 8 }, new double[] { 1, 1, 1 }), Domain.EqualsTo(1.0));
                 M.Objective(ObjectiveSense.Minimize, new ExprInner(X, new long[] { 0, 1, 3, 4, 8 }, new double[] { 2, 1, 1, 2, 3 }));
                 M.Solve();
@@ -119,7 +119,7 @@ namespace evnerel.Tests
             // lower triangle alone gives 4, and with the axes swapped the upper one gives 2. The
             // dual is vv' with v = (1,0,-1)/sqrt(2) each time. Rows follow the triangle that the
             // first axis indexes: (0,0),(1,0),(1,1),(2,0),(2,1),(2,2), or (0,0),(0,1),(0,2),(1,1),...
-            PSDDomain[] dom = { Domain.InPSDCone(), Domain.IsTrilPSD(), Domain.IsTrilPSD().Axes(1, 0) };
+            PSDDomain[] dom = { Domain.IsSymPSD(), Domain.IsTrilPSD(), Domain.IsTrilPSD().Axes(1, 0) };
             double[] opt = { 3, 4, 2 };
             double[][] level = { new double[] { 3, 0, 4, 3, 0, 3 }, new double[] { 4, 0, 5, 4, 0, 4 }, new double[] { 2, 0, 2, 3, 0, 2 } };
             double[][] dual = { new[] { 0.5, 0, 0, -0.5, 0, 0.5 }, new[] { 0.5, 0, 0, -0.5, 0, 0.5 }, new[] { 0.5, 0, -0.5, 0, 0, 0.5 } };

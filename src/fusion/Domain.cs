@@ -23,7 +23,7 @@ namespace evnerel.fusion {
     public static ConeDomain InPPowCone(double alpha) { return new ConeDomain(QConeKey.InPPowCone, alpha); }
     public static ConeDomain InDPowCone(double alpha) { return new ConeDomain(QConeKey.InDPowCone, alpha); }
 
-    public static PSDDomain InPSDCone() { return new PSDDomain(PSDKey.IsSymPSD); }
+    public static PSDDomain IsSymPSD() { return new PSDDomain(PSDKey.IsSymPSD); }
     public static PSDDomain IsTrilPSD() { return new PSDDomain(PSDKey.IsTrilPSD); }
     public static LinPSDDomain InSVecPSDCone() { return new LinPSDDomain(); }
   }

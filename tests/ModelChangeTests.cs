@@ -1,0 +1,250 @@
+using System;
+using System.IO;
+using evnerel.fusion;
+using Xunit;
+
+namespace evnerel.Tests
+{
+    // Integer variables, parameters, updates, removal, initial solution, clone (F8-F12), and solver
+    // parameters, information, callbacks, log, files and remote solve in models (F13-F16).
+    public class ModelChangeTests
+    {
+        // Knapsack: max 10a + 7b + 4c, 5a + 4b + 3c <= 8, a + b + c <= 2, a, b, c in [0, 1]:
+        // (1, 0, 1) with 14 if integer, 15.25 if not.
+        static Model Knapsack(bool integer, out Variable x)
+        {
+            Model M = new Model("knapsack");
+            RangeDomain dom = Domain.InRange(0.0, 1.0);
+            x = M.Variable("x", 3, integer ? dom.Integral() : dom);
+            M.Constraint(new ExprInner(x, new double[] { 5, 4, 3 }), Domain.LessThan(8.0));
+            M.Constraint(new ExprInner(x, new double[] { 1, 1, 1 }), Domain.LessThan(2.0));
+            M.Objective(ObjectiveSense.Maximize, new ExprInner(x, new double[] { 10, 7, 4 }));
+            return M;
+        }
+
+        [Fact]
+        public void F8_IntegerVariables()
+        {
+            Variable x;
+            using (Model M = Knapsack(true, out x))
+            {
+                M.Solve();
+                Assert.Equal(SolutionStatus.Optimal, M.GetPrimalSolutionStatus());
+                Assert.Equal(SolutionStatus.Undefined, M.GetDualSolutionStatus());
+                Assert.Equal(SolutionStatus.Undefined, M.GetPrimalSolutionStatus(SolutionType.Interior));
+                Assert.Equal(14.0, M.PrimalObjValue(), 6);
+                Assert.Equal(new double[] { 1, 0, 1 }, x.Level());
+                x.MakeContinuous();
+                M.Solve();
+                Assert.Equal(15.25, M.PrimalObjValue(), 5);
+                x.MakeInteger();
+                M.Solve();
+                Assert.Equal(14.0, M.PrimalObjValue(), 6);
+            }
+        }
+
+        [Fact]
+        public void F9_Parameters()
+        {
+            using (Model M = new Model())
+            {
+                Parameter a = M.Parameter("a", 1), b = M.Parameter("b", 1), q = M.Parameter("q");
+                Variable x = M.Variable("x", 2, Domain.GreaterThan(0.0));
+                M.Constraint(new ExprWSum(new Expression[] { new ExprInner(x, new double[] { 1, 1 }), new ExprParameter(q) }, new double[] { 1, -1 }),
+                             Domain.GreaterThan(0.0));
+                M.Objective(ObjectiveSense.Minimize, new ExprDotParam(Param.Vstack(a, b), x));
+                a.SetValue(1.0); b.SetValue(2.0); q.SetValue(3.0);
+                M.Solve();
+                Assert.Equal(new double[] { 3, 0 }, x.Level(), new Tolerance());
+                Assert.Equal(3.0, M.PrimalObjValue(), 5);
+                a.SetValue(3.0); b.SetValue(new double[] { 1.0 }); q.SetValue(4.0);
+                M.Solve();
+                Assert.Equal(new double[] { 0, 4 }, x.Level(), new Tolerance());
+                Assert.Equal(4.0, M.PrimalObjValue(), 5);
+                Assert.True(M.HasParameter("q"));
+                Assert.Same(q, M.GetParameter("q"));
+                Assert.Throws<LengthError>(() => a.SetValue(new double[] { 1, 2 }));
+                Assert.Throws<NameError>(() => M.Parameter("a", 2));
+            }
+        }
+
+        [Fact]
+        public void F10_UpdateAndRemove()
+        {
+            using (Model M = new Model())
+            {
+                Variable x = M.Variable("x", 2, Domain.GreaterThan(0.0));
+                Variable y = M.Variable("y", 1, Domain.InRange(0.0, 1.0));
+                Constraint c = M.Constraint("c", new ExprInner(x, new double[] { 1, 2 }), Domain.GreaterThan(2.0));
+                M.Objective(ObjectiveSense.Minimize, new ExprWSum(new Expression[] { new ExprInner(x, new double[] { 1, 1 }), new ExprInner(y, new double[] { 1 }) }, new double[] { 1, -1 }));
+                M.Solve();
+                Assert.Equal(new double[] { 0, 1 }, x.Level(), new Tolerance());
+                c.Update(new ExprInner(x, new double[] { 2, 1 }));
+                M.Solve();
+                Assert.Equal(new double[] { 1, 0 }, x.Level(), new Tolerance());
+                M.UpdateObjective(new ExprInner(x, new double[] { 3, 1 }), x);
+                M.Solve();
+                Assert.Equal(1.0, M.PrimalObjValue(), 5);
+                c.Update(new ExprInner(x, new double[] { 1, 4 }), x);
+                M.Solve();
+                Assert.Equal(-0.5, M.PrimalObjValue(), 5);
+                c.Remove();
+                M.Solve();
+                Assert.Equal(-1.0, M.PrimalObjValue(), 5);
+                y.Remove();
+                M.Solve();
+                Assert.Equal(0.0, M.PrimalObjValue(), 5);
+            }
+        }
+
+        [Fact]
+        public void F11_InitialSolution()
+        {
+            Variable x;
+            using (Model M = Knapsack(true, out x))
+            {
+                // With no branching allowed only the start can give an integer solution.
+                M.SetSolverParam("mio_max_num_branches", 0);
+                M.Solve();
+                Assert.Equal(ProblemStatus.PrimalInfeasible, M.GetProblemStatus());
+                x.SetLevel(new double[] { 1, 0, 1 });
+                M.Solve();
+                Assert.Equal(SolutionStatus.Feasible, M.GetPrimalSolutionStatus());
+                M.AcceptedSolutionStatus(AccSolutionStatus.Feasible);
+                Assert.Equal(14.0, M.PrimalObjValue(), 6);
+                M.SetSolverParam("mio_max_num_branches", 1000);
+                M.Solve();
+                Assert.Equal(SolutionStatus.Optimal, M.GetPrimalSolutionStatus());
+                Assert.Equal(14.0, M.PrimalObjValue(), 6);
+            }
+        }
+
+        [Fact]
+        public void F12_Clone()
+        {
+            Variable x;
+            using (Model M = Knapsack(false, out x))
+            using (Model C = M.Clone())
+            {
+                M.Constraint(x, Domain.LessThan(0.5));
+                M.Solve();
+                C.Solve();
+                Assert.Equal(15.25, C.PrimalObjValue(), 5);
+                Assert.Equal(new double[] { 1, 0.75, 0 }, C.GetVariable("x").Level(), new Tolerance());
+                Assert.Equal(10.5, M.PrimalObjValue(), 5);
+            }
+        }
+
+        class Breaker : evnerel.Progress
+        {
+            public Model M;
+            public int Calls;
+            public override int progress(evnerel.callbackcode caller) { if (++Calls == 2) M.BreakSolver(); return 0; }
+        }
+
+        class Iterations : evnerel.DataCallback
+        {
+            public int Last;
+            public override int callback(evnerel.callbackcode caller, double[] douinf, int[] intinf, long[] lintinf)
+            {
+                Last = intinf[(int)evnerel.iinfitem.intpnt_iter];
+                return 0;
+            }
+        }
+
+        [Fact]
+        public void F13_SolverParametersAndInformation()
+        {
+            Variable x;
+            using (Model M = Knapsack(false, out x))
+            {
+                M.SetSolverParam("intpnt_max_iterations", 1);
+                M.Solve();
+                Assert.Equal(SolutionStatus.Unknown, M.GetPrimalSolutionStatus());
+                M.SetSolverParam("intpnt_max_iterations", 400);
+                M.SetSolverParam("intpnt_co_tol_rel_gap", 1e-10);
+                M.SetSolverParam("remote_optserver_host", "localhost");
+                M.Solve();
+                Assert.True(M.GetSolverIntInfo("intpntIter") > 1);
+                Assert.Equal(M.PrimalObjValue(), M.GetSolverDoubleInfo("solItrPrimalObj"));
+                Assert.Throws<evnerel.Error>(() => M.SetSolverParam("no_such_param", 1));
+                Assert.Throws<evnerel.Error>(() => M.SetSolverParam("intpnt_max_iterations", "many"));
+                Assert.Throws<NameError>(() => M.GetSolverIntInfo("noSuchItem"));
+            }
+            using (Model M = Knapsack(true, out x))
+            {
+                M.Solve();
+                Assert.True(M.GetSolverLIntInfo("mioIntpntIter") > M.GetSolverIntInfo("intpntIter"));
+                Assert.Equal(14.0, M.GetSolverDoubleInfo("mioObjInt"), 6);
+            }
+        }
+
+        [Fact]
+        public void F14_CallbacksLogAndBreak()
+        {
+            Variable x;
+            using (Model M = Knapsack(false, out x))
+            {
+                StringWriter log = new StringWriter();
+                Iterations data = new Iterations();
+                M.SetLogHandler(log);
+                M.SetDataCallbackHandler(data);
+                M.Solve();
+                Assert.Contains("Interior-point optimizer", log.ToString());
+                Assert.Equal(M.GetSolverIntInfo("intpntIter"), data.Last);
+                M.SetLogHandler(null);
+                Breaker b = new Breaker { M = M };
+                M.SetCallbackHandler(b);
+                M.Solve();
+                Assert.Equal(2, b.Calls);
+                Assert.Equal(SolutionStatus.Unknown, M.GetPrimalSolutionStatus());
+                Assert.DoesNotContain("Remote", log.ToString());
+            }
+        }
+
+        [Fact]
+        public void F15_WriteTask()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "f15.task");
+            using (Model M = new Model())
+            {
+                Parameter p = M.Parameter("p");
+                Variable x = M.Variable("x", 1, Domain.InRange(0.0, 2.0));
+                M.Objective(ObjectiveSense.Maximize, new ExprMulParamScalar(p, x));
+                p.SetValue(3.0);
+                M.WriteTaskNoFlush(file);
+                Assert.Equal(0.0, SolveFile(file), 6);
+                M.WriteTask(file);
+                Assert.Equal(6.0, SolveFile(file), 6);
+            }
+        }
+
+        static double SolveFile(string file)
+        {
+            using (evnerel.Task t = new evnerel.Task(TaskTests.env))
+            {
+                t.readdata(file);
+                t.optimize();
+                return t.getprimalobj(evnerel.soltype.itr);
+            }
+        }
+
+        [Fact]
+        public void F16_RemoteSolve()
+        {
+            Variable x;
+            using (Model M = Knapsack(false, out x))
+            {
+                M.OptserverHost("http://localhost:30080");
+                M.Solve("localhost", "30080");
+                Assert.Equal(15.25, M.PrimalObjValue(), 5);
+            }
+        }
+
+        class Tolerance : System.Collections.Generic.IEqualityComparer<double>
+        {
+            public bool Equals(double a, double b) { return Math.Abs(a - b) < 1e-5; }
+            public int GetHashCode(double a) { return 0; }
+        }
+    }
+}
