@@ -193,12 +193,13 @@ namespace evnerel.Tests
                 Assert.Contains("Interior-point optimizer", log.ToString());
                 Assert.Equal(M.GetSolverIntInfo("intpntIter"), data.Last);
                 M.SetLogHandler(null);
+                int loglength = log.ToString().Length;
                 Breaker b = new Breaker { M = M };
                 M.SetCallbackHandler(b);
                 M.Solve();
                 Assert.Equal(2, b.Calls);
                 Assert.Equal(SolutionStatus.Unknown, M.GetPrimalSolutionStatus());
-                Assert.DoesNotContain("Remote", log.ToString());
+                Assert.Equal(loglength, log.ToString().Length);
             }
         }
 
