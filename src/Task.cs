@@ -1670,7 +1670,6 @@ namespace evnerel
         public void putbaraijlist(int[] subi, int[] subj, long[] alphaptrb, long[] alphaptre, long[] matidx, double[] weights) { lock (this) { handle_res(MSK_XX_putbaraijlist(Native, subi.Length, subi, subj, alphaptrb, alphaptre, matidx, weights)); } }
 
         public void putvarname(int j, string name) { lock (this) { handle_res(MSK_XX_putvarname(Native, j, Utils.String_to_UTF8(name))); } }
-        public void putconname(int i, string name) { lock (this) { handle_res(MSK_XX_putconname(Native, i, Utils.String_to_UTF8(name))); } }
         public void putconename(int j, string name) { lock (this) { handle_res(MSK_XX_putconename(Native, j, Utils.String_to_UTF8(name))); } }
         /// <summary>
         /// Names the variables subj from fmt, where %0, %1, ... stand for the element's index in

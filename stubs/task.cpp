@@ -347,7 +347,6 @@ API int MSK_XX_getsparsesymmat(Task *t, long long idx, long long maxlen, int *su
 API int MSK_XX_puttaskname(Task *t, const char *name) { t->taskname = name; return RESCODE_OK; }
 API int MSK_XX_putobjname(Task *t, const char *name) { t->objname = name; return RESCODE_OK; }
 API int MSK_XX_putvarname(Task *t, int j, const char *name) { CHECK_VAR(j); t->varnames[j] = name; return RESCODE_OK; }
-API int MSK_XX_putconname(Task *t, int i, const char *name) { CHECK_CON(i); t->connames[i] = name; return RESCODE_OK; }
 
 API int MSK_XX_putconename(Task *t, int k, const char *name) {
   CHECK(k >= 0 && k < (int)t->cones.size(), RESCODE_ERR_INDEX, "Cone index is out of range");
