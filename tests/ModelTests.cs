@@ -80,6 +80,8 @@ namespace evnerel.Tests
                     row(new ExprMulDiagLeft(3, 2, new int[] { 0, 1, 2, 2 }, new int[] { 0, 1, 0, 1 }, new double[] { 1, 1, 1, 1 }, x)),
                     row(new ExprMulDiagRight(3, 2, new int[] { 0, 1, 2, 2 }, new int[] { 0, 1, 0, 1 }, new double[] { 1, 1, 1, 1 }, x)),
                     row(new ExprMulElement(new double[] { 2, 3 }, new long[] { 1, 4 }, x)),
+                    row(new ExprPick(x, new int[,] { { 1, 2 }, { 0, 1 } })),
+                    row(new ExprSlice(x, new int[] { 0, 1 }, new int[] { 2, 3 })),
                 };
                 M.Solve();
                 Near(new double[] { 1, 2, 3, 4, 5, 6 }, c[0].Level());
@@ -95,6 +97,8 @@ namespace evnerel.Tests
                 Near(new double[] { 1, 5, 9 }, c[10].Level());
                 Near(new double[] { 4, 11 }, c[11].Level());
                 Near(new double[] { 0, 4, 0, 0, 15, 0 }, c[12].Level());
+                Near(new double[] { 6, 2 }, c[13].Level());
+                Near(new double[] { 2, 3, 5, 6 }, c[14].Level());
             }
         }
 

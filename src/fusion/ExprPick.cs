@@ -29,22 +29,17 @@ namespace evnerel.fusion {
     public override void Eval(WorkStack rs, WorkStack ws, WorkStack xs) {
       Expr.Eval(ws, rs, xs);
       ws.Pop_expr();
-      int nelem = ws.Nelem, ncodeatom = ws.Ncodeatom;
-      bool hassp = ws.Hassp;
-      int ptr = ws.Ptr_base, sp = ws.Sp_base, nidxs = ws.Nidxs_base, cof = ws.Cof_base;
-      int code = ws.Code_base, codeptr = ws.Codeptr_base, cconst = ws.Cconst_base;
-      int[] i32 = ws.I32;
+      int nelem = ws.Nelem, sp = ws.Sp_base;
       long[] i64 = ws.I64;
-      double[] f64 = ws.F64;
       int n = Idx.Length;
 
-      // src[r] is the operand element picked by row r, or -1 when the operand does not store it;
-      // a sparse operand's sp ascends, so it is found by bisection.
-      int[] src = new int[n];
-      int rnelem = 0, rnnz = 0, rncode = 0;
+      // src lists the operand elements picked by the rows in rsp; an index a sparse operand does
+      // not store is left out. A sparse operand's sp ascends, so it is found by bisection.
+      System.Collections.Generic.List<int> src = new System.Collections.Generic.List<int>();
+      System.Collections.Generic.List<long> rsp = new System.Collections.Generic.List<long>();
       for (int r = 0; r < n; ++r) {
         int e = (int)Idx[r];
-        if (hassp) {
+        if (ws.Hassp) {
           int lo = 0, hi = nelem;
           while (lo < hi) {
             int mid = (lo + hi) / 2;
@@ -52,27 +47,44 @@ namespace evnerel.fusion {
           }
           e = (lo < nelem && i64[sp + lo] == Idx[r]) ? lo : -1;
         }
-        src[r] = e;
         if (e >= 0) {
-          ++rnelem;
-          rnnz += i32[ptr + e + 1] - i32[ptr + e];
-          if (ncodeatom > 0)
-            for (int t = i32[ptr + e]; t < i32[ptr + e + 1]; ++t) rncode += i32[codeptr + t + 1] - i32[codeptr + t];
+          src.Add(e);
+          rsp.Add(r);
         }
       }
+      Put_elements(rs, ws, new int[] { n }, src.ToArray(), rsp.ToArray());
+    }
 
-      bool rhassp = rnelem < n;
-      rs.Alloc_expr(1, rnelem, rnnz, rhassp, rncode);
+    /// <summary>
+    /// Writes to rs the elements src[k] of the operand block just popped from ws, as the result
+    /// elements with linear index rsp[k], with their terms and code. The result is sparse when it
+    /// has fewer elements than rshape holds.
+    /// </summary>
+    internal static void Put_elements(WorkStack rs, WorkStack ws, int[] rshape, int[] src, long[] rsp) {
+      int ptr = ws.Ptr_base, nidxs = ws.Nidxs_base, cof = ws.Cof_base;
+      int code = ws.Code_base, codeptr = ws.Codeptr_base, cconst = ws.Cconst_base;
+      int[] i32 = ws.I32;
+      long[] i64 = ws.I64;
+      double[] f64 = ws.F64;
+      bool coded = ws.Ncodeatom > 0;
+      int rnnz = 0, rncode = 0;
+      foreach (int e in src) {
+        rnnz += i32[ptr + e + 1] - i32[ptr + e];
+        if (coded)
+          for (int t = i32[ptr + e]; t < i32[ptr + e + 1]; ++t) rncode += i32[codeptr + t + 1] - i32[codeptr + t];
+      }
+
+      bool rhassp = src.Length < Set.Size(rshape);
+      rs.Alloc_expr(rshape.Length, src.Length, rnnz, rhassp, rncode);
       int[] ri32 = rs.I32;
       long[] ri64 = rs.I64;
       double[] rf64 = rs.F64;
-      ri32[rs.Shape_base] = n;
+      for (int d = 0; d < rshape.Length; ++d) ri32[rs.Shape_base + d] = rshape[d];
       ri32[rs.Ptr_base] = 0;
       if (rncode > 0) ri32[rs.Codeptr_base] = 0;
-      int ei = 0, nzi = 0, atomi = 0;
-      for (int r = 0; r < n; ++r) {
-        int e = src[r];
-        if (e < 0) continue;
+      int nzi = 0, atomi = 0;
+      for (int k = 0; k < src.Length; ++k) {
+        int e = src[k];
         for (int t = i32[ptr + e]; t < i32[ptr + e + 1]; ++t) {
           ri64[rs.Nidxs_base + nzi] = i64[nidxs + t];
           rf64[rs.Cof_base + nzi] = f64[cof + t];
@@ -86,9 +98,8 @@ namespace evnerel.fusion {
           }
           ++nzi;
         }
-        if (rhassp) ri64[rs.Sp_base + ei] = r;
-        ri32[rs.Ptr_base + ei + 1] = nzi;
-        ++ei;
+        if (rhassp) ri64[rs.Sp_base + k] = rsp[k];
+        ri32[rs.Ptr_base + k + 1] = nzi;
       }
     }
 

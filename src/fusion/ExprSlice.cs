@@ -30,21 +30,17 @@ namespace evnerel.fusion {
     public override void Eval(WorkStack rs, WorkStack ws, WorkStack xs) {
       Expr.Eval(ws, rs, xs);
       ws.Pop_expr();
-      int nd = ws.Nd, nelem = ws.Nelem, ncodeatom = ws.Ncodeatom;
-      bool hassp = ws.Hassp;
-      int shape = ws.Shape_base, ptr = ws.Ptr_base, sp = ws.Sp_base, nidxs = ws.Nidxs_base, cof = ws.Cof_base;
-      int code = ws.Code_base, codeptr = ws.Codeptr_base, cconst = ws.Cconst_base;
+      int nd = ws.Nd, nelem = ws.Nelem;
+      int shape = ws.Shape_base, sp = ws.Sp_base;
       int[] i32 = ws.I32;
       long[] i64 = ws.I64;
-      double[] f64 = ws.F64;
       int[] rshape = GetShape();
-      long rsize = Set.Size(rshape);
 
-      // ridx[i] is the result's linear index of input element i, or -1 outside the box.
-      long[] ridx = new long[nelem];
-      int rnelem = 0, rnnz = 0, rncode = 0;
+      // src lists the input elements inside the box, in order, and rsp their result linear index.
+      System.Collections.Generic.List<int> src = new System.Collections.Generic.List<int>();
+      System.Collections.Generic.List<long> rsp = new System.Collections.Generic.List<long>();
       for (int i = 0; i < nelem; ++i) {
-        long L = hassp ? i64[sp + i] : i;
+        long L = ws.Hassp ? i64[sp + i] : i;
         long R = 0, rstride = 1;
         bool inside = true;
         for (int d = nd - 1; d >= 0; --d) {
@@ -54,43 +50,12 @@ namespace evnerel.fusion {
           R += k * rstride;
           rstride *= rshape[d];
         }
-        ridx[i] = inside ? R : -1;
         if (inside) {
-          ++rnelem;
-          rnnz += i32[ptr + i + 1] - i32[ptr + i];
-          if (ncodeatom > 0)
-            for (int t = i32[ptr + i]; t < i32[ptr + i + 1]; ++t) rncode += i32[codeptr + t + 1] - i32[codeptr + t];
+          src.Add(i);
+          rsp.Add(R);
         }
       }
-
-      bool rhassp = rnelem < rsize;
-      rs.Alloc_expr(nd, rnelem, rnnz, rhassp, rncode);
-      int[] ri32 = rs.I32;
-      long[] ri64 = rs.I64;
-      double[] rf64 = rs.F64;
-      for (int d = 0; d < nd; ++d) ri32[rs.Shape_base + d] = rshape[d];
-      ri32[rs.Ptr_base] = 0;
-      if (rncode > 0) ri32[rs.Codeptr_base] = 0;
-      int ei = 0, nzi = 0, atomi = 0;
-      for (int i = 0; i < nelem; ++i) {
-        if (ridx[i] < 0) continue;
-        for (int t = i32[ptr + i]; t < i32[ptr + i + 1]; ++t) {
-          ri64[rs.Nidxs_base + nzi] = i64[nidxs + t];
-          rf64[rs.Cof_base + nzi] = f64[cof + t];
-          if (rncode > 0) {
-            for (int j = i32[codeptr + t]; j < i32[codeptr + t + 1]; ++j) {
-              ri32[rs.Code_base + atomi] = i32[code + j];
-              rf64[rs.Cconst_base + atomi] = f64[cconst + j];
-              ++atomi;
-            }
-            ri32[rs.Codeptr_base + nzi + 1] = atomi;
-          }
-          ++nzi;
-        }
-        if (rhassp) ri64[rs.Sp_base + ei] = ridx[i];
-        ri32[rs.Ptr_base + ei + 1] = nzi;
-        ++ei;
-      }
+      ExprPick.Put_elements(rs, ws, rshape, src.ToArray(), rsp.ToArray());
     }
 
     public override string ToString() {

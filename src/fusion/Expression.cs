@@ -167,7 +167,7 @@ namespace evnerel.fusion
                 for (int i = 0; i < n; ++i)
                 {
                     long outidx = 0;
-                    /* convert to permuted index */
+                    /* input index of output element i */
                     for (int j = 0; j < nd; ++j)
                         outidx += (i / dimsmulperm[j]) % iref[dimsbase + Dperm[j]] * dimsmul[Dperm[j]];
 
