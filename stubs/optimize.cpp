@@ -431,7 +431,7 @@ struct Run {
     for (auto &b : s.bars) std::fill(b.begin(), b.end(), 0.0);
     s.dobj = 0;
     if (found) { s.prosta = PROSTA_PRIM_FEAS; s.solsta = open.empty() ? SOLSTA_INTEGER_OPTIMAL : SOLSTA_PRIM_FEAS; }
-    else { s.prosta = unbounded ? PROSTA_DUAL_INFEAS : stopped ? PROSTA_UNKNOWN : PROSTA_PRIM_INFEAS; s.solsta = SOLSTA_UNKNOWN; }
+    else { s.prosta = unbounded ? PROSTA_DUAL_INFEAS : stopped || !open.empty() ? PROSTA_UNKNOWN : PROSTA_PRIM_INFEAS; s.solsta = SOLSTA_UNKNOWN; }
     if (!stopped && !found && !open.empty()) trm = RESCODE_TRM_MAX_ITERATIONS;
     return RESCODE_OK;
   }

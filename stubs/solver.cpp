@@ -673,6 +673,10 @@ int Solver::run(ConicResult &res) {
                     dobj, mu, pres, dres, gap, last_step);
       S.log(buf);
     }
+    if (iter > 0 && S.callback && S.callback(iter, pobj, dobj, mu) != 0) {
+      status = CONIC_USER_BREAK;
+      break;
+    }
     if (pres <= S.tol_pfeas && dres <= S.tol_dfeas && gap <= S.tol_rgap) {
       status = CONIC_OPTIMAL;
       break;
@@ -685,10 +689,6 @@ int Solver::run(ConicResult &res) {
       else if (pinf <= loose && q.tau < q.kap) status = CONIC_PRIMAL_INFEASIBLE;
       else if (dinf <= loose && q.tau < q.kap) status = CONIC_DUAL_INFEASIBLE;
       if (status == CONIC_UNKNOWN) say(iter >= S.max_iter ? "iteration limit" : "no progress");
-      break;
-    }
-    if (iter > 0 && S.callback && S.callback(iter, pobj, dobj, mu) != 0) {
-      status = CONIC_USER_BREAK;
       break;
     }
 

@@ -106,7 +106,8 @@ namespace evnerel.Tests
                 // With no branching allowed only the start can give an integer solution.
                 M.SetSolverParam("mio_max_num_branches", 0);
                 M.Solve();
-                Assert.Equal(ProblemStatus.PrimalInfeasible, M.GetProblemStatus());
+                Assert.Equal(ProblemStatus.Unknown, M.GetProblemStatus());
+                Assert.Equal(SolutionStatus.Unknown, M.GetPrimalSolutionStatus());
                 x.SetLevel(new double[] { 1, 0, 1 });
                 M.Solve();
                 Assert.Equal(SolutionStatus.Feasible, M.GetPrimalSolutionStatus());
@@ -161,12 +162,14 @@ namespace evnerel.Tests
                 M.SetSolverParam("intpnt_max_iterations", 1);
                 M.Solve();
                 Assert.Equal(SolutionStatus.Unknown, M.GetPrimalSolutionStatus());
+                Assert.Equal(1, M.GetSolverIntInfo("intpntIter"));
                 M.SetSolverParam("intpnt_max_iterations", 400);
                 M.SetSolverParam("intpnt_co_tol_rel_gap", 1e-10);
                 M.SetSolverParam("remote_optserver_host", "localhost");
                 M.Solve();
                 Assert.True(M.GetSolverIntInfo("intpntIter") > 1);
                 Assert.Equal(M.PrimalObjValue(), M.GetSolverDoubleInfo("solItrPrimalObj"));
+                Assert.Equal(M.GetSolverDoubleInfo("solItrPrimalObj"), M.GetSolverDoubleInfo("intpntPrimalObj"), 1e-12);
                 Assert.Throws<evnerel.Error>(() => M.SetSolverParam("no_such_param", 1));
                 Assert.Throws<evnerel.Error>(() => M.SetSolverParam("intpnt_max_iterations", "many"));
                 Assert.Throws<NameError>(() => M.GetSolverIntInfo("noSuchItem"));

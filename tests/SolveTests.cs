@@ -212,6 +212,27 @@ namespace evnerel.Tests
                 t.optimize();
                 Assert.Equal(prosta.prim_infeas, t.getprosta(soltype.itg));
             }
+            // Max 7a + 5b, 4a + 3b <= 17, 2a + 5b <= 16, a, b in {0..10}: the relaxation (4.25, 0) needs a
+            // branch, so with none allowed the search stops with open nodes though (0, 0) is feasible.
+            using (Task t = TaskTests.NewTask(2, 2))
+            {
+                t.putvarboundlistconst(new[] { 0, 1 }, boundkey.ra, 0, 10);
+                Rows(t, new double[,] { { 4, 3 }, { 2, 5 } });
+                t.putconboundlist(new[] { 0, 1 }, new[] { boundkey.up, boundkey.up }, new[] { -inf, -inf }, new double[] { 17, 16 });
+                t.putclist(new[] { 0, 1 }, new double[] { 7, 5 });
+                t.putobjsense(objsense.maximize);
+                t.putvartypelist(new[] { 0, 1 }, new[] { variabletype.type_int, variabletype.type_int });
+                t.putnaintparam("mio_max_num_branches", 0);
+                Assert.Equal(rescode.trm_max_iterations, t.optimize());
+                solsta sta;
+                t.getsolsta(soltype.itg, out sta);
+                Assert.Equal(solsta.unknown, sta);
+                Assert.Equal(prosta.unknown, t.getprosta(soltype.itg));
+                // With branching the optimum is (4, 0) with 28.
+                t.putnaintparam("mio_max_num_branches", 1000);
+                Assert.Equal(rescode.ok, t.optimize());
+                Assert.Equal(28.0, t.getprimalobj(soltype.itg), 6);
+            }
         }
     }
 }
