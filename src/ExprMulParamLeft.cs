@@ -82,7 +82,8 @@ namespace fusion
                 subiz[dimb] = P.GetDim(0); subiz[dimb + 1] = k4;
 
                 subiz[iptrb] = 0;
-                subiz[codeptrb] = 0;
+                if (newdimcode > 0)
+                    subiz[codeptrb] = 0;
 
                 var nelem = 0;
                 var nnz2 = 0;

@@ -53,6 +53,15 @@ namespace evnerel.Tests
                     Near(new[] { Head[k], Tail[k][0], Tail[k][1] }, x[k].Level());
                 Assert.Equal(27 + e + Math.Exp(-2), M.PrimalObjValue(), 5);
             }
+            // Axis(0) on a shapeless domain: the cones are the columns (t0, 3, 4) and (t1, 1, 1).
+            using (Model M = new Model("f6a"))
+            {
+                Variable v = M.Variable("v", new int[] { 3, 2 }, Domain.InQCone().Axis(0));
+                M.Constraint(new ExprSlice(v, new[] { 1, 0 }, new[] { 3, 2 }), Domain.EqualsTo(new double[] { 3, 1, 4, 1 }));
+                M.Objective(ObjectiveSense.Minimize, new ExprInner(v, new long[] { 0, 1 }, new double[] { 1, 1 }));
+                M.Solve();
+                Assert.Equal(5 + Math.Sqrt(2), M.PrimalObjValue(), 5);
+            }
         }
 
         [Fact]
@@ -109,6 +118,7 @@ namespace evnerel.Tests
                 Assert.Equal(1.0, M.PrimalObjValue(), 5);
                 Near(new[] { 0.5, -0.5, 0, -0.5, 0.5, 0, 0, 0, 0 }, X.Level());
                 Near(new[] { 1.0 }, tr.Dual());
+                Assert.Throws<DimensionError>(() => M.Variable(new int[] { 3, 3 }, Domain.IsTrilPSD().Axes(2, 0)));
             }
         }
 

@@ -66,6 +66,39 @@ namespace evnerel.Tests
                 Assert.Throws<LengthError>(() => a.SetValue(new double[] { 1, 2 }));
                 Assert.Throws<NameError>(() => M.Parameter("a", 2));
             }
+            // P = [1 2 3; 4 5 6], S holds only its 6, R(i,j,k) = 10 + 12i + 4j + k, p = 5; x, y, z fixed to (1,2), (3,4), (5,6).
+            using (Model M = new Model())
+            {
+                Parameter P = M.Parameter("P", 2, 3), R = M.Parameter("R", 2, 3, 4), p = M.Parameter("p"), Q = M.Parameter("Q", 2, 2);
+                Parameter S = M.Parameter("S", new int[] { 2, 3 }, new int[,] { { 1, 2 } });
+                P.SetValue(new double[,] { { 1, 2, 3 }, { 4, 5, 6 } });
+                S.SetValue(new double[,] { { 1, 2, 3 }, { 4, 5, 6 } });
+                double[] r = new double[24];
+                for (int i = 0; i < 24; ++i)
+                    r[i] = 10 + i;
+                R.SetValue(r);
+                p.SetValue(5.0);
+                Q.SetValue(new double[,] { { 1, 2 }, { 3, 4 } });
+                foreach (Parameter T in new[] { P, S })
+                    Assert.Equal(new double[] { 6 }, ((Parameter)((ParameterImpl)T).Index(new int[] { 1, 2 })).GetValue());
+                Assert.Equal(new double[] { 15, 16, 19, 20, 27, 28, 31, 32 }, R.Slice(new[] { 0, 1, 1 }, new[] { 2, 3, 3 }).GetValue());
+                Variable x = M.Variable("x", 2, Domain.EqualsTo(new double[] { 1, 2 }));
+                Variable y = M.Variable("y", 2, Domain.EqualsTo(new double[] { 3, 4 }));
+                Variable z = M.Variable("z", 2, Domain.EqualsTo(new double[] { 5, 6 }));
+                Variable s = M.Variable("s", 2, Domain.EqualsTo(2.0).Sparse(new int[,] { { 0 } }));
+                Variable X = M.Variable("X", new int[] { 2, 2 }, Domain.GreaterThan(0.0));
+                Constraint[] c = {
+                    M.Constraint(new ExprMulScalarConst(0, new ExprMulParamScalar(p, x)), Domain.LessThan(1.0)),
+                    M.Constraint(new ExprMulParamScalar(p, new ExprDense(s)), Domain.Unbounded()),
+                    M.Constraint(new ExprWSum(new Expression[] { new ExprWSum(new Expression[] { y, z }, new[] { 1.0, 1.0 }), new ExprMulParamScalar(p, x) }, new[] { 1.0, 1.0 }), Domain.Unbounded()),
+                    M.Constraint(new ExprMulParamLeft(Q, new ExprCompress(new ExprMulScalarConst(0, X))), Domain.Unbounded()),
+                };
+                M.Solve();
+                Assert.Equal(new double[] { 0, 0 }, c[0].Level(), new Tolerance());
+                Assert.Equal(new double[] { 10, 0 }, c[1].Level(), new Tolerance());
+                Assert.Equal(new double[] { 13, 20 }, c[2].Level(), new Tolerance());
+                Assert.Equal(new double[] { 0, 0, 0, 0 }, c[3].Level(), new Tolerance());
+            }
         }
 
         [Fact]
@@ -91,9 +124,28 @@ namespace evnerel.Tests
                 c.Remove();
                 M.Solve();
                 Assert.Equal(-1.0, M.PrimalObjValue(), 5);
+                y.MakeInteger();
                 y.Remove();
                 M.Solve();
                 Assert.Equal(0.0, M.PrimalObjValue(), 5);
+                Assert.Equal(SolutionStatus.Optimal, M.GetDualSolutionStatus());
+                // The removed integer column is left continuous for w.
+                Variable w = M.Variable("w", 1, Domain.InRange(0.0, 2.5));
+                M.UpdateObjective(new ExprInner(w, new double[] { -1 }), w);
+                M.Solve();
+                Assert.Equal(-2.5, M.PrimalObjValue(), 5);
+            }
+            // (1 + q) x0 + x1 with q = 10 at x = (2, 0) is 22, through an update on x.
+            using (Model M = new Model())
+            {
+                Parameter q = M.Parameter("q");
+                q.SetValue(10.0);
+                Variable x = M.Variable("x", 2, Domain.EqualsTo(new double[] { 2, 0 }));
+                Constraint c = M.Constraint(new ExprInner(x, new double[] { 1, 1 }), Domain.LessThan(100.0));
+                c.Update(new ExprWSum(new Expression[] { new ExprInner(x, new double[] { 1, 1 }),
+                    new ExprMulParamScalar(q, new ExprInner(x, new long[] { 0 }, new double[] { 1 })) }, new[] { 1.0, 1.0 }), x);
+                M.Solve();
+                Assert.Equal(new double[] { 22 }, c.Level(), new Tolerance());
             }
         }
 

@@ -57,6 +57,20 @@ namespace evnerel.Tests
                 Assert.Same(x, M.GetVariable(1));
                 Assert.Throws<NameError>(() => M.Variable("x", 1));
             }
+            // Patterns out of order: s(1,2) <= 6, s(0,1) <= 3, 0 <= r(1,2) <= 4, 0 <= r(0,1) <= 2.
+            // The maximum of s(0,1) + s(1,2) + r(0,1) + 2 r(1,2) is 3 + 6 + 2 + 8, levels in element order.
+            using (Model M = new Model())
+            {
+                int[,] sp = { { 1, 2 }, { 0, 1 } };
+                Variable s = M.Variable("s", new int[] { 2, 3 }, Domain.LessThan(new double[] { 6, 3 }).Sparse(sp));
+                RangedVariable r = M.Variable("r", new int[] { 2, 3 }, Domain.InRange(new double[] { 0, 0 }, new double[] { 4, 2 }).Sparse(sp));
+                M.Objective(ObjectiveSense.Maximize, new ExprWSum(new Expression[] {
+                    new ExprInner(s, new long[] { 1, 5 }, new double[] { 1, 1 }), new ExprInner(r, new long[] { 1, 5 }, new double[] { 1, 2 }) }, new double[] { 1, 1 }));
+                M.Solve();
+                Near(new double[] { 3, 6 }, s.Level());
+                Near(new double[] { 2, 4 }, r.Level());
+                Assert.Equal(19.0, M.PrimalObjValue(), 5);
+            }
         }
 
         [Fact]
@@ -65,6 +79,8 @@ namespace evnerel.Tests
             using (Model M = new Model())
             {
                 Variable x = M.Variable("x", new int[] { 2, 3 }, Domain.EqualsTo(new double[] { 1, 2, 3, 4, 5, 6 }));
+                // Only v(0,1,2) = 7 and v(1,0,1) = 5; permuted by (2,0,1) they go to (2,0,1) and (1,1,0) of 3x2x2.
+                Variable v = M.Variable("v", new int[] { 2, 2, 3 }, Domain.EqualsTo(new double[] { 7, 5 }).Sparse(new int[,] { { 0, 1, 2 }, { 1, 0, 1 } }));
                 Func<Expression, Constraint> row = e => M.Constraint(e, Domain.Unbounded());
                 Constraint[] c = {
                     row(new ExprWSum(new Expression[] { x, x }, new double[] { 2, -1 })),
@@ -82,6 +98,7 @@ namespace evnerel.Tests
                     row(new ExprMulElement(new double[] { 2, 3 }, new long[] { 1, 4 }, x)),
                     row(new ExprPick(x, new int[,] { { 1, 2 }, { 0, 1 } })),
                     row(new ExprSlice(x, new int[] { 0, 1 }, new int[] { 2, 3 })),
+                    row(new ExprPermuteDims(new int[] { 2, 0, 1 }, v)),
                 };
                 M.Solve();
                 Near(new double[] { 1, 2, 3, 4, 5, 6 }, c[0].Level());
@@ -99,6 +116,8 @@ namespace evnerel.Tests
                 Near(new double[] { 0, 4, 0, 0, 15, 0 }, c[12].Level());
                 Near(new double[] { 6, 2 }, c[13].Level());
                 Near(new double[] { 2, 3, 5, 6 }, c[14].Level());
+                Near(new double[] { 0, 0, 0, 0, 0, 0, 5, 0, 0, 7, 0, 0 }, c[15].Level());
+                Assert.Throws<IndexError>(() => new ExprInner(x, new long[] { 6 }, new double[] { 1 }));
             }
         }
 

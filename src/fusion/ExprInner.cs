@@ -39,7 +39,7 @@ namespace evnerel.fusion
       // Since the list is sorted, checking only the first and last entries bounds every subscript.
       // An empty list passes.
       if (vsub.Length > 0)
-        if (vsub[0] < 0 || vsub[vsub.Length - 1] > maxsize)
+        if (vsub[0] < 0 || vsub[vsub.Length - 1] >= maxsize)
           outofbounds = true;
 
       if (notstrict)

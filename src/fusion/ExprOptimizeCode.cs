@@ -572,32 +572,32 @@ namespace evnerel.fusion {
                 for (;_8i<_8imin;++_8i) i32_2[shape_base2+_8i]= i32[shp+_8i];
                 }
                 
-                // totalcode is zero only when every nonzero was counted on a zero-code path, and
-                // this copy then keeps the input layout.
+                // totalcode is zero only when every nonzero was dropped, so the result has no rows
+                // and no nonzeros, and this copy writes only ptr[0].
                 if (totalcode == 0) {
                     {
                         int _9i=0;
-                        int _9imin=nnz;
+                        int _9imin=totalnnz;
                         for (;_9i<_9imin;++_9i) i64_2[idxs_base2+_9i]= i64[idxs+_9i];
                         }
                     
                     {
                         int _10i=0;
-                        int _10imin=nnz;
+                        int _10imin=totalnnz;
                         for (;_10i<_10imin;++_10i) f64_2[cof_base2+_10i]= f64[cof+_10i];
                         }
                     
                     {
                         int _11i=0;
-                        int _11imin=nrows+1;
-                        for (;_11i<_11imin;++_11i) i32_2[ptr_base2+_11i]= i32_2[ptr+_11i];}
+                        int _11imin=projelem+1;
+                        for (;_11i<_11imin;++_11i) i32_2[ptr_base2+_11i]= i32[ptr+_11i];}
 
                     if (hassp) {
                         
                         {
                             int _12i=0;
-                            int _12imin=nrows;
-                            for (;_12i<_12imin;++_12i) i64_2[sp_base2+_12i]= i64_2[sp+_12i];
+                            int _12imin=projelem;
+                            for (;_12i<_12imin;++_12i) i64_2[sp_base2+_12i]= i64[sp+_12i];
                             }
                     
                     }
@@ -653,9 +653,9 @@ namespace evnerel.fusion {
                     if (rownnz > 0) {
                     {
                     i32_2[ptr_base2+rowi+1]=nnzi;
-                    // Sp is read from the input only when the result is sparse. When the input was
-                    // dense, the sp offset here refers to an input section that does not exist.
-                    if (hasspres)   i64_2[sp_base2+rowi]=i64[sp+_13i];
+                    // A sparse result takes the row's index from the input's sp, or, when the input
+                    // was dense, the row's position itself.
+                    if (hasspres)   i64_2[sp_base2+rowi]= hassp ? i64[sp+_13i] : _13i;
                     ++rowi;
                     }
                     }//if

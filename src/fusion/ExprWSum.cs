@@ -253,7 +253,8 @@ namespace evnerel.fusion
                                     2 * (I32[_ptrb[j_14] + p_1 + 1] - I32[_ptrb[j_14] + p_1]);
                             else
                                 if (_dupl)
-                                    I32_1[_optr_bas + (int)I64[_ptre[j_14] + p_1] + 1] += 1;
+                                    I32_1[_optr_bas + (int)I64[_ptre[j_14] + p_1] + 1] +=
+                                        I32[_ptrb[j_14] + p_1 + 1] - I32[_ptrb[j_14] + p_1];
                         }
                     else
                         for (int p_2 = 0, pmax_2 = _nelem[j_14]; p_2 < pmax_2; ++p_2)
@@ -268,7 +269,8 @@ namespace evnerel.fusion
                                     2 * (I32[_ptrb[j_14] + p_2 + 1] - I32[_ptrb[j_14] + p_2]);
                             else
                                 if (_dupl)
-                                    I32_1[_optr_bas + p_2 + 1] += 1;
+                                    I32_1[_optr_bas + p_2 + 1] +=
+                                        I32[_ptrb[j_14] + p_2 + 1] - I32[_ptrb[j_14] + p_2];
                         }
 
                 // Prefix sums turn the counts into start offsets. Example: counts 0,2,0,3 become

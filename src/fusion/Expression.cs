@@ -107,7 +107,7 @@ namespace evnerel.fusion
                     long outidx = 0;
                     /* convert to permuted index */
                     for (int j = 0; j < nd; ++j)
-                        outidx += (val / dimsmul[j]) % iref[dimsbase + j] * dimsmulperm[Dperm[j]];
+                        outidx += (val / dimsmul[Dperm[j]]) % iref[dimsbase + Dperm[j]] * dimsmulperm[j];
                     idx[i] = outidx;
                 }
 

@@ -1400,7 +1400,7 @@ namespace evnerel.fusion
           subj[i * varidxs.Length + j] = varidxs[j];
         }
 
-      new evnerel.fusion.ExprDense(new evnerel.fusion.ExprCompress(expr)).Eval(Ws,Rs,Xs);
+      new evnerel.fusion.ExprDense(new evnerel.fusion.ExprOptimizeCode(new evnerel.fusion.ExprCompress(expr))).Eval(Ws,Rs,Xs);
       Ws.Pop_expr();
       int      wsnelem   = Ws.Nelem;
       int      wsnatom   = Ws.Ncodeatom;
@@ -2018,9 +2018,11 @@ namespace evnerel.fusion
               Natvarmap_idx[idx[i]] = -1;
           }
 
-          // As with constraints, the task columns are freed and cleared rather than deleted.
+          // As with constraints, the task columns are freed and cleared rather than deleted; they
+          // are also left continuous for the next variable that reuses them.
           Task_var_putboundlist_fr(idx);
           Task_clearacollist(idx);          
+          Task_var_putcontlist(idx);
       }
     }
 
@@ -2050,6 +2052,7 @@ namespace evnerel.fusion
         size *= shape[i];
 
       long[] sparsity = null;
+      int[] perm = null;
       if (dom.Sparsity != null)
       {
         if (dom.Sparsity.GetLength(1) != nd)
@@ -2060,9 +2063,13 @@ namespace evnerel.fusion
           for (int j = 0; j < dom.Sparsity.GetLength(1); ++j)
             if (dom.Sparsity[k, j] < 0 || dom.Sparsity[k, j] >= shape[j])
               throw new SparseFormatError("Sparsity pattern is not correct");
+        }
+        perm = Sparsity_sort(dom.Sparsity, shape);
+        for (int k = 0; k < dom.Sparsity.GetLength(0); ++k)
+        {
           long linidx = 0;
           for (int j = 0; j < dom.Sparsity.GetLength(1); ++j)
-            linidx += strides[j] * dom.Sparsity[k, j];
+            linidx += strides[j] * dom.Sparsity[perm[k], j];
           sparsity[k] = linidx;
         }
       }
@@ -2084,6 +2091,17 @@ namespace evnerel.fusion
       {
         lb = dom.Lb;
         ub = dom.Ub;
+        // Per-element bounds follow the sorted pattern.
+        if (perm != null)
+        {
+          lb = new double[numvar];
+          ub = new double[numvar];
+          for (int i = 0; i < numvar; ++i)
+          {
+            lb[i] = dom.Lb[perm[i]];
+            ub[i] = dom.Ub[perm[i]];
+          }
+        }
       }
 
       int varid = Natvarmap_alloc(numvar);
@@ -2114,8 +2132,8 @@ namespace evnerel.fusion
       if (dom.GetAxis() >= shape.Length)
         throw new DimensionError("Invalid cone dimension");
 
-      // Without a domain shape the cone runs along the last axis.
-      int coneaxis = (dom.Shape != null) ? dom.GetAxis() : shape.Length - 1;
+      // Without an axis set the cone runs along the last axis.
+      int coneaxis = dom.AxisIsSet() ? dom.GetAxis() : shape.Length - 1;
       int conesize = shape[coneaxis];
       int nd = shape.Length;
 
@@ -2207,6 +2225,45 @@ namespace evnerel.fusion
       return res;
     }
 
+    // Sorts a sparsity pattern lexicographically: one counting sort pass per dimension, last
+    // dimension first. Returns the permutation; entry i is the pattern row that goes to place i.
+    private static int[] Sparsity_sort(int[,] spm, int[] shape)
+    {
+      int nd = shape.Length;
+      int numnz = spm.GetLength(0);
+      int maxdim = 0;
+      for (int i = 0; i < nd; ++i)
+        if (maxdim < shape[i])
+          maxdim = shape[i];
+      int[] perm = new int[numnz];
+      for (int i = 0; i < numnz; ++i)
+        perm[i] = i;
+      int[] nextperm = new int[numnz];
+      int[] count = new int[maxdim + 1];
+      for (int d = 0; d < nd; ++d)
+      {
+        int dim = nd - d - 1;
+        for (int i = 0; i < shape[dim] + 1; ++i)
+          count[i] = 0;
+        // count is shifted by one so that after the prefix sum count[v] is the first output
+        // position for value v.
+        for (int i = 0; i < numnz; ++i)
+          count[spm[i, dim] + 1]++;
+        for (int i = 0; i < shape[dim]; ++i)
+          count[i + 1] += count[i];
+        for (int i = 0; i < numnz; ++i)
+        {
+          int q = perm[i];
+          nextperm[count[spm[q, dim]]] = q;
+          count[spm[q, dim]]++;
+        }
+        int[] tmp = perm;
+        perm = nextperm;
+        nextperm = tmp;
+      }
+      return perm;
+    }
+
     private evnerel.fusion.Variable Variable_(string name, int[] shp, evnerel.fusion.LinearDomain dom)
     {
       if (name.Length > 0 && HasVariable(name))
@@ -2230,6 +2287,7 @@ namespace evnerel.fusion
         size *= shape[i];
 
       long[] sparsity = null;
+      int[] perm = null;
       // An empty domain makes a variable with no elements.
       if (dom.Empty)
       {
@@ -2250,37 +2308,7 @@ namespace evnerel.fusion
         if (outofbounds)
           throw new SparseFormatError("Sparsity pattern is out of bounds");
 
-        // Sort the pattern lexicographically: one counting sort pass per dimension, last dimension first
-        int maxdim = 0;
-        for (int i = 0; i < nd; ++i)
-          if (maxdim < shape[i])
-            maxdim = shape[i];
-        int[] perm = new int[numnz];
-        for (int i = 0; i < numnz; ++i)
-          perm[i] = i;
-        int[] nextperm = new int[numnz];
-        int[] count = new int[maxdim + 1];
-        for (int d = 0; d < nd; ++d)
-        {
-          int dim = nd - d - 1;
-          for (int i = 0; i < shape[dim] + 1; ++i)
-            count[i] = 0;
-          // count is shifted by one so that after the prefix sum count[v] is the first output
-          // position for value v.
-          for (int i = 0; i < numnz; ++i)
-            count[spm[i, dim] + 1]++;
-          for (int i = 0; i < shape[dim]; ++i)
-            count[i + 1] += count[i];
-          for (int i = 0; i < numnz; ++i)
-          {
-            int q = perm[i];
-            nextperm[count[spm[q, dim]]] = q;
-            count[spm[q, dim]]++;
-          }
-          int[] tmp = perm;
-          perm = nextperm;
-          nextperm = tmp;
-        }
+        perm = Sparsity_sort(spm, shape);
 
         for (int i = 0; i < numnz; ++i)
         {
@@ -2304,7 +2332,11 @@ namespace evnerel.fusion
             bnd[i] = dom.Bnd[0];
         }
         else if (dom.Bnd.Length == numvar)
-          Array.Copy(dom.Bnd, 0, bnd, 0, numvar);
+        {
+          // Per-element bounds follow the sorted pattern.
+          for (int i = 0; i < numvar; ++i)
+            bnd[i] = dom.Bnd[perm != null ? perm[i] : i];
+        }
         else
           throw new DimensionError("Invalid right hand side shape in domain");
       }
@@ -2414,8 +2446,6 @@ namespace evnerel.fusion
       int cone1 = dom.Conedim1;
       int cone2 = dom.Conedim2;
       int nd = shape.Length;
-      // Reads n before the swap; both axes must have the same size, as checked below.
-      int n = shape[cone1];
       if (cone1 > cone2)
       {
         int tmp = cone1;
@@ -2424,6 +2454,8 @@ namespace evnerel.fusion
       }
       if (cone1 == cone2 || cone1 < 0 || cone2 >= nd)
         throw new DimensionError("Invalid cone order dimensions for semidefinite variables");
+      // Both axes must have the same size, as checked below.
+      int n = shape[cone1];
       if (shape[cone1] != shape[cone2])
         throw new DimensionError("Mismatching shape in cone order dimensions");
 

@@ -90,14 +90,13 @@ public class ParameterImpl : Parameter, Expression
     {
       // Fully dense tensor
       int nd = indexes.Length;
-      // Linear index built in Horner form from the last axis inward. With shape {2,3} and indexes
-      // {1,2} it gives offset 2*3+1 = 7; the row-major formula would give 1*3+2 = 5, so this order
-      // only agrees with row-major when the shape is square.
-      long offset = indexes[nd-1];
+      // Row-major linear index built in Horner form from the first axis on. With shape {2,3} and
+      // indexes {1,2} it gives offset 1*3+2 = 5.
+      long offset = indexes[0];
       {
       int _2 = 1;
       int _3 = nd;
-      for (; _2 < _3; ++_2)   offset = offset * Shape[nd-_2] + indexes[nd-_2-1];
+      for (; _2 < _3; ++_2)   offset = offset * Shape[_2] + indexes[_2];
       }
       // A single element comes back as a zero-dimensional dense parameter that holds the one
       // parameter index.
@@ -107,11 +106,11 @@ public class ParameterImpl : Parameter, Expression
     {
       // Sparse tensor: Requested index may be in Sp
       int nd = indexes.Length;
-      long offset = indexes[nd-1];
+      long offset = indexes[0];
       {
       int _4 = 1;
       int _5 = nd;
-      for (; _4 < _5; ++_4)   offset = offset * Shape[nd-_4] + indexes[nd-_4-1];
+      for (; _4 < _5; ++_4)   offset = offset * Shape[_4] + indexes[_4];
       }
       int j = 0;
       // Linear search over Sp, which relies on Sp being ascending. It stops at the first entry not
@@ -282,7 +281,7 @@ public class ParameterImpl : Parameter, Expression
     int _26 = 1;
     int _27 = nd;
     for (; _26<_27; ++_26)
-          offsets[nd-_26-1] = offsets[nd-_26] * (long) Shape[_26];
+          offsets[nd-_26-1] = offsets[nd-_26] * (long) Shape[nd-_26];
     }
     // Calculate coordinates
     int[] k = new int[nd];
@@ -373,7 +372,7 @@ public class ParameterImpl : Parameter, Expression
       int _46 = 1;
       int _47 = nd;
       for (; _46<_47; ++_46)
-            new_offsets[nd-_46-1] = new_offsets[nd-_46] * (long) astop_astart[_46];
+            new_offsets[nd-_46-1] = new_offsets[nd-_46] * (long) astop_astart[nd-_46];
       }
 
       int c = 0;
