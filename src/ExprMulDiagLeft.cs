@@ -354,8 +354,8 @@ namespace evnerel
                       nar[codeptr_i+terms_ptr+1] = code_ptr;
                     }
                     ++terms_ptr;
-                    ++_nd_tmp;
                   }
+                  ++_nd_tmp;
                   ++kk;
                   ++jj;
                 }

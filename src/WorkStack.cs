@@ -125,11 +125,11 @@ public class WorkStack
   virtual public void Ensure_sparsity()
   {
     int nd = I32[Pi32 - 1];
-    bool hassp = !(I32[Pi32 - nd - 3] == 0);
-    int nelem = I32[Pi32 - nd - 1];
+    bool hassp = !(I32[Pi32 - nd - 4] == 0);
+    int nelem = I32[Pi32 - nd - 2];
     if (!hassp)
     {
-      I32[Pi32 - nd - 3] = 1;
+      I32[Pi32 - nd - 4] = 1;
       int ofs = this.Alloci64(nelem);
       for (int i = 0, _n = nelem; i < _n; ++i)
         I64[ofs + i] = (long)i;

@@ -99,6 +99,51 @@ namespace evnerel.Tests
                 Assert.Equal(new double[] { 13, 20 }, c[2].Level(), new Tolerance());
                 Assert.Equal(new double[] { 0, 0, 0, 0 }, c[3].Level(), new Tolerance());
             }
+            // D holds only D(0,1) and E only E(0,0), so no diagonal entry of D*E or E*D has a pair.
+            foreach (bool left in new[] { true, false })
+                using (Model M = new Model())
+                {
+                    Parameter D = M.Parameter("D", new int[] { 2, 2 }, new int[,] { { 0, 1 } });
+                    D.SetValue(new double[,] { { 0, 3 }, { 0, 0 } });
+                    Variable E = M.Variable("E", new int[] { 2, 2 }, Domain.EqualsTo(1.0).Sparse(new int[,] { { 0, 0 } }));
+                    Constraint c = M.Constraint(left ? (Expression)new ExprMulParamDiagLeft(D, E) : new ExprMulParamDiagRight(E, D), Domain.Unbounded());
+                    M.Solve();
+                    Assert.Equal(new double[] { 0, 0 }, c.Level(), new Tolerance());
+                }
+            // Element 0: CONST 1, NEG gives -3. Element 1 is emitted as CONST 0, CONST 1, MUL and
+            // relocated by 2 to CONST 2, CONST 3, MUL, which gives 5 * 7.
+            int[] code = new int[10];
+            int n = ExprCode.Emit_constref(code, 0, 1);
+            n += ExprCode.Emit_neg(code, n);
+            n += ExprCode.Emit_constref(code, n, 0);
+            n += ExprCode.Emit_constref(code, n, 1);
+            n += ExprCode.Emit_mul(code, n);
+            ExprCode.Inplace_relocate(code, 4, 6, 2);
+            double[] target = new double[2];
+            ExprCode.Eval_add_list(code, new[] { 0, 4, 10 }, new double[] { 2, 3, 5, 7 }, target, new double[0], new WorkStack());
+            Assert.Equal(new double[] { -3, 35 }, target);
+            // The code CONST 5, SUM of 1 folds into the coefficient 5.
+            WorkStack rs = new WorkStack();
+            new ExprOptimizeCode(new SumOfOne()).Eval(rs, new WorkStack(), new WorkStack());
+            rs.Pop_expr();
+            Assert.Equal(5.0, rs.F64[rs.Cof_base]);
+        }
+
+        // One element with one term on index 1, coefficient 0 and the code CONST 5, SUM of 1.
+        class SumOfOne : BaseExpression
+        {
+            public SumOfOne() : base(new[] { 1 }) { }
+
+            public override void Eval(WorkStack rs, WorkStack ws, WorkStack xs)
+            {
+                rs.Alloc_expr(1, 1, 1, false, 2);
+                rs.I32[rs.Shape_base] = 1;
+                rs.I32[rs.Ptr_base] = 0; rs.I32[rs.Ptr_base + 1] = 1;
+                rs.I64[rs.Nidxs_base] = 1; rs.F64[rs.Cof_base] = 0;
+                rs.I32[rs.Codeptr_base] = 0; rs.I32[rs.Codeptr_base + 1] = 2;
+                rs.I32[rs.Code_base] = 2; rs.F64[rs.Cconst_base] = 5;
+                rs.I32[rs.Code_base + 1] = 8; rs.F64[rs.Cconst_base + 1] = 1;
+            }
         }
 
         [Fact]

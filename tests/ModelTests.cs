@@ -81,6 +81,10 @@ namespace evnerel.Tests
                 Variable x = M.Variable("x", new int[] { 2, 3 }, Domain.EqualsTo(new double[] { 1, 2, 3, 4, 5, 6 }));
                 // Only v(0,1,2) = 7 and v(1,0,1) = 5; permuted by (2,0,1) they go to (2,0,1) and (1,1,0) of 3x2x2.
                 Variable v = M.Variable("v", new int[] { 2, 2, 3 }, Domain.EqualsTo(new double[] { 7, 5 }).Sparse(new int[,] { { 0, 1, 2 }, { 1, 0, 1 } }));
+                // w(0,1) = 3 and w(1,1) = 4 are the only entries; times 0 and compressed, both stay as empty elements.
+                Variable w = M.Variable("w", new int[] { 2, 2 }, Domain.EqualsTo(new double[] { 3, 4 }).Sparse(new int[,] { { 0, 1 }, { 1, 1 } }));
+                // u(1,2,0,1) = 4 and u(3,0,1,1) = 6; symmetrized in the last two dimensions.
+                Variable u = M.Variable("u", new int[] { 40, 40, 2, 2 }, Domain.EqualsTo(new double[] { 4, 6 }).Sparse(new int[,] { { 1, 2, 0, 1 }, { 3, 0, 1, 1 } }));
                 Func<Expression, Constraint> row = e => M.Constraint(e, Domain.Unbounded());
                 Constraint[] c = {
                     row(new ExprWSum(new Expression[] { x, x }, new double[] { 2, -1 })),
@@ -99,6 +103,9 @@ namespace evnerel.Tests
                     row(new ExprPick(x, new int[,] { { 1, 2 }, { 0, 1 } })),
                     row(new ExprSlice(x, new int[] { 0, 1 }, new int[] { 2, 3 })),
                     row(new ExprPermuteDims(new int[] { 2, 0, 1 }, v)),
+                    row(new ExprWSum(new Expression[] { new ExprMulDiagLeft(2, 2, new int[] { 1 }, new int[] { 1 }, new double[] { 2 }, new ExprCompress(new ExprMulScalarConst(0, w))),
+                                                        new ExprMulDiagLeft(2, 2, new int[] { 1 }, new int[] { 1 }, new double[] { 2 }, w) }, new double[] { 1, 1 })),
+                    row(new ExprPick(new ExprSymmetrize(2, 3, u), new int[,] { { 1, 2, 0, 1 }, { 1, 2, 1, 0 }, { 3, 0, 1, 1 }, { 3, 0, 0, 1 } })),
                 };
                 M.Solve();
                 Near(new double[] { 1, 2, 3, 4, 5, 6 }, c[0].Level());
@@ -117,7 +124,17 @@ namespace evnerel.Tests
                 Near(new double[] { 6, 2 }, c[13].Level());
                 Near(new double[] { 2, 3, 5, 6 }, c[14].Level());
                 Near(new double[] { 0, 0, 0, 0, 0, 0, 5, 0, 0, 7, 0, 0 }, c[15].Level());
+                Near(new double[] { 0, 8 }, c[16].Level());
+                Near(new double[] { 2, 2, 6, 0 }, c[17].Level());
                 Assert.Throws<IndexError>(() => new ExprInner(x, new long[] { 6 }, new double[] { 1 }));
+                // A dense expression of 3 elements and 2 nonzeros made sparse keeps its counts and gets sp 0, 1, 2.
+                WorkStack ws = new WorkStack();
+                ws.Alloc_expr(1, 3, 2, false);
+                ws.Ensure_sparsity();
+                Assert.True(ws.Peek_hassp());
+                Assert.Equal(new[] { 2, 3 }, new[] { ws.Peek_nnz(), ws.Peek_nelem() });
+                ws.Pop_expr();
+                Assert.Equal(new long[] { 0, 1, 2 }, new[] { ws.I64[ws.Sp_base], ws.I64[ws.Sp_base + 1], ws.I64[ws.Sp_base + 2] });
             }
         }
 

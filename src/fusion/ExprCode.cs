@@ -3,8 +3,8 @@ namespace evnerel.fusion {
   public class ExprCode { 
     
     public static void Inplace_relocate(int[] code, int from_offset, int num, int const_base) {
-      var it = 0;
-      while(it < num) {
+      var it = from_offset;
+      while(it < from_offset + num) {
         if (code[it] == /*CONST*/ 2)
           code[it+1] += const_base;
         it += 2;
@@ -44,7 +44,7 @@ namespace evnerel.fusion {
           switch (code[p]) {
           case 0/*OP_NOP*/: break;
           case 1/*OP_PREF*/: stack[i_base+isp] =  P[code[p+1]]; isp++; break;
-          case 2/*CONST*/: stack[i_base+isp] =  consts [p/2];   isp++; break;
+          case 2/*CONST*/: stack[i_base+isp] =  consts [code[p+1]];   isp++; break;
           case 3/*OP_ADD*/: stack[i_base+isp-2] = stack[i_base+isp-1] + stack[i_base+isp-2]; isp--; break;
           case 4/*OP_NEG*/: stack[i_base+isp-1] = -stack[i_base+isp-1]; break;
           case 5/*OP_MUL*/: stack[i_base+isp-2] = stack[i_base+isp-1] * stack[i_base+isp-2]; isp--; break;

@@ -96,7 +96,7 @@ namespace evnerel.fusion
       double[] ws_f64 = ws.F64;
 
       // Compute resulting sparsity
-      int rnnz = 0;
+      int rnnz = 0, rncode = 0;
 
       // With a sparsity pattern, only elements listed in both the sorted sp array and Vsub
       // contribute. This is a two-pointer merge over the two ascending lists.
@@ -110,6 +110,8 @@ namespace evnerel.fusion
           else
           {
             rnnz += ws_i32[ptr_base + p + 1] - ws_i32[ptr_base + p];
+            if (ncodeatom > 0)
+              rncode += ws_i32[codeptr_base + ws_i32[ptr_base + p + 1]] - ws_i32[codeptr_base + ws_i32[ptr_base + p]];
             q += 1;
             p += 1;
           }
@@ -118,12 +120,16 @@ namespace evnerel.fusion
       {
         // A dense operand stores every element, so the subscript indexes the ptr array directly.
         for (int p = 0; p < Vsub.Length; ++p)
+        {
           rnnz += ws_i32[ptr_base + Vsub[p] + 1] - ws_i32[ptr_base + Vsub[p]];
+          if (ncodeatom > 0)
+            rncode += ws_i32[codeptr_base + ws_i32[ptr_base + Vsub[p] + 1]] - ws_i32[codeptr_base + ws_i32[ptr_base + Vsub[p]]];
+        }
       }
 
       // Each copied nonzero gains two extra code atoms, CONST and MUL, for its scaling. For
-      // example, 3 nonzeros with 5 atoms give 5 + 6 = 11.
-      int rncodeatom = ncodeatom > 0 ? ncodeatom + 2 * nnz : 0;
+      // example, 3 selected nonzeros with 5 atoms give 5 + 6 = 11.
+      int rncodeatom = ncodeatom > 0 ? rncode + 2 * rnnz : 0;
       // The result is a scalar with no shape, one element and no sparsity pattern.
       rs.Alloc_expr(0, 1, rnnz, false, rncodeatom);
 

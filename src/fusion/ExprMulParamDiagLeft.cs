@@ -206,14 +206,15 @@ namespace evnerel.fusion
                 double[] elm_cof = rs.F64;
                 int[]    ewsh = rs.I32;
 
+                ewsh[elmnzptr] = 0;
+                if (nnz > 0)
+                    ewsh[elmcodeptr] = 0;
+                ewsh[elmshape_base] = rows;
+
                 if (elmlen > 0)
                 {
                     // Second pass: it must follow the same traversal as the counting pass so that
                     // the written sizes equal the sizes allocated above.
-                    ewsh[elmnzptr] = 0;
-                    if (nnz > 0)
-                        ewsh[elmcodeptr] = 0;
-                    ewsh[elmshape_base] = rows;
                     {
                         int icode = 0, ip = 0, ic = 0, ie = 0, jp = 0;
                         while (jp < other_nnz && ie < ELEM)

@@ -183,13 +183,13 @@ namespace evnerel.fusion
                 double[] elm_cof = rs.F64;
                 int[] ewsh = rs.I32;
 
+                ewsh[elmnzptr] = 0;
+                if (ncode > 0)
+                    ewsh[elmcodeptr] = 0;
+                ewsh[elmshape_base] = nzrows;
+
                 if (elmlen > 0)
                 {
-                    ewsh[elmnzptr] = 0;
-                    if (ncode > 0)
-                        ewsh[elmcodeptr] = 0;
-                    ewsh[elmshape_base] = nzrows;
-
                     int ip=0, ie=0, ic=0, icode=0, ihits=0;
                     while (ie < ELEM && ip < other_nnz)
                     {

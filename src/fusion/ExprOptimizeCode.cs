@@ -252,14 +252,8 @@ namespace evnerel.fusion {
                                     ++ccount;
                                 }//if
                                 else if (i_arity == 1) {
-                                    // A one-term SUM pushes a node of kind 0 with no children.
-                                    // Nothing folds it into its operand, which stays on the stack
-                                    // below it.
-                                    ixs[coptim+ccount] = 0;
-                                    ixs[cptr+ccount+1] = ixs[cptr+ccount];
-                                    ixs[nstack+stackptr] = ccount;
-                                    ++stackptr;
-                                    ++ccount;
+                                    // A one-term SUM is its operand, which stays on the stack as
+                                    // the result.
                                 }//if
                                 else {
                                     // Now we have at least two elements on the stack

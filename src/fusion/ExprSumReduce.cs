@@ -20,8 +20,8 @@ namespace evnerel.fusion
 
             int[] expr_shape = expr.GetShape();
 
-            // Only an upper bound on dim is checked here. ComputeShape runs first, in the base
-            // call, before this check.
+            // ComputeShape, which runs first in the base call, has already checked both bounds
+            // of dim.
             if (expr_shape.Length <= dim)
                 throw new DimensionError("Invalid summing dimension");
         }
@@ -317,6 +317,8 @@ namespace evnerel.fusion
         /// </summary>
         static int[] ComputeShape(int dim, int[] shape)
         {
+            if (dim < 0 || shape.Length <= dim)
+                throw new DimensionError("Invalid summing dimension");
             int[] ret = new int[shape.Length - 1];
             for (int i = 0; i < dim; ++i) ret[i] = shape[i];
             for (int i = dim + 1; i < shape.Length; ++i) ret[i - 1] = shape[i];

@@ -41,12 +41,17 @@ namespace evnerel.fusion {
             int[]       I32 = ws.I32;
             long[]      I64 = ws.I64;
             double[]    F64 = ws.F64;
-            // The largest extent sizes the counting buffer used by the radix sort, so any single
-            // dimension fits.
+            // The largest radix digit sizes the counting buffer used by the radix sort: a single
+            // extent, or the product of the extents before Dim0 (block 0) or between Dim0 and Dim1
+            // (block 2).
+            int blk0 = 1, blk2 = 1;
             for(int i = 0; i < Nd; ++i) {
                 int n_i = I32[Shape_base + i];
                 if (n_i > maxnelem_perdim) maxnelem_perdim = n_i;
+                if (i < Dim0) blk0 *= n_i;
+                else if (i > Dim0 && i < Dim1) blk2 *= n_i;
             }
+            maxnelem_perdim = Math.Max(maxnelem_perdim, Math.Max(blk0, blk2));
 
             // Allocate work buffers
             int buf_ids_1 = xs.Alloci32(Nelem);

@@ -91,6 +91,8 @@ namespace evnerel.fusion {
         } else {
           ++sum_dims;
           nelem[i] = (int)(1);
+          for (int j = (int)ssh.Length,je = nd; j != je; ++j) 
+            bad_shape = (bool)(bad_shape || (j != dim && resshape[j] != (int)1));
         }
       }
       if (bad_shape) throw new DimensionError("Mismatching dimensions for stacking");
