@@ -133,8 +133,8 @@ namespace evnerel
           int[] nar    = rs.I32;
 
           nar[ptr_i] = 0;
-          // codeptr gets its leading zero only when the operand has code atoms.
-          if (ncodeatom > 0)
+          // codeptr gets its leading zero only when the result has code atoms.
+          if (new_ncode > 0)
             nar[codeptr_i] = 0;
           nar[shape_i+0] = Mdim0;
 
@@ -295,7 +295,7 @@ namespace evnerel
 
           int terms_ptr = 0, code_ptr = 0;
           nar[ptr_i] = 0;
-          if (ncodeatom > 0)
+          if (new_ncode > 0)
             nar[codeptr_i] = 0;
           nar[shape_i+0] = Mdim0;
 

@@ -87,17 +87,22 @@ namespace evnerel.Tests
                 Variable z = M.Variable("z", 2, Domain.EqualsTo(new double[] { 5, 6 }));
                 Variable s = M.Variable("s", 2, Domain.EqualsTo(2.0).Sparse(new int[,] { { 0 } }));
                 Variable X = M.Variable("X", new int[] { 2, 2 }, Domain.GreaterThan(0.0));
+                Variable W = M.Variable("W", new int[] { 2, 2 }, Domain.EqualsTo(1.0).Sparse(new int[,] { { 0, 0 } }));
                 Constraint[] c = {
                     M.Constraint(new ExprMulScalarConst(0, new ExprMulParamScalar(p, x)), Domain.LessThan(1.0)),
                     M.Constraint(new ExprMulParamScalar(p, new ExprDense(s)), Domain.Unbounded()),
                     M.Constraint(new ExprWSum(new Expression[] { new ExprWSum(new Expression[] { y, z }, new[] { 1.0, 1.0 }), new ExprMulParamScalar(p, x) }, new[] { 1.0, 1.0 }), Domain.Unbounded()),
                     M.Constraint(new ExprMulParamLeft(Q, new ExprCompress(new ExprMulScalarConst(0, X))), Domain.Unbounded()),
+                    M.Constraint(new ExprMulDiagLeft(2, 2, new[] { 0 }, new[] { 1 }, new double[] { 1 }, new ExprMulParamScalar(p, W)), Domain.Unbounded()),
+                    M.Constraint(new ExprMulDiagLeft(2, 2, new[] { 0 }, new[] { 1 }, new double[] { 1 }, new ExprMulParamScalar(p, new ExprDense(W))), Domain.Unbounded()),
                 };
                 M.Solve();
                 Assert.Equal(new double[] { 0, 0 }, c[0].Level(), new Tolerance());
                 Assert.Equal(new double[] { 10, 0 }, c[1].Level(), new Tolerance());
                 Assert.Equal(new double[] { 13, 20 }, c[2].Level(), new Tolerance());
                 Assert.Equal(new double[] { 0, 0, 0, 0 }, c[3].Level(), new Tolerance());
+                Assert.Equal(new double[] { 0, 0 }, c[4].Level(), new Tolerance());
+                Assert.Equal(new double[] { 0, 0 }, c[5].Level(), new Tolerance());
             }
             // D holds only D(0,1) and E only E(0,0), so no diagonal entry of D*E or E*D has a pair.
             foreach (bool left in new[] { true, false })
