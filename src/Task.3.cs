@@ -967,7 +967,8 @@ namespace evnerel
                     // num is the shared length of qcsubi, qcsubj and qcval. The first non-null one
                     // of them sets it, and every later non-null one must match. The arrays are
                     // examined in that order, so with qcsubi of length 4 and qcsubj of length 3
-                    // the exception names qcsubj.
+                    // the exception names qcsubj. qcsubk must hold at least num entries; it is
+                    // checked below, after its null check.
                     bool len_ok = false;
 
                     if (qcsubi != null)
@@ -1014,7 +1015,7 @@ namespace evnerel
                 if (qcsubk == null)
                     throw new NullArrayException("Array argument \"qcsubk\" may not be null");
 
-                if (qcsubk == null)
+                if (qcsubk.Length < num)
                 {
                     throw new ArrayLengthException("putqcon", "qcsubk");
                 }
@@ -1077,9 +1078,9 @@ namespace evnerel
         
 
         /// <summary>
-        /// This overload takes the count from the caller instead of deriving it. qcsubi, qcsubj and
-        /// qcval may be longer than numqcnz; for example, arrays of length 5 with numqcnz = 3 pass,
-        /// and only 3 is sent to the native call.
+        /// This overload takes the count from the caller instead of deriving it. qcsubk, qcsubi,
+        /// qcsubj and qcval may be longer than numqcnz; for example, arrays of length 5 with
+        /// numqcnz = 3 pass, and only 3 is sent to the native call.
         /// </summary>
         public void putqcon(int numqcnz,
                             int[] qcsubk,
@@ -1122,7 +1123,7 @@ namespace evnerel
                 if (qcsubk == null)
                     throw new NullArrayException("Array argument \"qcsubk\" may not be null");
 
-                if (qcsubk == null)
+                if (qcsubk.Length < numqcnz)
                 {
                     throw new ArrayLengthException("putqcon", "qcsubk");
                 }

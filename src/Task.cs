@@ -1593,6 +1593,19 @@ namespace evnerel
         }
 
         /// <summary>
+        /// Throws ArrayLengthException naming the first of arrays (argnames lists their names,
+        /// comma-separated) that holds fewer than num elements, since the native call reads num
+        /// elements of each. A null array is passed over.
+        /// </summary>
+        private static void Check_lengths(string funcname, long num, string argnames, params Array[] arrays)
+        {
+            string[] names = argnames.Split(',');
+            for (int i = 0; i < arrays.Length; ++i)
+                if (arrays[i] != null && arrays[i].LongLength < num)
+                    throw new ArrayLengthException(funcname, names[i]);
+        }
+
+        /// <summary>
         /// Deletes the native task and frees the handles that its callbacks and streams held.
         /// </summary>
         public void Dispose()
@@ -1628,46 +1641,46 @@ namespace evnerel
         public int getnumbarvar() { int n; lock (this) { handle_res(MSK_XX_getnumbarvar(Native, out n)); } return n; }
         public long getlenbarvarj(int j) { long n; lock (this) { handle_res(MSK_XX_getlenbarvarj(Native, j, out n)); } return n; }
 
-        public void putvarboundlist(int[] sub, boundkey[] bkx, double[] blx, double[] bux) { lock (this) { handle_res(MSK_XX_putvarboundlist(Native, sub.Length, sub, bkx, blx, bux)); } }
+        public void putvarboundlist(int[] sub, boundkey[] bkx, double[] blx, double[] bux) { lock (this) { Check_lengths("putvarboundlist", sub.Length, "bkx,blx,bux", bkx, blx, bux); handle_res(MSK_XX_putvarboundlist(Native, sub.Length, sub, bkx, blx, bux)); } }
         public void putvarboundlistconst(int[] sub, boundkey bkx, double blx, double bux) { lock (this) { handle_res(MSK_XX_putvarboundlistconst(Native, sub.Length, sub, bkx, blx, bux)); } }
-        public void putconboundlist(int[] sub, boundkey[] bkc, double[] blc, double[] buc) { lock (this) { handle_res(MSK_XX_putconboundlist(Native, sub.Length, sub, bkc, blc, buc)); } }
+        public void putconboundlist(int[] sub, boundkey[] bkc, double[] blc, double[] buc) { lock (this) { Check_lengths("putconboundlist", sub.Length, "bkc,blc,buc", bkc, blc, buc); handle_res(MSK_XX_putconboundlist(Native, sub.Length, sub, bkc, blc, buc)); } }
         public void putconboundlistconst(int[] sub, boundkey bkc, double blc, double buc) { lock (this) { handle_res(MSK_XX_putconboundlistconst(Native, sub.Length, sub, bkc, blc, buc)); } }
 
         /// <summary>
         /// Replaces the rows sub[i] of A by asub/aval[ptrb[i] .. ptre[i]).
         /// </summary>
-        public void putarowlist(int[] sub, long[] ptrb, long[] ptre, int[] asub, double[] aval) { lock (this) { handle_res(MSK_XX_putarowlist64(Native, sub.Length, sub, ptrb, ptre, asub, aval)); } }
+        public void putarowlist(int[] sub, long[] ptrb, long[] ptre, int[] asub, double[] aval) { lock (this) { Check_lengths("putarowlist", sub.Length, "ptrb,ptre", ptrb, ptre); handle_res(MSK_XX_putarowlist64(Native, sub.Length, sub, ptrb, ptre, asub, aval)); } }
         /// <summary>
         /// Replaces the columns sub[j] of A by asub/aval[ptrb[j] .. ptre[j]).
         /// </summary>
-        public void putacollist(int[] sub, long[] ptrb, long[] ptre, int[] asub, double[] aval) { lock (this) { handle_res(MSK_XX_putacollist64(Native, sub.Length, sub, ptrb, ptre, asub, aval)); } }
+        public void putacollist(int[] sub, long[] ptrb, long[] ptre, int[] asub, double[] aval) { lock (this) { Check_lengths("putacollist", sub.Length, "ptrb,ptre", ptrb, ptre); handle_res(MSK_XX_putacollist64(Native, sub.Length, sub, ptrb, ptre, asub, aval)); } }
         /// <summary>
         /// Sets the first num entries A(subi[k],subj[k]) = valij[k].
         /// </summary>
-        public void putaijlist(long num, int[] subi, int[] subj, double[] valij) { lock (this) { handle_res(MSK_XX_putaijlist64(Native, num, subi, subj, valij)); } }
+        public void putaijlist(long num, int[] subi, int[] subj, double[] valij) { lock (this) { Check_lengths("putaijlist", num, "subi,subj,valij", subi, subj, valij); handle_res(MSK_XX_putaijlist64(Native, num, subi, subj, valij)); } }
 
-        public void putclist(int[] subj, double[] val) { lock (this) { handle_res(MSK_XX_putclist(Native, subj.Length, subj, val)); } }
-        public void putcslice(int first, int last, double[] slice) { lock (this) { handle_res(MSK_XX_putcslice(Native, first, last, slice)); } }
+        public void putclist(int[] subj, double[] val) { lock (this) { Check_lengths("putclist", subj.Length, "val", val); handle_res(MSK_XX_putclist(Native, subj.Length, subj, val)); } }
+        public void putcslice(int first, int last, double[] slice) { lock (this) { Check_lengths("putcslice", last - first, "slice", slice); handle_res(MSK_XX_putcslice(Native, first, last, slice)); } }
         public void putcfix(double cfix) { lock (this) { handle_res(MSK_XX_putcfix(Native, cfix)); } }
         public void putobjsense(objsense sense) { lock (this) { handle_res(MSK_XX_putobjsense(Native, sense)); } }
 
         /// <summary>
         /// Sets barC_j to the weighted sum of the stored symmetric matrices sub.
         /// </summary>
-        public void putbarcj(int j, long[] sub, double[] weights) { lock (this) { handle_res(MSK_XX_putbarcj(Native, j, sub.Length, sub, weights)); } }
+        public void putbarcj(int j, long[] sub, double[] weights) { lock (this) { Check_lengths("putbarcj", sub.Length, "weights", weights); handle_res(MSK_XX_putbarcj(Native, j, sub.Length, sub, weights)); } }
         /// <summary>
         /// Sets barC from triplets (barvar, row, column) in the lower triangles.
         /// </summary>
-        public void putbarcblocktriplet(int[] subj, int[] subk, int[] subl, double[] valjkl) { lock (this) { handle_res(MSK_XX_putbarcblocktriplet(Native, subj.Length, subj, subk, subl, valjkl)); } }
+        public void putbarcblocktriplet(int[] subj, int[] subk, int[] subl, double[] valjkl) { lock (this) { Check_lengths("putbarcblocktriplet", subj.Length, "subk,subl,valjkl", subk, subl, valjkl); handle_res(MSK_XX_putbarcblocktriplet(Native, subj.Length, subj, subk, subl, valjkl)); } }
         /// <summary>
         /// Replaces the bar part of the rows subi[i] by barA(subi[i], subj[t]) = sum of weights times
         /// matrices matidx over the terms t in [ptrb[i], ptre[i]).
         /// </summary>
-        public void putbararowlist(int[] subi, long[] ptrb, long[] ptre, int[] subj, long[] nummat, long[] matidx, double[] weights) { lock (this) { handle_res(MSK_XX_putbararowlist(Native, subi.Length, subi, ptrb, ptre, subj, nummat, matidx, weights)); } }
+        public void putbararowlist(int[] subi, long[] ptrb, long[] ptre, int[] subj, long[] nummat, long[] matidx, double[] weights) { lock (this) { Check_lengths("putbararowlist", subi.Length, "ptrb,ptre", ptrb, ptre); handle_res(MSK_XX_putbararowlist(Native, subi.Length, subi, ptrb, ptre, subj, nummat, matidx, weights)); } }
         /// <summary>
         /// Sets barA(subi[k], subj[k]) to the weighted sum of matrices matidx[alphaptrb[k] .. alphaptre[k]).
         /// </summary>
-        public void putbaraijlist(int[] subi, int[] subj, long[] alphaptrb, long[] alphaptre, long[] matidx, double[] weights) { lock (this) { handle_res(MSK_XX_putbaraijlist(Native, subi.Length, subi, subj, alphaptrb, alphaptre, matidx, weights)); } }
+        public void putbaraijlist(int[] subi, int[] subj, long[] alphaptrb, long[] alphaptre, long[] matidx, double[] weights) { lock (this) { Check_lengths("putbaraijlist", subi.Length, "subj,alphaptrb,alphaptre", subj, alphaptrb, alphaptre); handle_res(MSK_XX_putbaraijlist(Native, subi.Length, subi, subj, alphaptrb, alphaptre, matidx, weights)); } }
 
         public void putvarname(int j, string name) { lock (this) { handle_res(MSK_XX_putvarname(Native, j, Utils.String_to_UTF8(name))); } }
         public void putconename(int j, string name) { lock (this) { handle_res(MSK_XX_putconename(Native, j, Utils.String_to_UTF8(name))); } }
@@ -1675,8 +1688,8 @@ namespace evnerel
         /// Names the variables subj from fmt, where %0, %1, ... stand for the element's index in
         /// each dimension of dims; sp, if not null, holds the elements' linear indices.
         /// </summary>
-        public void generatevarnames(int[] subj, string fmt, int[] dims, long[] sp) { lock (this) { handle_res(MSK_XX_generatevarnames(Native, subj.Length, subj, Utils.String_to_UTF8(fmt), dims.Length, dims, sp)); } }
-        public void generateconnames(int[] subi, string fmt, int[] dims, long[] sp) { lock (this) { handle_res(MSK_XX_generateconnames(Native, subi.Length, subi, Utils.String_to_UTF8(fmt), dims.Length, dims, sp)); } }
+        public void generatevarnames(int[] subj, string fmt, int[] dims, long[] sp) { lock (this) { Check_lengths("generatevarnames", subj.Length, "sp", sp); handle_res(MSK_XX_generatevarnames(Native, subj.Length, subj, Utils.String_to_UTF8(fmt), dims.Length, dims, sp)); } }
+        public void generateconnames(int[] subi, string fmt, int[] dims, long[] sp) { lock (this) { Check_lengths("generateconnames", subi.Length, "sp", sp); handle_res(MSK_XX_generateconnames(Native, subi.Length, subi, Utils.String_to_UTF8(fmt), dims.Length, dims, sp)); } }
 
         /// <summary>
         /// Optimizes the task and returns the termination code.

@@ -62,6 +62,18 @@ namespace evnerel.Tests
                 Assert.Equal(-5.0, t.getdualobj(soltype.itr), 6);
                 Assert.False(t.solutiondef(soltype.bas));
                 Assert.False(t.solutiondef(soltype.itg));
+                // Every array that the native call reads at the count must hold that many elements.
+                long[] l1 = { 0 }, l2 = { 0, 0 };
+                int[] i1 = { 0 }, i2 = { 0, 1 };
+                double[] d1 = { 0 }, d2 = { 0, 0 };
+                Action[] shortArrays = {
+                    () => t.putvarboundlist(i2, new[] { boundkey.fr }, d2, d2), () => t.putconboundlist(i2, new[] { boundkey.fr, boundkey.fr }, d2, d1),
+                    () => t.putarowlist(i2, l2, l1, i2, d2), () => t.putacollist(i2, l1, l2, i2, d2), () => t.putaijlist(2, i2, i1, d2),
+                    () => t.putclist(i2, d1), () => t.putcslice(0, 2, d1), () => t.putbarcj(0, l2, d1), () => t.putbarcblocktriplet(i2, i2, i1, d2),
+                    () => t.putbararowlist(i2, l1, l2, i2, l2, l2, d2), () => t.putbaraijlist(i2, i2, l2, l1, l2, d2),
+                    () => t.generatevarnames(i2, "x", i1, l1), () => t.generateconnames(i2, "c", i1, l1) };
+                foreach (Action a in shortArrays)
+                    Assert.Throws<ArrayLengthException>(a);
             }
         }
 
@@ -168,6 +180,9 @@ namespace evnerel.Tests
                 t.optimize();
                 Near(new double[] { 1, 1 }, Get(t.getxx, 2));
                 Assert.Equal(2.0, Get(t.getxc, 1)[0], 5);
+                // A constraint-index array shorter than the terms, or than the count, is refused.
+                Assert.Throws<ArrayLengthException>(() => t.putqcon(new[] { 0 }, new[] { 0, 1 }, new[] { 0, 1 }, new double[] { 2, 2 }));
+                Assert.Throws<ArrayLengthException>(() => t.putqcon(2, new[] { 0 }, new[] { 0, 1 }, new[] { 0, 1 }, new double[] { 2, 2 }));
                 // A non-convex constraint is refused.
                 t.putqcon(new[] { 0 }, new[] { 1 }, new[] { 0 }, new double[] { 1 });
                 Error e = Assert.Throws<Error>(() => t.optimize());
