@@ -82,6 +82,10 @@ namespace evnerel.Tests
                 foreach (Parameter T in new[] { P, S })
                     Assert.Equal(new double[] { 6 }, ((Parameter)((ParameterImpl)T).Index(new int[] { 1, 2 })).GetValue());
                 Assert.Equal(new double[] { 15, 16, 19, 20, 27, 28, 31, 32 }, R.Slice(new[] { 0, 1, 1 }, new[] { 2, 3, 3 }).GetValue());
+                // T holds (0,1,1) and (1,2,2); in the 2x2x3 slice from (0,1,1) they stand at 0 and 6 + 3 + 1.
+                long[] tsp = new long[2];
+                M.Parameter("T", new int[] { 2, 3, 4 }, new int[,] { { 0, 1, 1 }, { 1, 2, 2 } }).Slice(new[] { 0, 1, 1 }, new[] { 2, 3, 4 }).GetSp(tsp, 0);
+                Assert.Equal(new long[] { 0, 10 }, tsp);
                 Variable x = M.Variable("x", 2, Domain.EqualsTo(new double[] { 1, 2 }));
                 Variable y = M.Variable("y", 2, Domain.EqualsTo(new double[] { 3, 4 }));
                 Variable z = M.Variable("z", 2, Domain.EqualsTo(new double[] { 5, 6 }));
@@ -95,6 +99,7 @@ namespace evnerel.Tests
                     M.Constraint(new ExprMulParamLeft(Q, new ExprCompress(new ExprMulScalarConst(0, X))), Domain.Unbounded()),
                     M.Constraint(new ExprMulDiagLeft(2, 2, new[] { 0 }, new[] { 1 }, new double[] { 1 }, new ExprMulParamScalar(p, W)), Domain.Unbounded()),
                     M.Constraint(new ExprMulDiagLeft(2, 2, new[] { 0 }, new[] { 1 }, new double[] { 1 }, new ExprMulParamScalar(p, new ExprDense(W))), Domain.Unbounded()),
+                    M.Constraint(new ExprWSum(new Expression[] { new ExprWSum(new Expression[] { s, s }, new[] { 1.0, 2.0 }), new ExprMulParamScalar(p, x) }, new[] { 1.0, 1.0 }), Domain.Unbounded()),
                 };
                 M.Solve();
                 Assert.Equal(new double[] { 0, 0 }, c[0].Level(), new Tolerance());
@@ -103,6 +108,7 @@ namespace evnerel.Tests
                 Assert.Equal(new double[] { 0, 0, 0, 0 }, c[3].Level(), new Tolerance());
                 Assert.Equal(new double[] { 0, 0 }, c[4].Level(), new Tolerance());
                 Assert.Equal(new double[] { 0, 0 }, c[5].Level(), new Tolerance());
+                Assert.Equal(new double[] { 11, 10 }, c[6].Level(), new Tolerance());
             }
             // D holds only D(0,1) and E only E(0,0), so no diagonal entry of D*E or E*D has a pair.
             foreach (bool left in new[] { true, false })
