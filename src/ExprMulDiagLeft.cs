@@ -166,10 +166,10 @@ namespace evnerel
                   }
                   // The two extra atoms append a constant Mval[i] and an operator that multiply
                   // the copied term's code by it.
-                  nar [code_i  +code_ptr]   = 2;
+                  nar [code_i  +code_ptr]   = (int)Opcode.CONST;
                   opr[cconst_i +code_ptr]   = Mval[i];
                   ++code_ptr;
-                  nar [code_i  +code_ptr]   = 5;
+                  nar [code_i  +code_ptr]   = (int)Opcode.MUL;
                   ++code_ptr;
                   nar [codeptr_i+terms_ptr+1]   = code_ptr;
                 }
@@ -346,10 +346,10 @@ namespace evnerel
                         opr[cconst_i+code_ptr]  = op[cconst_base+q];
                         ++code_ptr;
                       }
-                      nar[code_i+code_ptr]      = 2;
+                      nar[code_i+code_ptr]      = (int)Opcode.CONST;
                       opr[cconst_i+code_ptr]    = Mval[kk];
                       ++code_ptr;
-                      nar[code_i+code_ptr]      = 5;
+                      nar[code_i+code_ptr]      = (int)Opcode.MUL;
                       ++code_ptr;
                       nar[codeptr_i+terms_ptr+1] = code_ptr;
                     }

@@ -247,10 +247,10 @@ namespace evnerel
                     opr[cconst_i+  terms_ptr_i] = op[cconst_base+q];
                     ++terms_ptr_i;
                   }
-                  nar[code_i+ terms_ptr_i]     = 2;
+                  nar[code_i+ terms_ptr_i]     = (int)Opcode.CONST;
                   opr[cconst_i+ terms_ptr_i]   = Mval[m_ik];
                   ++terms_ptr_i;
-                  nar[code_i+ terms_ptr_i]     = 5;
+                  nar[code_i+ terms_ptr_i]     = (int)Opcode.MUL;
                   ++terms_ptr_i;
                   // The code offset for term terms_ptr+1 is the running atom count, keeping
                   // codeptr a prefix array over terms.
@@ -298,10 +298,10 @@ namespace evnerel
                       opr[cconst_i+  terms_ptr_i] = op[cconst_base+q];
                       ++terms_ptr_i;
                     }
-                    nar[code_i+ terms_ptr_i]     = 2;
+                    nar[code_i+ terms_ptr_i]     = (int)Opcode.CONST;
                     opr[cconst_i+ terms_ptr_i]     = Mval[mat_ik];
                     ++terms_ptr_i;
-                    nar[code_i+ terms_ptr_i]     = 5;
+                    nar[code_i+ terms_ptr_i]     = (int)Opcode.MUL;
                     ++terms_ptr_i;
                     nar[codeptr_i+ terms_ptr+1]   = terms_ptr_i;
                   }

@@ -164,10 +164,10 @@ public  class ExprMulElement : BaseExpression
               }
               // The two appended atoms, a constant Mcof and an operator, scale the copied term's
               // code by the coefficient.
-              nar[code_i+terms_ptr] = 2;
+              nar[code_i+terms_ptr] = (int)Opcode.CONST;
               opr[cconst_i+terms_ptr] = Mcof[i];
               ++terms_ptr;
-              nar[code_i+terms_ptr] = 5;
+              nar[code_i+terms_ptr] = (int)Opcode.MUL;
               ++terms_ptr;
               nar[codeptr_i+elem_ptr+1] = terms_ptr;
             }
@@ -204,10 +204,10 @@ public  class ExprMulElement : BaseExpression
                   opr[cconst_i+terms_ptr] = op[cconst_base+k];
                   ++terms_ptr;
                 }
-                nar[code_i+terms_ptr]       = 2;
+                nar[code_i+terms_ptr]       = (int)Opcode.CONST;
                 opr[cconst_i+terms_ptr]     = Mcof[msp_ptr];
                 ++terms_ptr;
-                nar[code_i+terms_ptr]       = 5;
+                nar[code_i+terms_ptr]       = (int)Opcode.MUL;
                 ++terms_ptr;
                 nar[codeptr_i+elem_ptr+1]  = terms_ptr;
               }

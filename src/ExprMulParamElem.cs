@@ -75,8 +75,8 @@ namespace fusion
                     else {
                         var n = subi[ptr_base + i + 1] - subi[ptr_base + i];
                         newdimsp += n;
-                        // Each term gets PARAM and VAR and MUL (3 words), plus its copied code and
-                        // a DUP when code atoms exist (4 words plus copied code). For example, 2
+                        // Each term gets CONST and VAR and MUL (3 words), plus its copied code and
+                        // an ADD when code atoms exist (4 words plus copied code). For example, 2
                         // terms with 5 copied words give 5 + 8 = 13.
                         newdimcode += code_atom > 0 ? (subi[codeptr_base + subi[ptr_base + i + 1]] -
                                                        subi[codeptr_base + subi[ptr_base + i]]) + 4 * n : 3 * n;
@@ -155,14 +155,14 @@ namespace fusion
                             cofk[valb + c1] = 0.0;
                             // Program per term: push the original coefficient, optionally apply
                             // its own code, then push the parameter value and multiply.
-                            subik[codeb + c3++] = Utils.Code.PARAM;
+                            subik[codeb + c3++] = Utils.Code.CONST;
                             cofk[cconstb + c3 - 1] = cof[cof_base + k1];
                             if (code_atom > 0) {
                                 for (var k3 = subi[codeptr_base + k1]; k3 < subi[codeptr_base + k1 + 1]; ++k3) {
                                     subik[codeb + c3++] = subi[code_base + k3];
                                     cofk[cconstb + c3 - 1] = cof[cconst_base + k3];
                                 }
-                                subik[codeb + c3++] = Utils.Code.DUP;
+                                subik[codeb + c3++] = Utils.Code.ADD;
                             }
                             subik[codeb + c3++] = Utils.Code.VAR;
                             // The parameter is referenced by its value index, stored in the
@@ -195,14 +195,14 @@ namespace fusion
                     for (int k1 = subi[ptr_base + t], k2 = subi[ptr_base + t + 1]; k1 < k2; ++k1) {
                         subk[iidxb + numnz] = subj[idxs_base + k1];
                         cofk[valb + numnz] = 0.0;
-                        subik[codeb + numcode++] = Utils.Code.PARAM;
+                        subik[codeb + numcode++] = Utils.Code.CONST;
                         cofk[cconstb + numcode - 1] = cof[cof_base + k1];
                         if (code_atom > 0) {
                             for (var k3 = subi[codeptr_base + k1]; k3 < subi[codeptr_base + k1 + 1]; ++k3) {
                                 subik[codeb + numcode++] = subi[code_base + k3];
                                 cofk[cconstb + numcode - 1] = cof[cconst_base + k3];
                             }
-                            subik[codeb + numcode++] = Utils.Code.DUP;
+                            subik[codeb + numcode++] = Utils.Code.ADD;
                         }
                         subik[codeb + numcode++] = Utils.Code.VAR;
                         cofk[cconstb + numcode - 1] = Pidxs[Pidxs_ + itt];

@@ -96,7 +96,7 @@ namespace fusion
                             for (int ptr = subi[ptr_base + jj * k4 + kk], end = subi[ptr_base + jj * k4 + kk + 1]; ptr < end; ++ptr) {
                                 subz[iidxb + nnz2] = subj[idxs_base + ptr];
                                 cofz[valb + nnz2] = 0.0;
-                                subiz[codeb + nc1] = Utils.Code.PARAM;
+                                subiz[codeb + nc1] = Utils.Code.CONST;
                                 cofz[cconstb + nc1] = cof[cof_base + ptr];
                                 ++nc1;
                                 if (code_atom > 0) {
@@ -105,7 +105,7 @@ namespace fusion
                                         cofz[cconstb + nc1] = cof[cconst_base + k];
                                         ++nc1;
                                     }
-                                    subiz[codeb + nc1] = Utils.Code.DUP;
+                                    subiz[codeb + nc1] = Utils.Code.ADD;
                                     ++nc1;
                                 }
                                 subiz[codeb + nc1] = Utils.Code.VAR;
@@ -213,7 +213,7 @@ namespace fusion
                             var jtt = Psp_sub[Psp_+jj]%k2*k4+j1;
                             for (int ptr = subi[ptr_base+jtt], end = subi[ptr_base+jtt+1]; ptr != end; ++ptr) {
                                 idxk[iidxb + nnz]=subj[idxs_base + ptr];
-                                subik[codeb + ncode1] = Utils.Code.PARAM;
+                                subik[codeb + ncode1] = Utils.Code.CONST;
                                 cofk[cconstb + ncode1] = cof[cof_base+ptr];
                                 ++ncode1;
                                 if (code_atom > 0) {
@@ -222,7 +222,7 @@ namespace fusion
                                         cofk[cconstb + ncode1] = cof[cconst_base + k3];
                                         ++ncode1;
                                     }
-                                    subik[codeb + ncode1] = Utils.Code.DUP; ++ncode1;
+                                    subik[codeb + ncode1] = Utils.Code.ADD; ++ncode1;
                                 }
                                 subik[codeb + ncode1] = Utils.Code.VAR;
                                 // Pidxs is indexed by the nonzero position jj, not by the flat
@@ -379,7 +379,7 @@ namespace fusion
                             else {
                                 for (int ptr = subi[ ptr_base + jj ] , ptrend = subi[ ptr_base + jj + 1] ; ptr < ptrend; ++ptr) {
                                     idxk[iidxb + innz] = subj[idxs_base + ptr];
-                                    subik[codeb + ncode2] = Utils.Code.PARAM; 
+                                    subik[codeb + ncode2] = Utils.Code.CONST; 
                                     cofk[cconstb + ncode2] = cof[cof_base+ptr]; 
                                     ++ncode2; 
 
@@ -389,7 +389,7 @@ namespace fusion
                                             cofk[cconstb + ncode2]=cof[cconst_base + k3];
                                             ++ncode2;
                                         }
-                                        subik[codeb + ncode2]=Utils.Code.DUP; ++ncode2;
+                                        subik[codeb + ncode2]=Utils.Code.ADD; ++ncode2;
                                     }
                             
                                     subik[codeb + ncode2]=Utils.Code.VAR; 

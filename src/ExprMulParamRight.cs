@@ -191,7 +191,7 @@ namespace fusion
                             for (int ptr = subi[ptr_base + pp], end = subi[ptr_base + pp + 1]; ptr < end; ++ptr) {
                                 subz[iidxb + nnz1] = subj[idxs_base + ptr];
                                 cofz[valb + nnz1] = 0.0;
-                                subiz[codeb + ncode1] = Utils.Code.PARAM;
+                                subiz[codeb + ncode1] = Utils.Code.CONST;
                                 cofz[cconstb + ncode1] = cof[cof_base + ptr];
                                 ++ncode1;
                                 if (code_atom > 0) {
@@ -200,7 +200,7 @@ namespace fusion
                                         cofz[cconstb + ncode1] = cof[cconst_base + k3];
                                         ++ncode1;
                                     }
-                                    subiz[codeb + ncode1] = Utils.Code.DUP;
+                                    subiz[codeb + ncode1] = Utils.Code.ADD;
                                     ++ncode1;
                                 }
                                 subiz[codeb + ncode1] = Utils.Code.VAR;
@@ -247,7 +247,7 @@ namespace fusion
                                 for (int ptr = subi[ptr_base + iit], snk = subi[ptr_base + iit + 1]; ptr < snk; ++ptr) {
                                     subz[iidxb + nnz1] = subj[idxs_base + ptr];
                                     cofz[valb + nnz1] = 0.0;
-                                    subiz[codeb + ncode1] = Utils.Code.PARAM;
+                                    subiz[codeb + ncode1] = Utils.Code.CONST;
                                     cofz[cconstb + ncode1] = cof[cof_base + ptr];
                                     ++ncode1;
                                     if (code_atom > 0) {
@@ -256,7 +256,7 @@ namespace fusion
                                             cofz[cconstb + ncode1] = cof[cconst_base + k3];
                                             ++ncode1;
                                         }
-                                        subiz[codeb + ncode1] = Utils.Code.DUP;
+                                        subiz[codeb + ncode1] = Utils.Code.ADD;
                                         ++ncode1;
                                     }
                                     subiz[codeb + ncode1] = Utils.Code.VAR;

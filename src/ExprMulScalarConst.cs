@@ -102,10 +102,10 @@ namespace evnerel
             }
             // Append the constant C followed by an operator that multiplies the term's code value
             // by it.
-            nar[code_i+terms_ptr]   = 2;
+            nar[code_i+terms_ptr]   = (int)Opcode.CONST;
             opr[cconst_i+terms_ptr]   = C;
             ++terms_ptr;
-            nar[code_i+terms_ptr]   = 5;
+            nar[code_i+terms_ptr]   = (int)Opcode.MUL;
             ++terms_ptr;
             nar[codeptr_i+i+1]      = terms_ptr;
           }

@@ -5,20 +5,20 @@ namespace evnerel.fusion {
     public static void Inplace_relocate(int[] code, int from_offset, int num, int const_base) {
       var it = from_offset;
       while(it < from_offset + num) {
-        if (code[it] == /*CONST*/ 2)
+        if (code[it] == BinCodeEnv.CONST)
           code[it+1] += const_base;
         it += 2;
       }
     }
     public static string Op2str(/*OpCode*/int op) {
-      if (op == /*OP_NOP*/   0) return "NOP";
-      if (op == /*OP_PREF */ 1) return "PARAMREF";
-      if (op == /*OP_CONST*/ 2) return "CONST";
-      if (op == /*OP_ADD*/   3) return "ADD";
-      if (op == /*OP_NEG*/   4) return "NEG";
-      if (op == /*OP_MUL*/   5) return "MUL";
-      if (op == /*OP_INV*/   6) return "INV";
-      if (op == /*OP_ADD_N*/ 8) return "SUM";
+      if (op == BinCodeEnv.NOP) return "NOP";
+      if (op == BinCodeEnv.VAR) return "PARAMREF";
+      if (op == BinCodeEnv.CONST) return "CONST";
+      if (op == BinCodeEnv.ADD) return "ADD";
+      if (op == BinCodeEnv.NEG) return "NEG";
+      if (op == BinCodeEnv.MUL) return "MUL";
+      if (op == BinCodeEnv.INV) return "INV";
+      if (op == BinCodeEnv.SUM) return "SUM";
       return new evnerel.fusion.Utils.StringBuffer().A("?(").A(op).A(")").ToString();
     }
 
@@ -42,14 +42,14 @@ namespace evnerel.fusion {
         int p = ptr[k], pe = ptr[k+1];
         for (; p < pe; p += 2) 
           switch (code[p]) {
-          case 0/*OP_NOP*/: break;
-          case 1/*OP_PREF*/: stack[i_base+isp] =  P[code[p+1]]; isp++; break;
-          case 2/*CONST*/: stack[i_base+isp] =  consts [code[p+1]];   isp++; break;
-          case 3/*OP_ADD*/: stack[i_base+isp-2] = stack[i_base+isp-1] + stack[i_base+isp-2]; isp--; break;
-          case 4/*OP_NEG*/: stack[i_base+isp-1] = -stack[i_base+isp-1]; break;
-          case 5/*OP_MUL*/: stack[i_base+isp-2] = stack[i_base+isp-1] * stack[i_base+isp-2]; isp--; break;
-          case 6/*OP_INV*/: stack[i_base+isp-1] = 1 / stack[i_base+isp-1]; break;
-          case 8/*OP_ADD_N*/:
+          case BinCodeEnv.NOP: break;
+          case BinCodeEnv.VAR: stack[i_base+isp] =  P[code[p+1]]; isp++; break;
+          case BinCodeEnv.CONST: stack[i_base+isp] =  consts [code[p+1]];   isp++; break;
+          case BinCodeEnv.ADD: stack[i_base+isp-2] = stack[i_base+isp-1] + stack[i_base+isp-2]; isp--; break;
+          case BinCodeEnv.NEG: stack[i_base+isp-1] = -stack[i_base+isp-1]; break;
+          case BinCodeEnv.MUL: stack[i_base+isp-2] = stack[i_base+isp-1] * stack[i_base+isp-2]; isp--; break;
+          case BinCodeEnv.INV: stack[i_base+isp-1] = 1 / stack[i_base+isp-1]; break;
+          case BinCodeEnv.SUM:
             double sum = 0.0;
             for (int i = 0, ie = code[p+1]; i < ie; ++i) {
               isp--;
@@ -78,48 +78,48 @@ namespace evnerel.fusion {
     
     /// Emit ADD_N
     static public int Emit_sum(int[] tgt,int ofs,int num) {
-      tgt[ofs+0] = 8/*OP_ADD_N*/; tgt[ofs+1] = num;
+      tgt[ofs+0] = BinCodeEnv.SUM; tgt[ofs+1] = num;
       return 2;
     }
     /// Emit INV
     static public int Emit_inv(int[] tgt,int ofs) {
-      tgt[ofs+0] = 6/*OP_INV*/;
+      tgt[ofs+0] = BinCodeEnv.INV;
       tgt[ofs+1] = 0;
       return 2;
     }
     /// Emit MUL
     static public int Emit_mul(int[] tgt,int ofs) {
-      tgt[ofs+0] = 5/*OP_MUL*/;
+      tgt[ofs+0] = BinCodeEnv.MUL;
       tgt[ofs+1] = 0;
       return 2;
     }
     /// Emit NEG
     static public int Emit_neg(int[] tgt,int ofs) {
-      tgt[ofs+0] = 4/*OP_NEG*/;
+      tgt[ofs+0] = BinCodeEnv.NEG;
       tgt[ofs+1] = 0;
       return 2;
     }
     /// Emit ADD
     static public int Emit_add(int[] tgt,int ofs) {
-      tgt[ofs+0] = 3/*OP_ADD*/;
+      tgt[ofs+0] = BinCodeEnv.ADD;
       tgt[ofs+1] = 0;
       return 2;
     }
     /// Emit CONST(i)
     static public int Emit_constref(int[] tgt,int ofs, int i) {
-      tgt[ofs+0] = 2/*OP_CONST*/;
+      tgt[ofs+0] = BinCodeEnv.CONST;
       tgt[ofs+1] = i;
       return 2;
     }
     /// Emit PREF(i)
     static public int Emit_paramref(int[] tgt,int ofs, int i) {
-      tgt[ofs+0] = 1/*OP_PREF*/;
+      tgt[ofs+0] = BinCodeEnv.VAR;
       tgt[ofs+1] = i;
       return 2;
     }
     /// Emit NOP
     static public int Emit_nop(int[] tgt,int ofs) {
-      tgt[ofs+0] = 0/*OP_NOP*/;
+      tgt[ofs+0] = BinCodeEnv.NOP;
       tgt[ofs+1] = 0;
       return 2;
     }

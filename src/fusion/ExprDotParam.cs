@@ -154,10 +154,10 @@ namespace evnerel.fusion
                             elm_nidxs[elmnidxs_base+inz] = Esp[Eidxs+j];
                             elm_cof[elmcof+inz] = 0.0;
 
-                            // Per term the code is 2 (E coefficient), optional E code plus 3, 1
-                            // (parameter value index), then 5. This matches the 3 or 4+atoms
+                            // Per term the code is CONST (E coefficient), optional E code plus ADD,
+                            // VAR (parameter value index), then MUL. This matches the 3 or 4+atoms
                             // count.
-                            ewsh[elmcode+nextcode] = 2;
+                            ewsh[elmcode+nextcode] = Utils.Code.CONST;
                             elm_cof[elmconst+nextcode] = Ecof[Ecofb+j];
                             ++nextcode;
 
@@ -171,15 +171,15 @@ namespace evnerel.fusion
                                     ++nextcode;
                                 }
                             
-                                ewsh[elmcode+nextcode] = 3;
+                                ewsh[elmcode+nextcode] = Utils.Code.ADD;
                                 ++nextcode;
                             }
                         
-                            ewsh[elmcode+nextcode] = 1;
+                            ewsh[elmcode+nextcode] = Utils.Code.VAR;
                             elm_cof[elmconst+nextcode] = xidxs[xidxsi+aptr];
                             ++nextcode;
                         
-                            ewsh[elmcode+nextcode] = 5;
+                            ewsh[elmcode+nextcode] = Utils.Code.MUL;
                             ++nextcode;
 
                             ewsh[elmcodeptr+inz+1] = nextcode;
@@ -212,7 +212,7 @@ namespace evnerel.fusion
                         elm_nidxs[elmnidxs_base+inz] = Esp[Eidxs+j];
                         elm_cof[elmcof+inz] = 0.0;
 
-                        ewsh[elmcode+nextcode] = 2;
+                        ewsh[elmcode+nextcode] = Utils.Code.CONST;
                         elm_cof[elmconst+nextcode] = Ecof[Ecofb+j];
                         ++nextcode;
 
@@ -226,15 +226,15 @@ namespace evnerel.fusion
                                 ++nextcode;
                             }
                         
-                            ewsh[elmcode+nextcode] = 3;
+                            ewsh[elmcode+nextcode] = Utils.Code.ADD;
                             ++nextcode;
                         }
                         
-                        ewsh[elmcode+nextcode] = 1;
+                        ewsh[elmcode+nextcode] = Utils.Code.VAR;
                         elm_cof[elmconst+nextcode] = xidxs[xidxsi+i];
                         ++nextcode;
                         
-                        ewsh[elmcode+nextcode] = 5;
+                        ewsh[elmcode+nextcode] = Utils.Code.MUL;
                         ++nextcode;
 
                         ewsh[elmcodeptr+inz+1] = nextcode;

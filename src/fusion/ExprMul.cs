@@ -73,13 +73,13 @@ namespace evnerel.fusion {
         int cd = 0;
         for (int i = 0; i != RS_Nelem; ++i)
           for (int j = 0; j != Nnz; ++j) {
-            O_I32[O_Code_base+cd]   = 2/*OP_CONST*/;
+            O_I32[O_Code_base+cd]   = Utils.Code.CONST;
             O_F64[O_Cons_base+cd]   = F64[Cof_base+j];
             cd++;
-            O_I32[O_Code_base+cd]   = 1/*OP_PREF*/;
+            O_I32[O_Code_base+cd]   = Utils.Code.VAR;
             O_F64[O_Cons_base+cd]   = pidxs[pi_base+i];
             cd++;
-            O_I32[O_Code_base+cd]   = 5/*OP_MUL*/;
+            O_I32[O_Code_base+cd]   = Utils.Code.MUL;
             cd++;
             O_I32[O_Code_ptr+d+1]  = cd;
             d++;
@@ -90,7 +90,7 @@ namespace evnerel.fusion {
         
         for (int i = 0; i != RS_Nelem; ++i)
           for (int j = 0; j != Nnz; ++j) {
-            O_I32[O_Code_base+cd]   = 2/*OP_CONST*/;
+            O_I32[O_Code_base+cd]   = Utils.Code.CONST;
             O_F64[O_Cons_base+cd] = F64[Cof_base+j];
             cd++;
             for (int c = I32[Codp_base+j],cE = I32[Codp_base+j+1]; c < cE; ++c) {
@@ -98,12 +98,12 @@ namespace evnerel.fusion {
               O_F64[O_Cons_base+cd]   = F64[Cons_base+c];
               cd++;
             }
-            O_I32[O_Code_base+cd] = 3; //OP_ADD
+            O_I32[O_Code_base+cd] = Utils.Code.ADD;
             cd++;
-            O_I32[O_Code_base+cd] = 1; //OP_PREF;
+            O_I32[O_Code_base+cd] = Utils.Code.VAR;
             O_F64[O_Cons_base+cd] = pidxs[pi_base+i];
             cd++;
-            O_I32[O_Code_base+cd] = 5; //OP_MUL
+            O_I32[O_Code_base+cd] = Utils.Code.MUL;
             cd++;
             O_I32[O_Code_ptr + ptrd+1]   = cd;
             ptrd++;
@@ -185,19 +185,19 @@ namespace evnerel.fusion {
         O_I32[O_Code_ptr] = 0;
       if (Ncode == 0) {
         for (int i = 0; i != Nnz; ++i) {
-          O_I32[O_Code_base+rs_cptr] = 2; //OP_CONST
+          O_I32[O_Code_base+rs_cptr] = Utils.Code.CONST;
           O_F64[O_Cons_base+rs_cptr] = F64[Cof_base+i];
           rs_cptr++;
-          O_I32[O_Code_base+rs_cptr] = 1; //OP_PREF;
+          O_I32[O_Code_base+rs_cptr] = Utils.Code.VAR;
           O_F64[O_Cons_base+rs_cptr] = pVal;
           rs_cptr++;
-          O_I32[O_Code_base+rs_cptr] = 5; //OP_MUL
+          O_I32[O_Code_base+rs_cptr] = Utils.Code.MUL;
           rs_cptr++;
           O_I32[O_Code_ptr + i+1]   = rs_cptr;
         }
       } else {
         for (int i = 0; i != Nnz; ++i) {
-          O_I32[O_Code_base+rs_cptr] = 2; //OP_CONST
+          O_I32[O_Code_base+rs_cptr] = Utils.Code.CONST;
           O_F64[O_Cons_base+rs_cptr] = F64[Cof_base+i];
           rs_cptr++;
           for (int c = I32[Codp_base+i],cE = I32[Codp_base+i+1]; c < cE; ++c) {
@@ -205,12 +205,12 @@ namespace evnerel.fusion {
             O_F64[O_Cons_base+rs_cptr]  = F64[Cons_base+c];
             rs_cptr++;
           }
-          O_I32[O_Code_base+rs_cptr] = 3; //OP_ADD
+          O_I32[O_Code_base+rs_cptr] = Utils.Code.ADD;
           rs_cptr++;
-          O_I32[O_Code_base+rs_cptr] = 1; //OP_PREF;
+          O_I32[O_Code_base+rs_cptr] = Utils.Code.VAR;
           O_F64[O_Cons_base+rs_cptr] = pVal;
           rs_cptr++;
-          O_I32[O_Code_base+rs_cptr] = 5; //OP_MUL
+          O_I32[O_Code_base+rs_cptr] = Utils.Code.MUL;
           rs_cptr++;
           O_I32[O_Code_ptr + i+1]   = rs_cptr;
         }

@@ -255,12 +255,12 @@ namespace evnerel.fusion
                                         {
                                             elm_cof[elmcof + ic] = 0.0;
                                             elm_nidxs[elmnidxs_base + ic] = Esp[Eidxs + jc];
-                                            // Per term the code is: push E's coefficient (2), then
-                                            // E's own code and an op 3, then push the parameter
-                                            // entry (1), then op 5. That is 3 atoms per term, or 4
+                                            // Per term the code is: push E's coefficient (CONST),
+                                            // then E's own code and an ADD, then push the parameter
+                                            // entry (VAR), then MUL. That is 3 atoms per term, or 4
                                             // plus E's atoms when E has code, which matches the
                                             // count above.
-                                            ewsh[elmcode + icode] = 2;
+                                            ewsh[elmcode + icode] = Utils.Code.CONST;
                                             elm_cof[elmconst+icode] = Ecof[Ecofb + jc];
                                             ++icode;
 
@@ -274,11 +274,11 @@ namespace evnerel.fusion
                                                     ++icode;
                                                 }
                                                 
-                                                ewsh[elmcode + icode] = 3;
+                                                ewsh[elmcode + icode] = Utils.Code.ADD;
                                                 ++icode;
                                             }
                                             
-                                            ewsh[elmcode + icode] = 1;
+                                            ewsh[elmcode + icode] = Utils.Code.VAR;
                                             // The parameter entry is read from inv at xidxsi, but
                                             // the indexes were filled through xidxs = xs.I32. This
                                             // holds only while both names refer to the same xs.I32
@@ -286,7 +286,7 @@ namespace evnerel.fusion
                                             elm_cof[elmconst + icode] = inv[xidxsi + jp0];
                                             ++icode;
 
-                                            ewsh[elmcode + icode] = 5;
+                                            ewsh[elmcode + icode] = Utils.Code.MUL;
                                             ++icode;
 
                                             ewsh[elmcodeptr + ic + 1] = icode;
@@ -397,7 +397,7 @@ namespace evnerel.fusion
                             elm_cof[elmcof+ic] = 0.0;
                             elm_nidxs[elmnidxs_base + ic] = Esp[Eidxs+j];
                             
-                            ewsh[elmcode+icode] = 2;
+                            ewsh[elmcode+icode] = Utils.Code.CONST;
                             elm_cof[elmconst+icode] = Ecof[Ecofb+j];
                             ++icode;
 
@@ -411,16 +411,16 @@ namespace evnerel.fusion
                                     ++icode;
                                 }
 
-                                ewsh[elmcode+icode] = 3;
+                                ewsh[elmcode+icode] = Utils.Code.ADD;
                                 ++icode;
                             }
                         
-                            ewsh[elmcode+icode] = 1;
+                            ewsh[elmcode+icode] = Utils.Code.VAR;
                             // pidxs is the same xs.I32 array that holds the index block at xidxsi.
                             elm_cof[elmconst+icode] = pidxs[xidxsi + nnzwritten];
                             ++icode;
 
-                            ewsh[elmcode+icode] = 5;
+                            ewsh[elmcode+icode] = Utils.Code.MUL;
                             ++icode;
 
                             ewsh[elmcodeptr+ic+1] = icode;

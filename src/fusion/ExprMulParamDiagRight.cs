@@ -229,7 +229,7 @@ namespace evnerel.fusion
                                         elm_nidxs[elmnidxs_base + ic] = Esp[Eidxs + cl];
                                         elm_cof[elmcof + ic] = 0.0;
 
-                                        ewsh[elmcode+icode] = 2;
+                                        ewsh[elmcode+icode] = Utils.Code.CONST;
                                         elm_cof[elmconst+icode] = Ecof[Ecofb + cl];
                                         ++icode;
 
@@ -243,18 +243,18 @@ namespace evnerel.fusion
                                                 ++icode;
                                             }
 
-                                            ewsh[elmcode+icode] = 3;
+                                            ewsh[elmcode+icode] = Utils.Code.ADD;
                                             ++icode;
                                         }
                                         
-                                        ewsh[elmcode+icode] = 1;
+                                        ewsh[elmcode+icode] = Utils.Code.VAR;
                                         // The parameter's value index is read through the sorted
                                         // position, so it belongs to the same nonzero whose row
                                         // and column were matched.
                                         elm_cof[elmconst+icode] = pidxsp[xidxsi + pidxsp[pidxspi+ip0]];
                                         ++icode;
 
-                                        ewsh[elmcode+icode] = 5;
+                                        ewsh[elmcode+icode] = Utils.Code.MUL;
                                         ++icode;
 
                                         ewsh[elmcodeptr+ic+1] = icode;
@@ -365,7 +365,7 @@ namespace evnerel.fusion
                         {
                             elm_nidxs[elmnidxs_base + ic] = Esp[Eidxs + j];
                             elm_cof[elmcof + ic] = 0.0;
-                            ewsh[elmcode+icode] = 2;
+                            ewsh[elmcode+icode] = Utils.Code.CONST;
                             elm_cof[elmconst+icode] = Ecof[Ecofb + j];
                             ++icode;
                             
@@ -379,15 +379,15 @@ namespace evnerel.fusion
                                     ++icode;
                                 }
                                 
-                                ewsh[elmcode+icode] = 3;
+                                ewsh[elmcode+icode] = Utils.Code.ADD;
                                 ++icode;
                             }
                             
-                            ewsh[elmcode+icode] = 1;
+                            ewsh[elmcode+icode] = Utils.Code.VAR;
                             elm_cof[elmconst+icode] = pidxsp[xidxsi + pidxsp[pidxspi+node]];
                             ++icode;
                                     
-                            ewsh[elmcode+icode] = 5;
+                            ewsh[elmcode+icode] = Utils.Code.MUL;
                             ++icode;
 
                             ewsh[elmcodeptr+ic+1] = icode;

@@ -3,7 +3,7 @@ using System;
 namespace evnerel.fusion {
     /// <summary>
     /// Wraps an expression and simplifies the code that is stored per nonzero. It folds constant
-    /// subtrees into NIL atoms, moves constant-only terms into the coefficient, and drops nonzeros
+    /// subtrees into CONST atoms, moves constant-only terms into the coefficient, and drops nonzeros
     /// whose coefficient and code both end up zero.
     /// </summary>
     public class ExprOptimizeCode : BaseExpression
@@ -59,16 +59,16 @@ namespace evnerel.fusion {
                         int _0i=0;
                         int _0imin=eptr-bptr;
                         // Node kinds are set to a marker value that matches no real code, so that
-                        // stale kinds from the previous nonzero are not read as NIL.
+                        // stale kinds from the previous nonzero are not read as CONST.
                         for (;_0i<_0imin;++_0i) xs_i32[coptim+_0i]= (-9999);
                     }
 
                     for (int pos = bptr; pos < eptr; ++pos) {
                         int code_i = code[code_base+pos];
                         double code_f64 = code_consts[code_consts_base+pos];
-                        if (code_i != BinCodeEnv.END) {
-                            if (code_i == BinCodeEnv.NIL) {
-                                xs_i32[coptim+ccount] = BinCodeEnv.NIL;
+                        if (code_i != BinCodeEnv.NOP) {
+                            if (code_i == BinCodeEnv.CONST) {
+                                xs_i32[coptim+ccount] = BinCodeEnv.CONST;
                                 dxs[cconst+ccount] = code_f64;
                                 ixs[cptr+ccount+1] = ixs[cptr+ccount];
                                 ixs[nstack+stackptr] = ccount;
@@ -89,22 +89,22 @@ namespace evnerel.fusion {
                                     --stackptr;
                                     int k1 = ixs[nstack+stackptr-1];
                                     --stackptr;
-                                    if (ixs[coptim+k1] == BinCodeEnv.NIL && ixs[coptim+k2] == BinCodeEnv.NIL) {
-                                        ixs[coptim+ccount] = BinCodeEnv.NIL;
+                                    if (ixs[coptim+k1] == BinCodeEnv.CONST && ixs[coptim+k2] == BinCodeEnv.CONST) {
+                                        ixs[coptim+ccount] = BinCodeEnv.CONST;
                                         dxs[cconst+ccount] = dxs[cconst+k1] + dxs[cconst+k2];
                                         ixs[cptr+ccount+1] = ixs[cptr+ccount];
                                         ixs[nstack+stackptr] = ccount;
                                         ++stackptr;
                                         ++ccount;
                                     }//if
-                                    else if (ixs[coptim+k1] == BinCodeEnv.NIL && dxs[cconst+k1] <= 0.0 && dxs[cconst+k1] >= 0.0) {
+                                    else if (ixs[coptim+k1] == BinCodeEnv.CONST && dxs[cconst+k1] <= 0.0 && dxs[cconst+k1] >= 0.0) {
                                         ixs[cptr+ccount+1] = ixs[cptr+ccount];
                                         dxs[cconst+ccount] = 0.0;
                                         ixs[nstack+stackptr] = k2;
                                         ++stackptr;
                                         ++ccount;
                                     }//if
-                                    else if (ixs[coptim+k2] == BinCodeEnv.NIL && dxs[cconst+k2] <= 0.0 && dxs[cconst+k2] >= 0.0) {
+                                    else if (ixs[coptim+k2] == BinCodeEnv.CONST && dxs[cconst+k2] <= 0.0 && dxs[cconst+k2] >= 0.0) {
                                         ixs[cptr+ccount+1] = ixs[cptr+ccount];
                                         ixs[nstack+stackptr] = k1;
                                         ++stackptr;
@@ -133,28 +133,28 @@ namespace evnerel.fusion {
                                     --stackptr;
                                     int k1 = ixs[nstack+stackptr-1];
                                     --stackptr;
-                                    if (ixs[coptim+k1] == BinCodeEnv.NIL && ixs[coptim+k2] == BinCodeEnv.NIL) {
-                                        ixs[coptim+ccount] = BinCodeEnv.NIL;
+                                    if (ixs[coptim+k1] == BinCodeEnv.CONST && ixs[coptim+k2] == BinCodeEnv.CONST) {
+                                        ixs[coptim+ccount] = BinCodeEnv.CONST;
                                         dxs[cconst+ccount] = dxs[cconst+k1] * dxs[cconst+k2];
                                         ixs[cptr+ccount+1] = ixs[cptr+ccount];
                                         ixs[nstack+stackptr] = ccount;
                                         ++stackptr;
                                         ++ccount;
-                                    } else if (ixs[coptim+k1] == BinCodeEnv.NIL && dxs[cconst+k1] <= 0.0 && dxs[cconst+k1] >= 0.0) {
+                                    } else if (ixs[coptim+k1] == BinCodeEnv.CONST && dxs[cconst+k1] <= 0.0 && dxs[cconst+k1] >= 0.0) {
                                         ixs[cptr+ccount+1] = ixs[cptr+ccount];
-                                        ixs[coptim+ccount] = BinCodeEnv.NIL;
+                                        ixs[coptim+ccount] = BinCodeEnv.CONST;
                                         dxs[cconst+ccount] = 0.0;
                                         ixs[nstack+stackptr] = ccount;
                                         ++stackptr;
                                         ++ccount;
-                                    } else if (ixs[coptim+k2] == BinCodeEnv.NIL && dxs[cconst+k2] <= 0.0 && dxs[cconst+k2] >= 0.0) {
+                                    } else if (ixs[coptim+k2] == BinCodeEnv.CONST && dxs[cconst+k2] <= 0.0 && dxs[cconst+k2] >= 0.0) {
                                         ixs[cptr+ccount+1] = ixs[cptr+ccount];
-                                        ixs[coptim+ccount] = BinCodeEnv.NIL;
+                                        ixs[coptim+ccount] = BinCodeEnv.CONST;
                                         dxs[cconst+ccount] = 0.0;
                                         ixs[nstack+stackptr] = ccount;
                                         ++stackptr;
                                         ++ccount;
-                                    } else if (ixs[coptim+k2] == BinCodeEnv.NIL && dxs[cconst+k2] <= 1.0 && dxs[cconst+k2] >= 1.0) {
+                                    } else if (ixs[coptim+k2] == BinCodeEnv.CONST && dxs[cconst+k2] <= 1.0 && dxs[cconst+k2] >= 1.0) {
                                         // Multiplying by one forwards the other operand. The slot
                                         // still reserves one ccodes entry even though nothing
                                         // refers to it.
@@ -162,7 +162,7 @@ namespace evnerel.fusion {
                                         ixs[nstack+stackptr] = k1;
                                         ++stackptr;
                                         ++ccount;
-                                    } else if (ixs[coptim+k1] == BinCodeEnv.NIL && dxs[cconst+k1] <= 1.0 && dxs[cconst+k1] >= 1.0) {
+                                    } else if (ixs[coptim+k1] == BinCodeEnv.CONST && dxs[cconst+k1] <= 1.0 && dxs[cconst+k1] >= 1.0) {
                                         ixs[cptr+ccount+1] = ixs[cptr+ccount] + 1;
                                         ixs[nstack+stackptr] = k2;
                                         ++stackptr;
@@ -187,8 +187,8 @@ namespace evnerel.fusion {
                                 if (stackptr >= 1) {
                                     int k1 = ixs[nstack+stackptr-1];
                                     --stackptr;
-                                    if (ixs[coptim+k1] == BinCodeEnv.NIL) {
-                                        ixs[coptim+ccount] = BinCodeEnv.NIL;
+                                    if (ixs[coptim+k1] == BinCodeEnv.CONST) {
+                                        ixs[coptim+ccount] = BinCodeEnv.CONST;
                                         dxs[cconst+ccount] = - (dxs[cconst+k1]);
                                         ixs[cptr+ccount+1] = ixs[cptr+ccount];
                                         ixs[nstack+stackptr] = ccount;
@@ -212,8 +212,8 @@ namespace evnerel.fusion {
                                 if (stackptr >= 1) {
                                     int k1 = ixs[nstack+stackptr-1];
                                     --stackptr;
-                                    if (ixs[coptim+k1] == BinCodeEnv.NIL) {
-                                        ixs[coptim+ccount] = BinCodeEnv.NIL;
+                                    if (ixs[coptim+k1] == BinCodeEnv.CONST) {
+                                        ixs[coptim+ccount] = BinCodeEnv.CONST;
                                         dxs[cconst+ccount] = 1.0/(dxs[cconst+k1]);
                                         ixs[cptr+ccount+1] = ixs[cptr+ccount];
                                         ixs[nstack+stackptr] = ccount;
@@ -244,7 +244,7 @@ namespace evnerel.fusion {
                                     pos_ok = pos;
                                 }//if
                                 else if (i_arity == 0) {
-                                    ixs[coptim+ccount] = BinCodeEnv.NIL;
+                                    ixs[coptim+ccount] = BinCodeEnv.CONST;
                                     dxs[cconst+ccount] = 0.0;
                                     ixs[cptr+ccount+1] = ixs[cptr+ccount];
                                     ixs[nstack+stackptr] = ccount;
@@ -263,15 +263,15 @@ namespace evnerel.fusion {
                                     // holds them in reverse order.
                                     for (int q = 0; q < i_arity; ++q)   indexes[q] = xs_i32[nstack+stackptr-1-q];
                                     stackptr -= i_arity;
-                                    // Gather all NIL atoms to the front
+                                    // Gather all CONST atoms to the front
                                     int front = 0;
                                     int back = i_arity-1;
-                                    // Partitions the operands so that NIL constants come first. It
+                                    // Partitions the operands so that CONST atoms come first. It
                                     // is not a stable sort, but the order of terms in a sum does
                                     // not affect its value.
                                     while (front < back) {
-                                        while (front < back && xs_i32[coptim+indexes[front]] == BinCodeEnv.NIL)   ++front;
-                                        while (front < back && xs_i32[coptim+indexes[back]] != BinCodeEnv.NIL)   --back;
+                                        while (front < back && xs_i32[coptim+indexes[front]] == BinCodeEnv.CONST)   ++front;
+                                        while (front < back && xs_i32[coptim+indexes[back]] != BinCodeEnv.CONST)   --back;
                                         if (front < back) {
                                             int indextemp;
                                             indextemp = indexes[front];
@@ -284,16 +284,16 @@ namespace evnerel.fusion {
 
                                     // Realize constant part of the sum
                                     double sum = 0.0;
-                                    int num_nil = 0;
-                                    for (; num_nil < i_arity && xs_i32[coptim+indexes[num_nil]] == BinCodeEnv.NIL; ++num_nil)   sum += xs_f64[cconst+indexes[num_nil]];
+                                    int num_const = 0;
+                                    for (; num_const < i_arity && xs_i32[coptim+indexes[num_const]] == BinCodeEnv.CONST; ++num_const)   sum += xs_f64[cconst+indexes[num_const]];
                                     // When there are constants, they collapse into one extra term.
                                     // For 5 operands of which 2 are constant this gives 5-2+1 = 4
                                     // terms.
-                                    int num_atm = num_nil > 0 ? i_arity-num_nil+1 : i_arity;
+                                    int num_atm = num_const > 0 ? i_arity-num_const+1 : i_arity;
 
                                     // Finally, append a new atom representing the constant term
-                                    if (num_nil < 2) {
-                                        // There are at most one NIL constant (apart from the composed one we will add)
+                                    if (num_const < 2) {
+                                        // There are at most one CONST atom (apart from the composed one we will add)
                                         for (int k = 0; k < i_arity; ++k) {
                                             xs_i32[ccodes+xs_i32[cptr+ccount]+k] = indexes[k];
                                         }//for
@@ -308,20 +308,20 @@ namespace evnerel.fusion {
                                         // The folded constant is written as its own node before
                                         // the SUM node. That is why ccount goes up twice on this
                                         // path.
-                                        ixs[coptim+ccount] = BinCodeEnv.NIL;
+                                        ixs[coptim+ccount] = BinCodeEnv.CONST;
                                         dxs[cconst+ccount] = sum;
                                         ixs[cptr+ccount+1] = ixs[cptr+ccount];
                                         ccount++;
 
-                                        if (num_nil == i_arity) {
+                                        if (num_const == i_arity) {
                                             ixs[nstack+stackptr] = ccount-1;
                                             ++stackptr;
                                         }//if
                                         else {
                                             ixs[ccodes+ixs[cptr+ccount]] = ccount-1;
 
-                                            for (int k = num_nil; k < i_arity; ++k) {
-                                                ixs[ccodes+ixs[cptr+ccount]+k-num_nil+1] = indexes[k];
+                                            for (int k = num_const; k < i_arity; ++k) {
+                                                ixs[ccodes+ixs[cptr+ccount]+k-num_const+1] = indexes[k];
                                             }//for
 
                                             ixs[cptr+ccount+1] = ixs[cptr+ccount] + num_atm;
@@ -355,19 +355,19 @@ namespace evnerel.fusion {
                     // nonzero's coefficient. A single code 10 atom with constant 0 is left as a
                     // marker, which Eval later uses to drop the nonzero when its coefficient is
                     // zero.
-                    if (ixs[coptim+ixs[nstack+stackptr-1]] == BinCodeEnv.NIL) {
+                    if (ixs[coptim+ixs[nstack+stackptr-1]] == BinCodeEnv.CONST) {
                         fixterm[fixterm_base+i] += dxs[cconst+ixs[nstack+stackptr-1]];
                         xs_i32[target_code_base+sstop] = 10;
                         xs_f64[target_const_base+sstop] = 0.0;
                         ++sstop;
                     }//if
                     else {
-                        // A coefficient that is not zero is moved into the code as the atoms 3 and
-                        // 2(coef) so that it is not lost. The coefficient is then cleared.
+                        // A coefficient that is not zero is moved into the code as the atoms ADD and
+                        // CONST(coef) so that it is not lost. The coefficient is then cleared.
                         if (0.0 < fixterm[fixterm_base+i] || fixterm[fixterm_base+i] < 0.0) {
-                            xs_i32[target_code_base+sstop] = 3;
+                            xs_i32[target_code_base+sstop] = BinCodeEnv.ADD;
                             ++sstop;
-                            xs_i32[target_code_base+sstop] = 2;
+                            xs_i32[target_code_base+sstop] = BinCodeEnv.CONST;
                             xs_f64[target_const_base+sstop] = fixterm[fixterm_base+i];
                             ++sstop;
                             fixterm[fixterm_base+i] = 0.0;

@@ -224,10 +224,10 @@ namespace evnerel.fusion {
                                         // Appends two code atoms to each halved nonzero, recording
                                         // the 0.5 scale in the code stream to match the halved
                                         // coefficient.
-                                        rI32[rCode_base + n_ptr] = 2;
+                                        rI32[rCode_base + n_ptr] = (int)Opcode.CONST;
                                         rF64[rCconst_base + n_ptr] = 0.5;
                                         ++n_ptr;
-                                        rI32[rCode_base + n_ptr] = 5;
+                                        rI32[rCode_base + n_ptr] = (int)Opcode.MUL;
                                         ++n_ptr;
                                         rI32[rCodeptr_base + n_nnz+1] = n_ptr;
                                         ++n_nnz;
@@ -253,10 +253,10 @@ namespace evnerel.fusion {
                                             rF64[rCconst_base + n_ptr] = F64[Cconst_base+l];
                                             ++n_ptr;
                                         }
-                                        rI32[rCode_base + n_ptr] = 2;
+                                        rI32[rCode_base + n_ptr] = (int)Opcode.CONST;
                                         rF64[rCconst_base + n_ptr] = 0.5;
                                         ++n_ptr;
-                                        rI32[rCode_base + n_ptr] = 5;
+                                        rI32[rCode_base + n_ptr] = (int)Opcode.MUL;
                                         ++n_ptr;
                                         rI32[rCodeptr_base + n_nnz+1] = n_ptr;
                                         ++n_nnz;
@@ -291,10 +291,10 @@ namespace evnerel.fusion {
                                                 rF64[rCconst_base + n_ptr] = F64[Cconst_base+l];
                                                 ++n_ptr;
                                             }
-                                            rI32[rCode_base + n_ptr] = 2;
+                                            rI32[rCode_base + n_ptr] = (int)Opcode.CONST;
                                             rF64[rCconst_base + n_ptr] = 0.5;
                                             ++n_ptr;
-                                            rI32[rCode_base + n_ptr] = 5;
+                                            rI32[rCode_base + n_ptr] = (int)Opcode.MUL;
                                             ++n_ptr;
                                             rI32[rCodeptr_base + n_nnz+1] = n_ptr;
                                             ++n_nnz;
@@ -307,10 +307,10 @@ namespace evnerel.fusion {
                                                 rF64[rCconst_base + n_ptr] = F64[Cconst_base+l];
                                                 ++n_ptr;
                                             }
-                                            rI32[rCode_base + n_ptr] = 2;
+                                            rI32[rCode_base + n_ptr] = (int)Opcode.CONST;
                                             rF64[rCconst_base + n_ptr] = 0.5;
                                             ++n_ptr;
-                                            rI32[rCode_base + n_ptr] = 5;
+                                            rI32[rCode_base + n_ptr] = (int)Opcode.MUL;
                                             ++n_ptr;
                                             rI32[rCodeptr_base + n_nnz+1] = n_ptr;
                                             ++n_nnz;
@@ -454,10 +454,10 @@ namespace evnerel.fusion {
                                                             rF64[rCconst_base + n_p]      = F64[Cconst_base+k2];
                                                             ++n_p;
                                                         }
-                                                        rI32[rCode_base + n_p]        = 2;
+                                                        rI32[rCode_base + n_p]        = (int)Opcode.CONST;
                                                         rF64[rCconst_base + n_p]      = 0.5;
                                                         ++n_p;
-                                                        rI32[rCode_base + n_p]        = 5;
+                                                        rI32[rCode_base + n_p]        = (int)Opcode.MUL;
                                                         ++n_p;
                                                         rI32[rCodeptr_base + n_j+1] = n_p;
                                                         ++n_j;
@@ -470,10 +470,10 @@ namespace evnerel.fusion {
                                                             rF64[rCconst_base + n_p]      = F64[Cconst_base+k2];
                                                             ++n_p;
                                                         }
-                                                        rI32[rCode_base + n_p]        = 2;
+                                                        rI32[rCode_base + n_p]        = (int)Opcode.CONST;
                                                         rF64[rCconst_base + n_p]      = 0.5;
                                                         ++n_p;
-                                                        rI32[rCode_base + n_p]        = 5;
+                                                        rI32[rCode_base + n_p]        = (int)Opcode.MUL;
                                                         ++n_p;
                                                         rI32[rCodeptr_base + n_j+1] = n_p;
                                                         ++n_j;

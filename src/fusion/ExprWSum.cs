@@ -318,16 +318,16 @@ namespace evnerel.fusion
                                             RF64[_cconst_base + optri] = F64[_cconstb[j_15] + l];
                                             optri++;
                                         }
-                                        RI32[_code_base + optri] = 2; /* PUSH W[i] */
+                                        RI32[_code_base + optri] = (int)Opcode.CONST; /* PUSH W[i] */
                                         RF64[_cconst_base + optri] = W[j_15];
                                         optri++;
-                                        RI32[_code_base + optri] = 5; /* MUL  */
+                                        RI32[_code_base + optri] = (int)Opcode.MUL;
                                         optri++;
 
                                     }
                                     else
                                     {
-                                        RI32[_code_base + optri] = 2; /* PUSH 0 */
+                                        RI32[_code_base + optri] = (int)Opcode.CONST; /* PUSH 0 */
                                         RF64[_cconst_base + optri] = 0;
                                         optri++;
                                     }
@@ -374,16 +374,16 @@ namespace evnerel.fusion
                                             RF64[_cconst_base + optri] = F64[_cconstb[j_15] + l];
                                             optri++;
                                         }
-                                        RI32[_code_base + optri] = 2; /* PUSH W[i] */
+                                        RI32[_code_base + optri] = (int)Opcode.CONST; /* PUSH W[i] */
                                         RF64[_cconst_base + optri] = W[j_15];
                                         optri++;
-                                        RI32[_code_base + optri] = 5; /* MUL  */
+                                        RI32[_code_base + optri] = (int)Opcode.MUL;
                                         optri++;
                                         RI32[_codeptr_base + ts1 + 1] = optri;
                                     }
                                     else
                                     {
-                                        RI32[_code_base + optri] = 2; /* PUSH 0 */
+                                        RI32[_code_base + optri] = (int)Opcode.CONST; /* PUSH 0 */
                                         RF64[_cconst_base + optri] = 0;
                                         optri++;
                                     }
@@ -451,15 +451,15 @@ namespace evnerel.fusion
                                                 RF64[_cconst_base + _ptr1] = F64[_cconstb[j_16] + k_3];
                                                 _ptr1++;
                                             }
-                                            RI32[_code_base + _ptr1] = 2; /* PUSH W[i] */
+                                            RI32[_code_base + _ptr1] = (int)Opcode.CONST; /* PUSH W[i] */
                                             RF64[_cconst_base + _ptr1] = W[j_16];
                                             _ptr1++;
-                                            RI32[_code_base + _ptr1] = 5; /* MUL  */
+                                            RI32[_code_base + _ptr1] = (int)Opcode.MUL;
                                             _ptr1++;
                                         }
                                         else
                                         {
-                                            RI32[_code_base + _ptr1] = 2; /* PUSH 0 */
+                                            RI32[_code_base + _ptr1] = (int)Opcode.CONST; /* PUSH 0 */
                                             RF64[_cconst_base + _ptr1] = 0;
                                             _ptr1++;
                                         }

@@ -922,38 +922,38 @@ namespace evnerel.fusion
             // negates the top, 5 multiplies the top two, 6 replaces the top by its reciprocal, and
             // 8 replaces the top cconst entries by their sum. For example, code {2,1,5} with
             // cconst {2.0,3,0} yields 2.0*Param_value[3].
-            if (code[j] == 0)
+            if (code[j] == BinCodeEnv.NOP)
             {
             }
-            else if (code[j] == 1)
+            else if (code[j] == BinCodeEnv.VAR)
             {
               xf64[stack + top] = Param_value[(int)cconst[j]];
               ++top;
             }
-            else if (code[j] == 2)
+            else if (code[j] == BinCodeEnv.CONST)
             {
               xf64[stack + top] = cconst[j];
               ++top;
             }
-            else if (code[j] == 3)
+            else if (code[j] == BinCodeEnv.ADD)
             {
               xf64[stack + top - 2] += xf64[stack + top - 1];
               --top;
             }
-            else if (code[j] == 4)
+            else if (code[j] == BinCodeEnv.NEG)
             {
               xf64[stack + top - 1] = -xf64[stack + top - 1];
             }
-            else if (code[j] == 5)
+            else if (code[j] == BinCodeEnv.MUL)
             {
               xf64[stack + top - 2] *= xf64[stack + top - 1];
               --top;
             }
-            else if (code[j] == 6)
+            else if (code[j] == BinCodeEnv.INV)
             {
               xf64[stack + top - 1] = 1.0 / xf64[stack + top - 1];
             }
-            else if (code[j] == 8)
+            else if (code[j] == BinCodeEnv.SUM)
             {
               double sum = 0.0;
               // cconst holds the operand count as a double here; a count of 0 pushes 0.0.

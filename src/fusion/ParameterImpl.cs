@@ -225,9 +225,9 @@ public class ParameterImpl : Parameter, Expression
     int _19 = nnz;
     for (; _18 < _19; ++_18)
     {
-      // Code 1 together with a constant stands for a reference to a parameter. The index is stored
+      // VAR together with a constant stands for a reference to a parameter. The index is stored
       // as a double, which keeps its exact value for any int.
-      i32[code_base+_18] = 1;
+      i32[code_base+_18] = Utils.Code.VAR;
       f64[cconst_base+_18] =  (double) Nidxs[_18];
     }}
   }//Eval
