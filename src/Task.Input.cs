@@ -28,13 +28,10 @@ namespace evnerel
                 // Native is read only after the lock is held, so the pointer used for the rest of
                 // the call is the one current under the lock.
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
-                // (3)
                 int num = 0;
 
                 long sum_subi = 0;
@@ -91,7 +88,6 @@ namespace evnerel
                     }
                 }
 
-                // (5)
                 if (dims == null)
                     throw new NullArrayException("Array argument \"dims\" may not be null");
                 if (dims == null)
@@ -202,10 +198,8 @@ namespace evnerel
                     }
                 }
 
-                // (6)
                 res = MSK_XX_appendsparsesymmatlist(NativePtr,num, dims, nz, subi, subj, valij, idx);
 
-                // (7)
                 handle_res(res);
             }
             finally
@@ -232,17 +226,12 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
-                // (5)
-                // (6)
                 res = MSK_XX_getsymmatinfo(NativePtr,idx, out dim, out nz, out type);
 
-                // (7)
                 handle_res(res);
             }
             finally
@@ -262,17 +251,12 @@ namespace evnerel
                 // The count is a long, matching the 64-bit indexes used by getsymmatinfo and
                 // getsparsesymmat.
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
-                // (5)
-                // (6)
                 res = MSK_XX_getnumsymmat(NativePtr, out num);
 
-                // (7)
                 handle_res(res);
             }
             finally
@@ -296,13 +280,10 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
-                // (3)
                 long num;
 
                 // These lengths are longs so they compare directly with LongLength and with the
@@ -319,7 +300,6 @@ namespace evnerel
 
                 long maxvalij_  = 0;
 
-                // (4)
                 int dim_;
                 // The nonzero count of matrix idx is fetched before anything else, because it sets
                 // both the minimum size of the output arrays and the count passed to the copy
@@ -377,10 +357,8 @@ namespace evnerel
                     }
                 }
 
-                // (6)
                 res = MSK_XX_getsparsesymmat(NativePtr,idx, num, subi, subj, valij);
 
-                // (7)
                 handle_res(res);
             }
             finally
@@ -400,17 +378,12 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
-                // (5)
-                // (6)
                 res = MSK_XX_putdouparam(NativePtr,param,parvalue);
 
-                // (7)
                 handle_res(res);
             }
             finally
@@ -431,21 +404,16 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
                 
-                // (5)
-                // (6)
                 
                 
                 
                 res = MSK_XX_putintparam(NativePtr,param,parvalue);
 
-                // (7)
                 handle_res(res);
             }
             finally
@@ -463,17 +431,12 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
-                // (5)
-                // (6)
                 res = MSK_XX_putmaxnumcon(NativePtr,maxnumcon);
 
-                // (7)
                 handle_res(res);
             }
             finally
@@ -491,16 +454,11 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
-                // (5)
-                // (6)
                 res = MSK_XX_putmaxnumcone(NativePtr,maxnumcone);
 
-                // (7)
                 handle_res(res);
             }
             finally
@@ -514,16 +472,11 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
-                // (5)
-                // (6)
                 res = MSK_XX_getmaxnumcone(NativePtr, out maxnumcone);
 
-                // (7)
                 handle_res(res);
             }
             finally
@@ -543,17 +496,12 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
-                // (5)
-                // (6)
                 res = MSK_XX_putmaxnumvar(NativePtr,maxnumvar);
 
-                // (7)
                 handle_res(res);
             }
             finally
@@ -571,17 +519,12 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
-                // (5)
-                // (6)
                 res = MSK_XX_putmaxnumbarvar(NativePtr,maxnumbarvar);
 
-                // (7)
                 handle_res(res);
             }
             finally
@@ -599,17 +542,12 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
-                // (5)
-                // (6)
                 res = MSK_XX_putmaxnumanz(NativePtr,maxnumanz);
 
-                // (7)
                 handle_res(res);
             }
             finally
@@ -627,17 +565,12 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
-                // (5)
-                // (6)
                 res = MSK_XX_putmaxnumqnz(NativePtr,maxnumqnz);
 
-                // (7)
                 handle_res(res);
             }
             finally
@@ -657,17 +590,12 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
-                // (5)
-                // (6)
                 res = MSK_XX_getmaxnumqnz64(NativePtr, out maxnumqnz);
 
-                // (7)
                 handle_res(res);
             }
             finally
@@ -687,17 +615,13 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
     
-                // (4)
                 byte[] str_paramname = null;
 
-                // (5)
                 if (paramname == null)
                     throw new NullArrayException("Array argument \"paramname\" cannot be null");
                 
@@ -709,10 +633,8 @@ namespace evnerel
                     str_paramname = Utils.String_to_UTF8(paramname);
                 }
 
-                // (6)
                 res = MSK_XX_putnadouparam(NativePtr,str_paramname,parvalue);
 
-                // (7)
                 handle_res(res);
             }
             finally
@@ -728,18 +650,14 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
                 
-                // (4)
                 byte[] str_paramname = null;
 
                 
-                // (5)
                 if (paramname == null)
                     throw new NullArrayException("Array argument \"paramname\" cannot be null");
                 
@@ -751,13 +669,11 @@ namespace evnerel
                 }
                 
                 
-                // (6)
                 
                 
                 
                 res = MSK_XX_putnaintparam(NativePtr,str_paramname,parvalue);
 
-                // (7)
                 handle_res(res);
             }
             finally
@@ -774,19 +690,15 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
                 
-                // (4)
                 byte[] str_paramname = null;
 
                 byte[] str_parvalue = null;
                 
-                // (5)
                 if (paramname == null)
                     throw new NullArrayException("Array argument \"paramname\" cannot be null");
                 
@@ -809,7 +721,6 @@ namespace evnerel
                 
                 
 
-                // (6)
                 
                 
                 
@@ -817,7 +728,6 @@ namespace evnerel
                                            str_paramname,
                                            str_parvalue);
 
-                // (7)
                 handle_res(res);
             }
             finally
@@ -835,18 +745,14 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
                 
-                // (4)
                 byte[] str_objname = null;
 
                 
-                // (5)
                 if (objname == null)
                     throw new NullArrayException("Array argument \"objname\" cannot be null");
 
@@ -858,11 +764,9 @@ namespace evnerel
                 }
                 
                 
-                // (6)
                 res = MSK_XX_putobjname(NativePtr,
                                         str_objname);
 
-                // (7)
                 handle_res(res);
             }
             finally
@@ -884,18 +788,14 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
                 
-                // (4)
                 byte[] str_parname = null;
 
                 byte[] str_parvalue = null;
 
-                // (5)
                 if (parname == null)
                     throw new NullArrayException("Array argument \"parname\" cannot be null");
                 
@@ -919,7 +819,6 @@ namespace evnerel
                 
                 
 
-                // (6)
                 
                 
                 
@@ -927,7 +826,6 @@ namespace evnerel
                                       str_parname,
                                       str_parvalue);
 
-                // (7)
                 handle_res(res);
             }
             finally
@@ -944,22 +842,17 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
-                // (3)
                 int num = 0;
 
                 
-                // (4)
                 
                 
                 
 
-                // (5)
                 if (qcsubi != null ||
                     qcsubj != null ||
                     qcval != null)
@@ -1011,7 +904,6 @@ namespace evnerel
                     }
                 }
 
-                // (6)
                 if (qcsubk == null)
                     throw new NullArrayException("Array argument \"qcsubk\" may not be null");
 
@@ -1058,7 +950,6 @@ namespace evnerel
 
 
 
-                // (7)
                 res = MSK_XX_putqcon(NativePtr,
                                      num,
                                      qcsubk,
@@ -1066,7 +957,6 @@ namespace evnerel
                                      qcsubj,
                                      qcval);
 
-                // (8)
                 handle_res(res);
             }
             finally
@@ -1091,18 +981,14 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
                 
-                // (4)
                 
                 
                 
-                // (5)
                 if (qcsubi == null || qcsubi.Length < numqcnz)
                 {
                     throw new ArrayLengthException("putqcon", "qcsubi");
@@ -1119,7 +1005,6 @@ namespace evnerel
                 }
                 
 
-                // (6)
                 if (qcsubk == null)
                     throw new NullArrayException("Array argument \"qcsubk\" may not be null");
 
@@ -1166,7 +1051,6 @@ namespace evnerel
 
 
 
-                // (7)
                 res = MSK_XX_putqcon(NativePtr,
                                      numqcnz,
                                      qcsubk,
@@ -1174,7 +1058,6 @@ namespace evnerel
                                      qcsubj,
                                      qcval);
 
-                // (8)
                 handle_res(res);
             }
             finally
@@ -1198,17 +1081,12 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
-                // (3)
                 int num = 0;
 
-                // (4)
-                // (5)
                 if (qcsubi != null ||
                     qcsubj != null ||
                     qcval != null)
@@ -1258,7 +1136,6 @@ namespace evnerel
                     }
                 }
 
-                // (6)
                 
                 if (qcsubi == null)
                     throw new NullArrayException("Array argument \"qcsubi\" may not be null");
@@ -1296,10 +1173,8 @@ namespace evnerel
 
 
 
-                // (7)
                 res = MSK_XX_putqconk(NativePtr,k,num,qcsubi,qcsubj,qcval);
 
-                // (8)
                 handle_res(res);
             }
             finally
@@ -1322,18 +1197,14 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
                 
                 
 
-                // (4)
                 
                 
-                // (5)
                 if (qcsubi == null || qcsubi.Length < numqcnz)
                 {
                     throw new ArrayLengthException("putqconk", "qcsubi");
@@ -1350,7 +1221,6 @@ namespace evnerel
                 }
                 
 
-                // (6)
                 if (qcsubi == null)
                     throw new NullArrayException("Array argument \"qcsubi\" may not be null");
 
@@ -1386,10 +1256,8 @@ namespace evnerel
 
 
 
-                // (7)
                 res = MSK_XX_putqconk(NativePtr,k,numqcnz,qcsubi,qcsubj,qcval);
 
-                // (8)
                 handle_res(res);
             }
             finally
@@ -1409,17 +1277,12 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
-                // (3)
                 int num = 0;
 
-                // (4)
-                // (5)
                 if (qosubi != null ||
                     qosubj != null ||
                     qoval != null)
@@ -1469,7 +1332,6 @@ namespace evnerel
                     }
                 }
 
-                // (6)
                 if (qosubi == null)
                     throw new NullArrayException("Array argument \"qosubi\" may not be null");
 
@@ -1503,14 +1365,12 @@ namespace evnerel
                 
                 
 
-                // (7)
                 res = MSK_XX_putqobj(NativePtr,
                                      num,
                                      qosubi,
                                      qosubj,
                                      qoval);
 
-                // (8)
                 handle_res(res);
             }
             finally
@@ -1534,19 +1394,15 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
                 
                 
 
-                // (4)
                 
                 
                 
-                // (5)
                 if (qosubi == null || qosubi.Length < numqonz)
                 {
                     throw new ArrayLengthException("putqobj", "qosubi");
@@ -1563,7 +1419,6 @@ namespace evnerel
                 }
                 
 
-                // (6)
                 if (qosubi == null)
                     throw new NullArrayException("Array argument \"qosubi\" may not be null");
 
@@ -1597,14 +1452,12 @@ namespace evnerel
                 
                 
 
-                // (7)
                 res = MSK_XX_putqobj(NativePtr,
                                      numqonz,
                                      qosubi,
                                      qosubj,
                                      qoval);
 
-                // (8)
                 handle_res(res);
             }
             finally
@@ -1627,20 +1480,15 @@ namespace evnerel
             {
                 // i and j are passed as given, with no ordering or range check in this method.
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
-                // (5)
-                // (6)
                 res = MSK_XX_putqobjij(NativePtr,
                                        i,
                                        j,
                                        qoij);
 
-                // (7)
                 handle_res(res);
             }
             finally
@@ -1682,14 +1530,10 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
-                // (5)
-                // (6)
                 res = MSK_XX_putsolution(NativePtr,
                                          whichsol,
                                          skc, skx,
@@ -1701,7 +1545,6 @@ namespace evnerel
                                          slx, sux,
                                          snx);
 
-                // (7)
                 handle_res(res);
             }
             finally
@@ -1731,14 +1574,10 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
-                // (5)
-                // (6)
                 res = MSK_XX_putconsolutioni(NativePtr,
                                              i,
                                              whichsol,
@@ -1747,7 +1586,6 @@ namespace evnerel
                                              sl,
                                              su);
 
-                // (7)
                 handle_res(res);
             }
             finally
@@ -1779,14 +1617,10 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
-                // (5)
-                // (6)
                 res = MSK_XX_putvarsolutionj(NativePtr,
                                              j,
                                              whichsol,
@@ -1796,7 +1630,6 @@ namespace evnerel
                                              su,
                                              sn);
 
-                // (7)
                 handle_res(res);
             }
             finally
@@ -1818,14 +1651,10 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
-                // (5)
-                // (6)
                 res = MSK_XX_putsolutionyi(NativePtr,
                                            i,
                                            whichsol,
@@ -1850,17 +1679,13 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
                 
-                // (4)
                 byte[] str_parvalue = null;
 
-                // (5)
                 if (parvalue == null)
                     throw new NullArrayException("Array argument \"parvalue\" cannot be null");
                 
@@ -1873,14 +1698,12 @@ namespace evnerel
                 
                 
 
-                // (6)
                 
                 
                 res = MSK_XX_putstrparam(NativePtr,
                                          param,
                                          str_parvalue);
 
-                // (7)
                 handle_res(res);
             }
             finally
@@ -1898,16 +1721,12 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
-                // (4)
                 byte[] str_taskname = null;
                 
-                // (5)
                 if (taskname == null)
                     throw new NullArrayException("Array argument \"taskname\" cannot be null");
                 
@@ -1920,11 +1739,9 @@ namespace evnerel
                 
                 
 
-                // (6)
                 res = MSK_XX_puttaskname(NativePtr,
                                          str_taskname);
 
-                // (7)
                 handle_res(res);
             }
             finally
@@ -1948,19 +1765,14 @@ namespace evnerel
                 // j and vartype go to the native call as given; this method performs no index
                 // range check.
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
-                // (5)
-                // (6)
                 res = MSK_XX_putvartype(NativePtr,
                                         j,
                                         vartype);
 
-                // (7)
                 handle_res(res);
             }
             finally
@@ -1980,17 +1792,12 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
-                // (3)
                 int num = 0;
 
-                // (4)
-                // (5)
                 if (subj != null ||
                     vartype != null)
                 {
@@ -2025,7 +1832,6 @@ namespace evnerel
                     }
                 }
 
-                // (6)
                 if (subj == null)
                     throw new NullArrayException("Array argument \"subj\" may not be null");
 
@@ -2049,13 +1855,11 @@ namespace evnerel
                 
                 
 
-                // (7)
                 res = MSK_XX_putvartypelist(NativePtr,
                                             num,
                                             subj,
                                             vartype);
 
-                // (8)
                 handle_res(res);
             }
             finally
@@ -2077,19 +1881,15 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
                 
                 
 
-                // (4)
                 
                 
                 
-                // (5)
                 if (subj == null || subj.Length < num)
                 {
                     throw new ArrayLengthException("putvartypelist", "subj");
@@ -2101,7 +1901,6 @@ namespace evnerel
                 }
                 
 
-                // (6)
                 if (subj == null)
                     throw new NullArrayException("Array argument \"subj\" may not be null");
 
@@ -2125,13 +1924,11 @@ namespace evnerel
                 
                 
 
-                // (7)
                 res = MSK_XX_putvartypelist(NativePtr,
                                             num,
                                             subj,
                                             vartype);
 
-                // (8)
                 handle_res(res);
             }
             finally
@@ -2151,17 +1948,13 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
                 
-                // (4)
                 byte[] str_filename = null;
                 
-                // (5)
                 if (filename == null)
                     throw new NullArrayException("Array argument \"filename\" cannot be null");
                 
@@ -2172,7 +1965,6 @@ namespace evnerel
                 
                 
 
-                // (6)
                 
                 
                 
@@ -2181,7 +1973,6 @@ namespace evnerel
                                             format,
                                             compress);
 
-                // (7)
                 handle_res(res);
             }
             finally
@@ -2199,16 +1990,12 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
                 
-                // (4)
                 byte[] str_filename = null;
-                // (5)
                 if (filename == null)
                     throw new NullArrayException("Array argument \"filename\" cannot be null");
                 
@@ -2220,14 +2007,12 @@ namespace evnerel
                 }
                 
                 
-                // (6)
                 
                 
                 
                 res = MSK_XX_readdataautoformat(NativePtr,
                                                 str_filename);
 
-                // (7)
                 handle_res(res);
             }
             finally
@@ -2245,16 +2030,12 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
                 
-                // (4)
                 byte[] str_filename = null;
-                // (5)
                 if (filename == null)
                     throw new NullArrayException("Array argument \"filename\" cannot be null");
                 
@@ -2266,7 +2047,6 @@ namespace evnerel
                 
                 
 
-                // (6)
                 res = MSK_XX_readparamfile(NativePtr,
                                            str_filename);
 
@@ -2290,16 +2070,12 @@ namespace evnerel
             try
             {
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
                 
-                // (4)
                 byte[] str_filename = null;
-                // (5)
                 if (filename == null)
                     throw new NullArrayException("Array argument \"filename\" cannot be null");
                 
@@ -2311,7 +2087,6 @@ namespace evnerel
                 }
                 
                 
-                // (6)
                 
                 
                 
@@ -2319,7 +2094,6 @@ namespace evnerel
                                           whichsol,
                                           str_filename);
 
-                // (7)
                 handle_res(res);
             }
             finally
@@ -2338,17 +2112,12 @@ namespace evnerel
             {
                 // Only the stream selector is passed; there are no arrays or strings to convert.
                 System.Threading.Monitor.Enter(this);
-                //(1)
                 rescode res = rescode.ok;
 
-                //(2)
                 IntPtr NativePtr = Native;
 
-                // (5)
-                // (6)
                 res = MSK_XX_readsummary(NativePtr,whichstream);
 
-                // (7)
                 handle_res(res);
             }
             finally
