@@ -19,10 +19,10 @@ namespace evnerel
             // therefore run one after the other across threads. Any other code that locks on this
             // object joins the same queue.
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
+            rescode res = rescode.ok;
             // The handle is read only after the lock is held. The value used is the one in force
             // for the whole call, and no other locked method on this task can act in between.
-            global::System.IntPtr ntask = this.Native;
+            System.IntPtr ntask = this.Native;
             // solsta is an out parameter assigned by the native call. C# requires it to be set on
             // every normal exit, and this call is the only place that sets it.
             res = MSK_XX_getsolsta(ntask, whichsol, out solsta);
@@ -45,8 +45,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             res = MSK_XX_getprosta(ntask, whichsol, out prosta);
             handle_res(res);
           }
@@ -63,8 +63,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             res = MSK_XX_getprosta(ntask, whichsol, out prosta);
             handle_res(res);
           }
@@ -81,8 +81,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             // OPTIONAL_LENGTH(getskc,skc,int,num)
             int skc_numtotal__tmp_get_0 = 0;
             // The count stays 0 unless skc is non-null. A null skc skips both the count query and
@@ -122,8 +122,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             // OPTIONAL_LENGTH(getskx,skx,int,num)
             int skx_numtotal__tmp_get_2 = 0;
             int skx_numtotal = 0;
@@ -155,8 +155,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             // OPTIONAL_LENGTH(getskn,skn,int,num)
             int skn_numtotal__tmp_get_4 = 0;
             int skn_numtotal = 0;
@@ -188,8 +188,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             // Lengths of arguments
             int xc_numtotal__tmp_get_6 = 0;
             int xc_numtotal = 0;
@@ -236,8 +236,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             // Lengths of arguments
             int xx_numtotal__tmp_get_7 = 0;
             int xx_numtotal = 0;
@@ -281,8 +281,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             // Lengths of arguments
             int y_numtotal__tmp_get_8 = 0;
             int y_numtotal = 0;
@@ -324,8 +324,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             // Lengths of arguments
             int slc_numtotal__tmp_get_10 = 0;
             int slc_numtotal = 0;
@@ -366,8 +366,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             // Lengths of arguments
             int suc_numtotal__tmp_get_12 = 0;
             int suc_numtotal = 0;
@@ -408,8 +408,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             // Lengths of arguments
             int slx_numtotal__tmp_get_14 = 0;
             int slx_numtotal = 0;
@@ -450,8 +450,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             // Lengths of arguments
             int sux_numtotal__tmp_get_16 = 0;
             int sux_numtotal = 0;
@@ -492,8 +492,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             // Lengths of arguments
             int snx_numtotal__tmp_get_18 = 0;
             int snx_numtotal = 0;
@@ -537,8 +537,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             
             
             // ALLOC_BOUNDARY(getskcslice,skc,evnerel.stakey)
@@ -579,8 +579,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             
             
             // ALLOC_BOUNDARY(getskxslice,skx,evnerel.stakey)
@@ -615,8 +615,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             
             
             // ALLOC_BOUNDARY(getxcslice,xc,double)
@@ -651,8 +651,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             
             
             // ALLOC_BOUNDARY(getxxslice,xx,double)
@@ -687,8 +687,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             
             
             // ALLOC_BOUNDARY(getyslice,y,double)
@@ -723,8 +723,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             
             
             // ALLOC_BOUNDARY(getslcslice,slc,double)
@@ -759,8 +759,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             
             
             // ALLOC_BOUNDARY(getsucslice,suc,double)
@@ -795,8 +795,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             
             
             // ALLOC_BOUNDARY(getslxslice,slx,double)
@@ -830,8 +830,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             
             
             // ALLOC_BOUNDARY(getsuxslice,sux,double)
@@ -866,8 +866,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             
             
             // ALLOC_BOUNDARY(getsnxslice,snx,double)
@@ -902,8 +902,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             // Lengths of arguments
             long barxj_numtotal__tmp_get_31 = 0;
             // The length here is a long because getlenbarvarj reports it as one. The comparison
@@ -955,8 +955,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             // Lengths of arguments
             long slicesize_sz__tmp_get_32 = 0;
             // slicesize is not derived here. The value checked is the caller's own argument.
@@ -1004,8 +1004,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             // Lengths of arguments
             long barsj_numtotal__tmp_get_33 = 0;
             long barsj_numtotal = 0;
@@ -1052,8 +1052,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             // Lengths of arguments
             long slicesize_sz__tmp_get_34 = 0;
             long slicesize_sz = 0;
@@ -1094,8 +1094,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             // Lengths of arguments
             int skc_numtotal__tmp_put_0 = 0;
             // For the put methods the native call reads from the array. A short array would be
@@ -1142,8 +1142,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             // Lengths of arguments
             int skx_numtotal__tmp_put_1 = 0;
             int skx_numtotal = 0;
@@ -1185,8 +1185,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             // Lengths of arguments
             int xc_numtotal__tmp_put_2 = 0;
             int xc_numtotal = 0;
@@ -1228,8 +1228,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             // Lengths of arguments
             int xx_numtotal__tmp_put_3 = 0;
             int xx_numtotal = 0;
@@ -1272,8 +1272,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             // Lengths of arguments
             int y_numtotal__tmp_put_4 = 0;
             int y_numtotal = 0;
@@ -1316,8 +1316,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             // Lengths of arguments
             int slc_numtotal__tmp_put_5 = 0;
             int slc_numtotal = 0;
@@ -1359,8 +1359,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             // Lengths of arguments
             int suc_numtotal__tmp_put_6 = 0;
             int suc_numtotal = 0;
@@ -1402,8 +1402,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             // Lengths of arguments
             int slx_numtotal__tmp_put_7 = 0;
             int slx_numtotal = 0;
@@ -1445,8 +1445,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             // Lengths of arguments
             int sux_numtotal__tmp_put_8 = 0;
             int sux_numtotal = 0;
@@ -1488,8 +1488,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             // Lengths of arguments
             int sux_numtotal__tmp_put_9 = 0;
             int sux_numtotal = 0;
@@ -1533,8 +1533,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             // Lengths of arguments
             int skc_sz__tmp_put_10 = 0;
             // In this method a null skc is not rejected. It skips the length check and is handed
@@ -1571,8 +1571,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             // Lengths of arguments
             int skx_sz__tmp_put_11 = 0;
             int skx_sz = 0;
@@ -1612,8 +1612,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             // Lengths of arguments
             int xc_sz__tmp_put_12 = 0;
             int xc_sz = 0;
@@ -1650,8 +1650,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             // Lengths of arguments
             int xx_sz__tmp_put_13 = 0;
             int xx_sz = 0;
@@ -1689,8 +1689,8 @@ namespace evnerel
           try
           {
             System.Threading.Monitor.Enter(this);
-            @rescode res = rescode.ok;
-            global::System.IntPtr ntask = this.Native;
+            rescode res = rescode.ok;
+            System.IntPtr ntask = this.Native;
             // Lengths of arguments
             int y_sz__tmp_put_14 = 0;
             int y_sz = 0;
