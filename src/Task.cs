@@ -1627,7 +1627,7 @@ namespace evnerel
 
         #region Wrappers used by the modelling layer
         // Each wrapper locks the task, makes its native call and passes the result to handle_res,
-        // like the wrappers in Task.4.cs. Counts are taken from the array lengths.
+        // like the wrappers in Task.Remote.cs. Counts are taken from the array lengths.
 
         public void appendvars(int num) { lock (this) { handle_res(MSK_XX_appendvars(Native, num)); } }
         public void appendcons(int num) { lock (this) { handle_res(MSK_XX_appendcons(Native, num)); } }
