@@ -2694,11 +2694,11 @@ namespace evnerel.fusion
             throw new ParameterError("Expression contains parameterized SDP non-zero");
       }
 
-      int[] achape = new int[rsnd];
+      int[] shape = new int[rsnd];
       for (int i = 0; i < rsnd; ++i)
-        achape[i] = rsi32[rsshapep+i];
+        shape[i] = rsi32[rsshapep+i];
 
-      evnerel.fusion.RangedConstraint ret = new evnerel.fusion.RangedConstraint(this,name,achape,natidxs,idx);
+      evnerel.fusion.RangedConstraint ret = new evnerel.fusion.RangedConstraint(this,name,shape,natidxs,idx);
       Cons[idx] = ret;
       if (name.Length>0)
         Con_map.SetItem(name,idx);
@@ -3159,13 +3159,13 @@ namespace evnerel.fusion
       Barvars[matbarvaridx_initslot] = null;
 
       int nummat = conedim*fromel*toel;
-      int[] cnt1 = new int[nummat];
+      int[] symdim = new int[nummat];
       for (int i = 0; i < nummat; ++i)
-        cnt1[i] = n;
+        symdim[i] = n;
 
-      long[] cnt2 = new long[nummat];
+      long[] symnumnz = new long[nummat];
       for (int i = 0; i < nummat; ++i)
-        cnt2[i] = 1L;
+        symnumnz[i] = 1L;
 
       double[] subf = new double[nummat];
       int[] subk = new int[nummat];
@@ -3205,7 +3205,7 @@ namespace evnerel.fusion
         Natconmap_idx[natidxs[i]] = i;
       }
 
-      long[] offset = Task_appendsymmatlist(cnt1,cnt2,subk,subl,subf);
+      long[] offset = Task_appendsymmatlist(symdim,symnumnz,subk,subl,subf);
       Task_putbaraijlist(natidxs,subj,offset);
       // Rows are fixed to 0, making expr - X = 0.
       Task_con_putboundlist_fx(natidxs, new double[numcon]);
@@ -3336,17 +3336,17 @@ namespace evnerel.fusion
           throw new DimensionError(String.Format("Invalid size ({0}) for dual power cone",conesize));
 
       /* Allocate new variable(s) */
-      int idx0 = this.Natvarmap_alloc(size);
+      int varid = this.Natvarmap_alloc(size);
 
-      int[] nativeidxs2 = new int[size];
-      Natvarmap.Get(idx0, nativeidxs2, 0);
-      int idx1        = Natconemap_alloc(numcone);
+      int[] natvar = new int[size];
+      Natvarmap.Get(varid, natvar, 0);
+      int coneid = Natconemap_alloc(numcone);
       for (int i = 0 ; i < size ; ++i)
-        Natvarmap_idx[nativeidxs2[i]] = idx0;
-      Task_var_putboundlist_fr(nativeidxs2);
+        Natvarmap_idx[natvar[i]] = varid;
+      Task_var_putboundlist_fr(natvar);
 
       // Cone members must be consecutive
-      int[] conemembers = (cone1 < shape.Length - 1) ? new int[nativeidxs2.Length] : nativeidxs2;
+      int[] conemembers = (cone1 < shape.Length - 1) ? new int[natvar.Length] : natvar;
       if (cone1 < shape.Length - 1)
       {
         int k = 0;
@@ -3354,14 +3354,14 @@ namespace evnerel.fusion
           for (int i2 = 0; i2 < toel; ++i2)
             for (int i1 = 0; i1 < conesize; ++i1)
             {
-              conemembers[k] = nativeidxs2[(i0 * conesize + i1) * toel + i2];
+              conemembers[k] = natvar[(i0 * conesize + i1) * toel + i2];
               ++k;
             }
       }
 
       int[] natcone = new int[numcone];
-      Natconemap.Get(idx1, natcone, 0);
-      Natconemap_dim[idx1] = conesize;
+      Natconemap.Get(coneid, natcone, 0);
+      Natconemap_dim[coneid] = conesize;
 
       if (dom.Key == QConeKey.InQCone)
         Task_put_quadcones(natcone, conesize, numcone, conemembers);
@@ -3390,16 +3390,16 @@ namespace evnerel.fusion
 
 
       // The slack block has no variable object; it is reached only through the constraint.
-      Vars[idx0] = null;
+      Vars[varid] = null;
       // Fixing expression
       int idx = Natconmap_alloc(size);
       int[] natcon = new int[size];
       Natconmap.Get(idx,natcon, 0);
       // The type holds the slack block id + 6, and slackidx holds native slack index + 1, so duals
       // and values are read from the slack variable.
-      Natconmap_type[idx] = idx0 + 6;
+      Natconmap_type[idx] = varid + 6;
       for (int i = 0 ; i < size ; ++i)
-        Natconmap_slackidx[natcon[i]] = nativeidxs2[i] + 1;
+        Natconmap_slackidx[natcon[i]] = natvar[i] + 1;
       for (int i = 0 ; i < size ; ++i)
         Natconmap_blockid[natcon[i]] = idx;
       for (int i = 0 ; i < size ; ++i)
@@ -3408,7 +3408,7 @@ namespace evnerel.fusion
       double[] vals = new double[size];
       Task_con_putboundlist_fx(natcon,vals);
       // Bounds are fixed to 0 before the rows are written with the -1 slack coefficients.
-      Putarows(natcon, Rs, rsnelem, rsnz, rsptr, rsnidxp, rscofp, nativeidxs2);
+      Putarows(natcon, Rs, rsnelem, rsnz, rsptr, rsnidxp, rscofp, natvar);
 
 
       if (rsnatom == 0)
@@ -3461,7 +3461,7 @@ namespace evnerel.fusion
             throw new ParameterError("Expression contains parameterized SDP non-zero");
       }
 
-      evnerel.fusion.ConicConstraint ret = new evnerel.fusion.ConicConstraint(this,name,dom,shape,idx,natcon,nativeidxs2);
+      evnerel.fusion.ConicConstraint ret = new evnerel.fusion.ConicConstraint(this,name,dom,shape,idx,natcon,natvar);
       Cons[idx] = ret;
       if (name.Length>0)
         Con_map.SetItem(name,idx);
@@ -3843,13 +3843,13 @@ namespace evnerel.fusion
       int n_codeatom = Ws.Ncodeatom;
       int n_ptr = Ws.Ptr_base;
       int n_nidxs = Ws.Nidxs_base;      
-      int n_of = Ws.Cof_base;
+      int n_cof = Ws.Cof_base;
       if ( n_codeatom > 0)
         throw new UpdateError("Cannot update parameterized objective");
 
       int[]       ptr = Ws.I32;
       long[]       nidxs0 = Ws.I64;
-      double[]    of = Ws.F64;
+      double[]    cof = Ws.F64;
 
       int offset = 0;
       for (int k = 0 ; k < n_nelems ; ++k)
@@ -3869,7 +3869,7 @@ namespace evnerel.fusion
             ++ii;
           else
           {
-            val[offset + jj] = of[n_of + ii];
+            val[offset + jj] = cof[n_cof + ii];
             ++jj;
             ++ii;
           }
