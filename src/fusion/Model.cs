@@ -219,15 +219,15 @@ namespace evnerel.fusion
     {
       int B = Natvarmap.Alloc(n);
       int new_numvar = Natvarmap.Maxidx(B) + 1;
-      int unused_capacity = Natvarmap.Capacity();
+      int capacity = Natvarmap.Capacity();
       int new_num_block = Natvarmap.Numblocks();
-      if (Natvarmap_idx.Length < unused_capacity)
+      if (Natvarmap_idx.Length < capacity)
       {
         int oldlen = Natvarmap_idx.Length;
-        Natvarmap_idx = CommonTools.Resize(Natvarmap_idx,unused_capacity);
+        Natvarmap_idx = CommonTools.Resize(Natvarmap_idx,capacity);
         // Unused native slots are marked -1, which NativeVarToStr treats as invalid.
-        for (int i = oldlen; i < unused_capacity; ++i) Natvarmap_idx[i] = -1;
-        Natvarmap_blockid = CommonTools.Resize(Natvarmap_blockid, unused_capacity);
+        for (int i = oldlen; i < capacity; ++i) Natvarmap_idx[i] = -1;
+        Natvarmap_blockid = CommonTools.Resize(Natvarmap_blockid, capacity);
       }
       if (Vars.Length < new_num_block)
       {
@@ -300,18 +300,18 @@ namespace evnerel.fusion
     {
       int B = Natconmap.Alloc(n);
       int new_numcon = Natconmap.Maxidx(B) + 1;
-      int unused_capacity = Natconmap.Capacity();
+      int capacity = Natconmap.Capacity();
       int new_num_block = Natconmap.Numblocks();
-      if (Natconmap_idx.Length < unused_capacity)
+      if (Natconmap_idx.Length < capacity)
       {
         int oldlen = Natconmap_idx.Length;
-        Natconmap_idx = CommonTools.Resize(Natconmap_idx, unused_capacity);
-        for (int i = oldlen; i < unused_capacity; ++i)
+        Natconmap_idx = CommonTools.Resize(Natconmap_idx, capacity);
+        for (int i = oldlen; i < capacity; ++i)
           Natconmap_idx[i] = -1;
-        Natconmap_blockid = CommonTools.Resize(Natconmap_blockid, unused_capacity);
-        Natconmap_slackidx = CommonTools.Resize(Natconmap_slackidx, unused_capacity);
-        Natconmap_coderowptrb = CommonTools.Resize(Natconmap_coderowptrb, unused_capacity);
-        Natconmap_coderowptre = CommonTools.Resize(Natconmap_coderowptre, unused_capacity);
+        Natconmap_blockid = CommonTools.Resize(Natconmap_blockid, capacity);
+        Natconmap_slackidx = CommonTools.Resize(Natconmap_slackidx, capacity);
+        Natconmap_coderowptrb = CommonTools.Resize(Natconmap_coderowptrb, capacity);
+        Natconmap_coderowptre = CommonTools.Resize(Natconmap_coderowptre, capacity);
       }
       if (Cons.Length < new_num_block)
       {
