@@ -2797,8 +2797,6 @@ namespace evnerel.fusion
 
       if (symnumelm > 0) 
       {
-        int[] nativeidxs_sym = nativeidxs;
-
         long[] symptr = new long[p+1];
         int[] symidx = new int[symnumelm];
         int[] symdim = new int[symnumelm];
@@ -2843,7 +2841,7 @@ namespace evnerel.fusion
 
         long[] symmatidx = Task_appendsymmatlist(symdim,symnumnz,symi,symj,symv);
 
-        Task_putbararowlist(nativeidxs_sym,symptr,symidx,symmatidx);
+        Task_putbararowlist(nativeidxs,symptr,symidx,symmatidx);
       }
     }
 
