@@ -1341,7 +1341,7 @@ namespace evnerel.fusion
         int numcodeatom = 0, numcodenz = 0;
         for (int r = 0 ; r < wsnelem ; ++r)
           for (int i = wsi32[wsptr+r] ; i < wsi32[wsptr+r+1] ; ++i)
-            if (wsi32[wscodep+i+1] - wsi32[wscodep+i] != 1 || (wsi32[wsatomp + wsi32[wscodep+i]] != 10 && wsi32[wsatomp + wsi32[wscodep+i]] != 2))
+            if (wsi32[wscodep+i+1] - wsi32[wscodep+i] != 1 || (wsi32[wsatomp + wsi32[wscodep+i]] != 10 && wsi32[wsatomp + wsi32[wscodep+i]] != BinCodeEnv.CONST))
             {
               numcodenz += 1;
               numcodeatom += wsi32[wscodep+i+1] - wsi32[wscodep+i];
@@ -1358,7 +1358,7 @@ namespace evnerel.fusion
           // are not reclaimed.
           Natconmap_coderowptrb[conidxs[r]] = codenztop;
           for (int i = wsi32[wsptr+r] ; i < wsi32[wsptr+r+1] ; ++i)
-            if (wsi32[wscodep+i+1] - wsi32[wscodep+i] != 1 || (wsi32[wsatomp + wsi32[wscodep+i]] != 10 && wsi32[wsatomp + wsi32[wscodep+i]] != 2))
+            if (wsi32[wscodep+i+1] - wsi32[wscodep+i] != 1 || (wsi32[wsatomp + wsi32[wscodep+i]] != 10 && wsi32[wsatomp + wsi32[wscodep+i]] != BinCodeEnv.CONST))
             {
               for (int j = wsi32[wscodep+i] ; j < wsi32[wscodep+i+1] ; ++j)
               {
@@ -1454,7 +1454,7 @@ namespace evnerel.fusion
         int numcodeatom = 0, numcodenz = 0;
         for (int r = 0 ; r < wsnelem ; ++r)
           for (int i = wsi32[wsptr+r] ; i < wsi32[wsptr+r+1] ; ++i)
-            if (wsi32[wscodep+i+1] - wsi32[wscodep+i] != 1 || (wsi32[wsatomp + wsi32[wscodep+i]] != 10 && wsi32[wsatomp + wsi32[wscodep+i]] != 2))
+            if (wsi32[wscodep+i+1] - wsi32[wscodep+i] != 1 || (wsi32[wsatomp + wsi32[wscodep+i]] != 10 && wsi32[wsatomp + wsi32[wscodep+i]] != BinCodeEnv.CONST))
             {
               numcodenz += 1;
               numcodeatom += wsi32[wscodep+i+1] - wsi32[wscodep+i];
@@ -1469,7 +1469,7 @@ namespace evnerel.fusion
           Natconmap_numparameterized -= Natconmap_coderowptre[conidxs[r]] - Natconmap_coderowptrb[conidxs[r]];
           Natconmap_coderowptrb[conidxs[r]] = codenztop;
           for (int i = wsi32[wsptr+r] ; i < wsi32[wsptr+r+1] ; ++i)
-            if (wsi32[wscodep+i+1] - wsi32[wscodep+i] != 1 || (wsi32[wsatomp + wsi32[wscodep+i]] != 10 && wsi32[wsatomp + wsi32[wscodep+i]] != 2))
+            if (wsi32[wscodep+i+1] - wsi32[wscodep+i] != 1 || (wsi32[wsatomp + wsi32[wscodep+i]] != 10 && wsi32[wsatomp + wsi32[wscodep+i]] != BinCodeEnv.CONST))
             {
               for (int j = wsi32[wscodep+i] ; j < wsi32[wscodep+i+1] ; ++j)
               {
@@ -2498,7 +2498,7 @@ namespace evnerel.fusion
         // First pass only counts, so storage is grown once before the second pass copies.
         for (int r = 0; r < numrow; ++r)
           for (int i = rsi32[ptr +r] ; i < rsi32[ptr +r+1]; ++i)
-            if ( rsi32[codeptr+i+1] - rsi32[codeptr+i] != 1 || (rsi32[code + rsi32[codeptr+i]] != 10  &&  rsi32[code + rsi32[codeptr+i]] != 2) )
+            if ( rsi32[codeptr+i+1] - rsi32[codeptr+i] != 1 || (rsi32[code + rsi32[codeptr+i]] != 10  &&  rsi32[code + rsi32[codeptr+i]] != BinCodeEnv.CONST) )
             {
               numcodeatom += rsi32[codeptr+i+1] - rsi32[codeptr+i];
               numcodenz += 1;
@@ -2513,7 +2513,7 @@ namespace evnerel.fusion
           Natconmap_coderowptrb[nativeidxs[r]] = codenztop;
 
           for (int i = rsi32[ptr+r] ; i < rsi32[ptr + r+1] ; ++i)
-            if ( rsi32[codeptr+i+1] - rsi32[codeptr+i] != 1 || (rsi32[code + rsi32[codeptr+i]] != 10  &&  rsi32[code + rsi32[codeptr+i]] != 2) )
+            if ( rsi32[codeptr+i+1] - rsi32[codeptr+i] != 1 || (rsi32[code + rsi32[codeptr+i]] != 10  &&  rsi32[code + rsi32[codeptr+i]] != BinCodeEnv.CONST) )
             {
               for (int j = rsi32[codeptr+i] ; j < rsi32[codeptr+i+1] ; ++j)
               {
@@ -2658,7 +2658,7 @@ namespace evnerel.fusion
           int numcodeatom = 0, numcodenz = 0;
           for (int r = 0 ; r < rsnelem ; ++r)
               for (int i = rsi32[rsptr+r] ; i < rsi32[rsptr+r+1] ; ++i)
-                  if (rsi32[rscodep+i+1] - rsi32[rscodep+i] != 1 || (rsi32[rsatomp + rsi32[rscodep+i]] != 10  &&  rsi32[rsatomp + rsi32[rscodep+i]] != 2) )
+                  if (rsi32[rscodep+i+1] - rsi32[rscodep+i] != 1 || (rsi32[rsatomp + rsi32[rscodep+i]] != 10  &&  rsi32[rsatomp + rsi32[rscodep+i]] != BinCodeEnv.CONST) )
                   {
                     numcodeatom += rsi32[rscodep+i+1] - rsi32[rscodep+i]; 
                     numcodenz += 1;
@@ -2673,7 +2673,7 @@ namespace evnerel.fusion
             Natconmap_coderowptrb[natidxs[r]] = codenztop;
             if (numcodenz > 0)
               for (int i = rsi32[rsptr+r] ; i < rsi32[rsptr+r+1] ; ++i)
-                if (rsi32[rscodep+i+1] - rsi32[rscodep+i] != 1 || (rsi32[rsatomp + rsi32[rscodep+i]] != 10  &&  rsi32[rsatomp + rsi32[rscodep+i]] != 2) )
+                if (rsi32[rscodep+i+1] - rsi32[rscodep+i] != 1 || (rsi32[rsatomp + rsi32[rscodep+i]] != 10  &&  rsi32[rsatomp + rsi32[rscodep+i]] != BinCodeEnv.CONST) )
                 {
                   for (int j = rsi32[rscodep+i] ; j < rsi32[rscodep+i+1] ; ++j)
                   {
@@ -3041,7 +3041,7 @@ namespace evnerel.fusion
           int numcodeatom = 0, numcodenz = 0;
           for (int r = 0 ; r < rsnelem ; ++r)
               for (int i = rsi32[rsptr+r] ; i < rsi32[rsptr+r+1] ; ++i)
-                  if (rsi32[rscodep+i+1] - rsi32[rscodep+i] != 1 || (rsi32[rsatomp + rsi32[rscodep+i]] != 10  &&  rsi32[rsatomp + rsi32[rscodep+i]] != 2) )
+                  if (rsi32[rscodep+i+1] - rsi32[rscodep+i] != 1 || (rsi32[rsatomp + rsi32[rscodep+i]] != 10  &&  rsi32[rsatomp + rsi32[rscodep+i]] != BinCodeEnv.CONST) )
                   {
                     numcodeatom += rsi32[rscodep+i+1] - rsi32[rscodep+i]; 
                     numcodenz += 1;
@@ -3055,7 +3055,7 @@ namespace evnerel.fusion
           {
             Natconmap_coderowptrb[natidxs[r]] = codenztop;
             for (int i = rsi32[rsptr+r] ; i < rsi32[rsptr+r+1] ; ++i)
-              if (rsi32[rscodep+i+1] - rsi32[rscodep+i] != 1 || (rsi32[rsatomp + rsi32[rscodep+i]] != 10  &&  rsi32[rsatomp + rsi32[rscodep+i]] != 2) )
+              if (rsi32[rscodep+i+1] - rsi32[rscodep+i] != 1 || (rsi32[rsatomp + rsi32[rscodep+i]] != 10  &&  rsi32[rsatomp + rsi32[rscodep+i]] != BinCodeEnv.CONST) )
               {
                 for (int j = rsi32[rscodep+i] ; j < rsi32[rscodep+i+1] ; ++j)
                 {
@@ -3223,7 +3223,7 @@ namespace evnerel.fusion
           int numcodeatom = 0, numcodenz = 0;
           for (int r = 0 ; r < rsnelem ; ++r)
               for (int i = rsi32[rsptr+r] ; i < rsi32[rsptr+r+1] ; ++i)
-                  if (rsi32[rscodep+i+1] - rsi32[rscodep+i] != 1 || (rsi32[rsatomp + rsi32[rscodep+i]] != 10  &&  rsi32[rsatomp + rsi32[rscodep+i]] != 2) )
+                  if (rsi32[rscodep+i+1] - rsi32[rscodep+i] != 1 || (rsi32[rsatomp + rsi32[rscodep+i]] != 10  &&  rsi32[rsatomp + rsi32[rscodep+i]] != BinCodeEnv.CONST) )
                   {
                     numcodeatom += rsi32[rscodep+i+1] - rsi32[rscodep+i]; 
                     numcodenz += 1;
@@ -3237,7 +3237,7 @@ namespace evnerel.fusion
           {
             Natconmap_coderowptrb[natidxs[r]] = codenztop;
             for (int i = rsi32[rsptr+r] ; i < rsi32[rsptr+r+1] ; ++i)
-              if (rsi32[rscodep+i+1] - rsi32[rscodep+i] != 1 || (rsi32[rsatomp + rsi32[rscodep+i]] != 10  &&  rsi32[rsatomp + rsi32[rscodep+i]] != 2) )
+              if (rsi32[rscodep+i+1] - rsi32[rscodep+i] != 1 || (rsi32[rsatomp + rsi32[rscodep+i]] != 10  &&  rsi32[rsatomp + rsi32[rscodep+i]] != BinCodeEnv.CONST) )
               {
                 for (int j = rsi32[rscodep+i] ; j < rsi32[rscodep+i+1] ; ++j)
                 {
@@ -3424,7 +3424,7 @@ namespace evnerel.fusion
           int numcodeatom = 0, numcodenz = 0;
           for (int r = 0 ; r < rsnelem ; ++r)
               for (int i = rsi32[rsptr+r] ; i < rsi32[rsptr+r+1] ; ++i)
-                  if (rsi32[rscodep+i+1] - rsi32[rscodep+i] != 1 || (rsi32[rsatomp + rsi32[rscodep+i]] != 10  &&  rsi32[rsatomp + rsi32[rscodep+i]] != 2) )
+                  if (rsi32[rscodep+i+1] - rsi32[rscodep+i] != 1 || (rsi32[rsatomp + rsi32[rscodep+i]] != 10  &&  rsi32[rsatomp + rsi32[rscodep+i]] != BinCodeEnv.CONST) )
                   {
                     numcodeatom += rsi32[rscodep+i+1] - rsi32[rscodep+i]; 
                     numcodenz += 1;
@@ -3438,7 +3438,7 @@ namespace evnerel.fusion
           {
             Natconmap_coderowptrb[natcon[r]] = codenztop;
             for (int i = rsi32[rsptr+r] ; i < rsi32[rsptr+r+1] ; ++i)
-              if (rsi32[rscodep+i+1] - rsi32[rscodep+i] != 1 || (rsi32[rsatomp + rsi32[rscodep+i]] != 10  &&  rsi32[rsatomp + rsi32[rscodep+i]] != 2) )
+              if (rsi32[rscodep+i+1] - rsi32[rscodep+i] != 1 || (rsi32[rsatomp + rsi32[rscodep+i]] != 10  &&  rsi32[rsatomp + rsi32[rscodep+i]] != BinCodeEnv.CONST) )
               {
                 for (int j = rsi32[rscodep+i] ; j < rsi32[rscodep+i+1] ; ++j)
                 {
@@ -3736,7 +3736,7 @@ namespace evnerel.fusion
           bool notpar = true;
           int numcodeatom = 0, numcodenz = 0;
           for (int i = wsi32[wsptr] ; i < wsi32[wsptr+1] ; ++i)
-              if (wsi32[wscodep+i+1] - wsi32[wscodep+i] != 1 || (wsi32[wsatomp + wsi32[wscodep+i]] != 10  &&  wsi32[wsatomp + wsi32[wscodep+i]] != 2) )
+              if (wsi32[wscodep+i+1] - wsi32[wscodep+i] != 1 || (wsi32[wsatomp + wsi32[wscodep+i]] != 10  &&  wsi32[wsatomp + wsi32[wscodep+i]] != BinCodeEnv.CONST) )
               {
                   numcodeatom += wsi32[wscodep+i+1] - wsi32[wscodep+i]; 
                   numcodenz += 1;
@@ -3753,7 +3753,7 @@ namespace evnerel.fusion
             int codenztop = 0;
           
             for (int i = wsi32[wsptr] ; i < wsi32[wsptr+1] ; ++i)
-                if (wsi32[wscodep+i+1] - wsi32[wscodep+i] != 1 || (wsi32[wsatomp + wsi32[wscodep+i]] != 10  &&  wsi32[wsatomp + wsi32[wscodep+i]] != 2) )
+                if (wsi32[wscodep+i+1] - wsi32[wscodep+i] != 1 || (wsi32[wsatomp + wsi32[wscodep+i]] != 10  &&  wsi32[wsatomp + wsi32[wscodep+i]] != BinCodeEnv.CONST) )
                 {
                     for (int j = wsi32[wscodep+i] ; j < wsi32[wscodep+i+1] ; ++j)
                     {
