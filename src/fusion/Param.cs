@@ -75,42 +75,42 @@ namespace evnerel.fusion {
         resshape = ishape;
         int j1 = 0; for (; j1 < p.Length && nd != p[j1].GetND(); ++j1) {} { int/*DimT*/ add_dims = p[j1].GetND();int[]/*DimT*/ add_shape = p[j1].GetShape(); for (int j2 = 0; j2 < add_dims; ++j2) resshape[j2] = add_shape[j2]; }
       }
-      nd = (int)resshape.Length;
-      int/*DimT*/ sum_dims = (int)(0);
-      bool bad_shape = (bool)(false);
+      nd = resshape.Length;
+      int/*DimT*/ sum_dims = 0;
+      bool bad_shape = false;
       for (int i = 0,ie = p.Length; i != ie; ++i) {
         int[]/*DimT*/ ssh = p[i].GetShape();
         psize[i] = Set.Size(ssh);
-        for (int j = 0,je = (int)ssh.Length; j != je; j++) 
-          bad_shape = (bool)(bad_shape || (j != dim && ssh[j] != resshape[j]));
-        if (dim < (int)ssh.Length) {
+        for (int j = 0,je = ssh.Length; j != je; j++) 
+          bad_shape = bad_shape || (j != dim && ssh[j] != resshape[j]);
+        if (dim < ssh.Length) {
           nelem[i] = ssh[dim];
           sum_dims += ssh[dim];
-          for (int j = (int)ssh.Length,je = nd; j != je; ++j) 
-            bad_shape = (bool)(bad_shape || (j != dim && resshape[j] != (int)1));
+          for (int j = ssh.Length,je = nd; j != je; ++j) 
+            bad_shape = bad_shape || (j != dim && resshape[j] != 1);
         } else {
           ++sum_dims;
-          nelem[i] = (int)(1);
-          for (int j = (int)ssh.Length,je = nd; j != je; ++j) 
-            bad_shape = (bool)(bad_shape || (j != dim && resshape[j] != (int)1));
+          nelem[i] = 1;
+          for (int j = ssh.Length,je = nd; j != je; ++j) 
+            bad_shape = bad_shape || (j != dim && resshape[j] != 1);
         }
       }
       if (bad_shape) throw new DimensionError("Mismatching dimensions for stacking");
-      resshape[dim] = (int)sum_dims;
-      int nNnz = (int)(0);
+      resshape[dim] = sum_dims;
+      int nNnz = 0;
       for (int i = 0,ie = p.Length; i != ie; ++i) 
         nNnz += p[i].GetNumNonzero();
       long[] rs_sp =  new long[nNnz]/*long*/;
       int[]/*DimT*/ rs_idxs =  new int[nNnz]/*DimT*/;
-      long post = (long)1;
+      long post = 1;
       for (int i = dim + 1,ie = nd; i != ie; ++i) post *= resshape[i];
-      int rtot_nnz = (int)(0);
-      long rtot_elem = (long)(0);
+      int rtot_nnz = 0;
+      long rtot_elem = 0;
       for (int k = 0,ke = p.Length; k < ke; ++k) {
         int Knnz = p[k].GetNumNonzero();
         p[k].GetSp(rs_sp,rtot_nnz);
         p[k].GetAllIndexes(rs_idxs,rtot_nnz);
-        if (dim == (int)0) {
+        if (dim == 0) {
           for (int i = rtot_nnz,ie = rtot_nnz + Knnz; i != ie; ++i) 
             rs_sp[i] += rtot_elem;
           rtot_elem += psize[k];
@@ -141,14 +141,14 @@ namespace evnerel.fusion {
       for (int j = 0,je = nNnz; j != je; ++j) perm[j] = j;
       for (int j = 0,je = nd; j != je; ++j) {
         int d = nd-j-1;
-        for (int i = 0,ie = Dstack_max+1; i != ie; ++i) Hist[i] = (int)0;
+        for (int i = 0,ie = Dstack_max+1; i != ie; ++i) Hist[i] = 0;
         for (int k = 0,ke = nNnz; k < ke; ++k) 
-          Hist[(int)(1 + rs_sp[k] / idxsteps[(int)d] % (long)resshape[(int)d])]++;
+          Hist[(int)(1 + rs_sp[k] / idxsteps[d] % resshape[d])]++;
         for (int i = 0,ie = Dstack_max; i != ie; ++i) 
-          Hist[i+1] += Hist[(int)i];
+          Hist[i+1] += Hist[i];
         for (int k = 0,ke = nNnz; k < ke; ++k) {
-          long digit = rs_sp[perm[k]] / idxsteps[(int)d] % (long)resshape[(int)d];
-          perm_tmp[(int)Hist[(int)digit]] = perm[k];
+          long digit = rs_sp[perm[k]] / idxsteps[d] % resshape[d];
+          perm_tmp[Hist[(int)digit]] = perm[k];
           Hist[(int) digit]++;
         }
         int[]/*DimT*/ swap = perm;
