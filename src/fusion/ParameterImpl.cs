@@ -53,7 +53,7 @@ public class ParameterImpl : Parameter, Expression
     if (Shape.Length > 0)
     {
           a.A(Shape[0]);
-          for (int i = 1, _gen2ub = Shape.Length; i < _gen2ub; ++i)
+          for (int i = 1; i < Shape.Length; ++i)
           {
           a.A(",").A(Shape[i]);
     }
@@ -285,17 +285,9 @@ public class ParameterImpl : Parameter, Expression
     }
     // Calculate coordinates
     int[] k = new int[nd];
-    int[] astop_astart;
-    {
-      int i=0;
-      int _28 = 0;
-      int _29 = nd;
-      int _30 = _29 - _28;
-      int[] _3temp=new int[_30 > 0 ? _30 : 0];
-      for (int _31=_28; _31 < _29; ++_31)
-            _3temp[i++] = astop[_31] - astart[_31];
-      astop_astart=_3temp;
-    }
+    int[] astop_astart = new int[nd];
+    for (int i = 0; i < nd; ++i)
+      astop_astart[i] = astop[i] - astart[i];
 
     // Count nonzeros
     if (Sp == null)
@@ -427,21 +419,10 @@ public class ParameterImpl : Parameter, Expression
 
     if (Sp == null)
     {
-int[] _56shape;
-{
-int[] _57=new int[1];
-_57[0] = stop - start;
-_56shape=_57;
-}
-int _58=0;
-int _59=start;
-int _60=stop - _59;
-int[] _61temp=new int[_60 > 0 ? _60 : 0];
-for (int _62=_59; _62 < stop; ++_62)
-    {_61temp[_58]= Nidxs[_62];
-_58++;
-}int[] _63nidxs=_61temp;
-      return new ParameterImpl(this.Model,_56shape,null,_63nidxs);
+      int[] nidxs = new int[stop - start];
+      for (int i = start; i < stop; ++i)
+        nidxs[i - start] = Nidxs[i];
+      return new ParameterImpl(this.Model,new int[]{stop - start},null,nidxs);
     }
     else
     {
