@@ -77,14 +77,11 @@ public class ParameterImpl : Parameter, Expression
   {
          if (Shape.Length != indexes.Length)
         throw new evnerel.fusion.DimensionError("Index has incorrect dimension");
+      for (int i = 0; i < indexes.Length; ++i)
       {
-      int _0 = 0;
-      int _1 = indexes.Length;
-      for (; _0 < _1; ++_0)
-      {
-         if (indexes[_0] < 0 || indexes[_0] >= Shape[_0])
+         if (indexes[i] < 0 || indexes[i] >= Shape[i])
         throw new evnerel.fusion.IndexError("Index out of bounds");
-      }}
+      }
 
     if (Sp == null)
     {
@@ -93,11 +90,7 @@ public class ParameterImpl : Parameter, Expression
       // Row-major linear index built in Horner form from the first axis on. With shape {2,3} and
       // indexes {1,2} it gives offset 1*3+2 = 5.
       long offset = indexes[0];
-      {
-      int _2 = 1;
-      int _3 = nd;
-      for (; _2 < _3; ++_2)   offset = offset * Shape[_2] + indexes[_2];
-      }
+      for (int i = 1; i < nd; ++i)   offset = offset * Shape[i] + indexes[i];
       // A single element comes back as a zero-dimensional dense parameter that holds the one
       // parameter index.
       return new ParameterImpl(Model,new int[]{},null,new int[]{Nidxs[(int)offset]});
@@ -107,11 +100,7 @@ public class ParameterImpl : Parameter, Expression
       // Sparse tensor: Requested index may be in Sp
       int nd = indexes.Length;
       long offset = indexes[0];
-      {
-      int _4 = 1;
-      int _5 = nd;
-      for (; _4 < _5; ++_4)   offset = offset * Shape[_4] + indexes[_4];
-      }
+      for (int i = 1; i < nd; ++i)   offset = offset * Shape[i] + indexes[i];
       int j = 0;
       // Linear search over Sp, which relies on Sp being ascending. It stops at the first entry not
       // below the offset.
@@ -184,52 +173,31 @@ public class ParameterImpl : Parameter, Expression
 
     //ptr[] = {0}
     i32[ptr_base+0] = 0;
-    {
-    int _6 = 0;
-    int _7 = nd;
-    for (; _6 < _7; ++_6)   i32[shape_base+_6] = Shape[_6];}
-    {
-    int _8 = 0;
-    int _9 = nnz;
-    for (; _8 < _9; ++_8)   i64[nidxs_base+_8] = 0;}
-    {
-    int _10 = 0;
-    int _11 = nnz;
-    for (; _10 < _11; ++_10) f64[cof_base+_10] = 0.0;}
-    {
-    int _12 = 0;
-    int _13 = nnz+1;
+    for (int i = 0; i < nd; ++i)   i32[shape_base+i] = Shape[i];
+    for (int i = 0; i < nnz; ++i)   i64[nidxs_base+i] = 0;
+    for (int i = 0; i < nnz; ++i) f64[cof_base+i] = 0.0;
     // Each row holds exactly one nonzero, so ptr becomes 0,1,...,nnz. This overwrites the ptr[0]
     // written above.
-    for (; _12 < _13; ++_12) i32[ptr_base+_12] = _12;}
+    for (int i = 0; i < nnz+1; ++i) i32[ptr_base+i] = i;
     // codeptr is written only when there are atoms, because with nnz = 0 the allocation holds no
     // code atoms.
     if (nnz > 0)
     {
-      {
-      int _14 = 0;
-      int _15 = nnz+1;
-      for (; _14 < _15; ++_14) i32[codeptr_base+_14] = _14;}
+      for (int i = 0; i < nnz+1; ++i) i32[codeptr_base+i] = i;
     }
 
     if (hassp)
     {
-      {
-      int _16 = 0;
-      int _17 = nnz;
-      for (; _16 < _17; ++_16) i64[sp_base+_16] = Sp[_16];}
+      for (int i = 0; i < nnz; ++i) i64[sp_base+i] = Sp[i];
     }
 
-    {
-    int _18 = 0;
-    int _19 = nnz;
-    for (; _18 < _19; ++_18)
+    for (int i = 0; i < nnz; ++i)
     {
       // VAR together with a constant stands for a reference to a parameter. The index is stored
       // as a double, which keeps its exact value for any int.
-      i32[code_base+_18] = Utils.Code.VAR;
-      f64[cconst_base+_18] =  (double) Nidxs[_18];
-    }}
+      i32[code_base+i] = Utils.Code.VAR;
+      f64[cconst_base+i] = Nidxs[i];
+    }
   }//Eval
 
   /// <summary>
@@ -239,17 +207,11 @@ public class ParameterImpl : Parameter, Expression
   {
     if (Sp != null)
     {
-      {
-      int _20 = 0;
-      int _21 = Sp.Length;
-      for (; _20 < _21; ++_20)   dest[_20+offset] = Sp[_20];}
+      for (int i = 0; i < Sp.Length; ++i)   dest[i+offset] = Sp[i];
       return;
     }
 
-    {
-    int _22 = 0;
-    int _23 = Nidxs.Length;
-    for (; _22 < _23; ++_22)   dest[_22+offset] = _22;}
+    for (int i = 0; i < Nidxs.Length; ++i)   dest[i+offset] = i;
   }//getSp
 
   public virtual bool IsSparse()
@@ -263,26 +225,19 @@ public class ParameterImpl : Parameter, Expression
       throw new evnerel.fusion.DimensionError("Invalid index dimension");
 
     int nd = astart.Length;
-    {
-    int _24 = 0;
-    int _25 = nd;
-    for (; _24 < _25; ++_24)
+    for (int i = 0; i < nd; ++i)
     {
       // Each axis needs 0 <= start < stop <= dim, so a slice is never empty.
-      if (astart[_24] < 0 || astart[_24] >= astop[_24] || astop[_24] > this.Shape[_24])
+      if (astart[i] < 0 || astart[i] >= astop[i] || astop[i] > this.Shape[i])
         throw new evnerel.fusion.IndexError("Invalid index");
-    }}
+    }
 
     // Calculate offsets
     long[] offsets = new long[nd];
     // Row-major strides. For shape {2,3,4} the strides are {12,4,1}.
     offsets[nd-1] = 1;
-    {
-    int _26 = 1;
-    int _27 = nd;
-    for (; _26<_27; ++_26)
-          offsets[nd-_26-1] = offsets[nd-_26] * (long) Shape[nd-_26];
-    }
+    for (int i = 1; i < nd; ++i)
+          offsets[nd-i-1] = offsets[nd-i] * Shape[nd-i];
     // Calculate coordinates
     int[] k = new int[nd];
     int[] astop_astart = new int[nd];
@@ -293,38 +248,23 @@ public class ParameterImpl : Parameter, Expression
     if (Sp == null)
     {
       int new_nnz = 1;
-      {
-      int _32 = 0;
-      int _33 = nd;
-      for (; _32 < _33; ++_32)   new_nnz *= astop_astart[_32];
-      }
+      for (int i = 0; i < nd; ++i)   new_nnz *= astop_astart[i];
       int[] new_nidxs = new int[new_nnz];
       int c = 0;
-      {
-      int _34 = 0;
-      int _35 = Nidxs.Length;
-      for (; _34 < _35; ++_34)
+      for (int i = 0; i < Nidxs.Length; ++i)
       {
         // Check inclusion / exclusion
-        {
-        int _36 = 0;
-        int _37 = nd;
-        // Recovers the coordinates of entry _34 from its linear position. For shape {2,3,4} and
+        // Recovers the coordinates of entry i from its linear position. For shape {2,3,4} and
         // position 17 this gives 17/12%2 = 1, 17/4%3 = 1, 17%4 = 1.
-        for (; _36 < _37; ++_36)   k[_36] = (int) ((long) _34 / offsets[_36] % (long) Shape[_36]);
-        }
+        for (int j = 0; j < nd; ++j)   k[j] = (int) (i / offsets[j] % Shape[j]);
         bool incl = true;
-        {
-        int _38 = 0;
-        int _39 = nd;
-        for (; _38 < _39; ++_38)   incl = incl && astart[_38] <= k[_38] && k[_38] < astop[_38];
-        }
+        for (int j = 0; j < nd; ++j)   incl = incl && astart[j] <= k[j] && k[j] < astop[j];
         if (incl)
         {
-          new_nidxs[c] = Nidxs[_34];
+          new_nidxs[c] = Nidxs[i];
           ++c;
         }
-      }}
+      }
       // new_nidxs was sized as the product of the slice extents, and every stored entry inside the
       // box fills one slot in row-major order.
       return new ParameterImpl(Model,astop_astart,null,new_nidxs);
@@ -334,72 +274,42 @@ public class ParameterImpl : Parameter, Expression
       // The first pass only counts the entries that fall inside, so that the result arrays can be
       // sized exactly.
       int new_nnz = 0;
-      {
-      int _40 = 0;
-      int _41 = Nidxs.Length;
-      for (; _40 < _41; ++_40)
+      for (int i = 0; i < Nidxs.Length; ++i)
       {
         // Check inclusion / exlusion
-        {
-        int _42 = 0;
-        int _43 = nd;
-        for (; _42 < _43; ++_42)   k[_42] = (int) ((long) Sp[_40] / offsets[_42] % (long) Shape[_42]);
-        }
+        for (int j = 0; j < nd; ++j)   k[j] = (int) (Sp[i] / offsets[j] % Shape[j]);
         bool incl = true;
-        {
-        int _44 = 0;
-        int _45 = nd;
-        for (; _44 < _45; ++_44)   incl = incl && astart[_44] <= k[_44] && k[_44] < astop[_44];
-        }
+        for (int j = 0; j < nd; ++j)   incl = incl && astart[j] <= k[j] && k[j] < astop[j];
         if (incl)
           ++new_nnz;
-      }}
+      }
       int[] new_nidxs = new int[new_nnz];
       long[] new_sp = new long[new_nnz];
       long[] new_offsets = new long[nd];
       // The strides of the sliced shape, used to turn the shifted coordinates back into a linear
       // index of the result.
       new_offsets[nd-1] = 1;
-      {
-      int _46 = 1;
-      int _47 = nd;
-      for (; _46<_47; ++_46)
-            new_offsets[nd-_46-1] = new_offsets[nd-_46] * (long) astop_astart[nd-_46];
-      }
+      for (int i = 1; i < nd; ++i)
+            new_offsets[nd-i-1] = new_offsets[nd-i] * astop_astart[nd-i];
 
       int c = 0;
-      {
-      int _48 = 0;
-      int _49 = Nidxs.Length;
-      for (; _48 < _49; ++_48)
+      for (int i = 0; i < Nidxs.Length; ++i)
       {
         // Check inclusion / exlusion
-        {
-        int _50 = 0;
-        int _51 = nd;
-        for (; _50 < _51; ++_50)   k[_50] = (int) (Sp[_48] / offsets[_50] % (long) Shape[_50]);
-        }
+        for (int j = 0; j < nd; ++j)   k[j] = (int) (Sp[i] / offsets[j] % Shape[j]);
         bool incl = true;
-        {
-        int _52 = 0;
-        int _53 = nd;
-        for (; _52 < _53; ++_52)   incl = incl && astart[_52] <= k[_52] && k[_52] < astop[_52];
-        }
+        for (int j = 0; j < nd; ++j)   incl = incl && astart[j] <= k[j] && k[j] < astop[j];
         if (incl)
         {
           long idx = 0;
-          {
-          int _54 = 0;
-          int _55 = nd;
           // An ascending Sp stays ascending after the shift, because the box keeps the row-major
           // order.
-          for (; _54 < _55; ++_54)   idx += (k[_54] - astart[_54]) * new_offsets[_54];
-          }
+          for (int j = 0; j < nd; ++j)   idx += (k[j] - astart[j]) * new_offsets[j];
           new_sp[c]=idx;
-          new_nidxs[c] = Nidxs[_48];
+          new_nidxs[c] = Nidxs[i];
           ++c;
         }
-      }}
+      }
       return new ParameterImpl(Model,astop_astart,new_sp,new_nidxs);
     }//if
   }//slice
@@ -427,26 +337,20 @@ public class ParameterImpl : Parameter, Expression
     else
     {
       int nnz = 0;
-      {
-      int _64 = 0;
-      int _65 = Sp.Length;
-      for (; _64 < _65; ++_64)   if (start <= Sp[_64] && Sp[_64] < stop) ++nnz;}
+      for (int i = 0; i < Sp.Length; ++i)   if (start <= Sp[i] && Sp[i] < stop) ++nnz;
       int[] nidxs = new int[nnz];
       long[] sp = new long[nnz];
       int c = 0;
+      for (int i = 0; i < Sp.Length; ++i)
       {
-      int _66 = 0;
-      int _67 = Sp.Length;
-      for (; _66 < _67; ++_66)
-      {
-        if (start <= Sp[_66] && Sp[_66] < stop)
+        if (start <= Sp[i] && Sp[i] < stop)
         {
-          nidxs[c] = Nidxs[_66];
+          nidxs[c] = Nidxs[i];
           // Entries are shifted so that the result starts at zero.
-          sp[c] =  (long) Sp[_66] - start;
+          sp[c] = Sp[i] - start;
           ++c;
         }
-      }}
+      }
       return new ParameterImpl(this.Model,new int[]{stop - start},sp,nidxs);
     }
   }//slice
@@ -496,10 +400,7 @@ public class ParameterImpl : Parameter, Expression
 
   public virtual void GetAllIndexes(int[] dst, int ofs)
   {
-    {
-    int _68 = 0;
-    int _69 = Nidxs.Length;
-    for (; _68 < _69; ++_68)   dst[ofs+_68] = Nidxs[_68];}
+    for (int i = 0; i < Nidxs.Length; ++i)   dst[ofs+i] = Nidxs[i];
   }
 
   public virtual int GetIndex(int i)
@@ -521,17 +422,10 @@ public class ParameterImpl : Parameter, Expression
     {
       // Flattens values2 in row-major order, which matches the dense storage layout.
       double[] vs = new double[Shape[0]*Shape[1]];
+      for (int i = 0; i < Shape[0]; ++i)
       {
-      int _70 = 0;
-      int _71 = Shape[0];
-      for (; _70 < _71; ++_70)
-      {
-      	{
-      	int _72 = 0;
-      	int _73 = Shape[1];
-      	for (; _72 < _73; ++_72)   vs[_70 * Shape[1] + _72] = values2[_70,_72];
-      	}
-      }}
+      	for (int j = 0; j < Shape[1]; ++j)   vs[i * Shape[1] + j] = values2[i,j];
+      }
       Model.SetParameterValue(Nidxs,vs);
     }
     else
@@ -539,10 +433,7 @@ public class ParameterImpl : Parameter, Expression
       // Only the stored positions are read from values2. Row and column come from the linear index
       // and Shape[1].
       double[] vs = new double[Sp.Length];
-      {
-      int _74 = 0;
-      int _75 = Sp.Length;
-      for (; _74 < _75; ++_74)   vs[_74] = values2[(int) (Sp[_74] / Shape[1]),(int) (Sp[_74] % Shape[1])];}
+      for (int i = 0; i < Sp.Length; ++i)   vs[i] = values2[(int) (Sp[i] / Shape[1]),(int) (Sp[i] % Shape[1])];
       Model.SetParameterValue(Nidxs,vs);
     }
   }//setValue
@@ -562,10 +453,7 @@ public class ParameterImpl : Parameter, Expression
       if (values.Length != GetSize())
         throw new evnerel.fusion.LengthError("Length of value array is incorrect");
       double[] vs = new double[Nidxs.Length];
-      {
-      int _76 = 0;
-      int _77 = Nidxs.Length;
-      for (; _76 < _77; ++_76)   vs[_76] = values[(int) Sp[_76]];}
+      for (int i = 0; i < Nidxs.Length; ++i)   vs[i] = values[(int) Sp[i]];
       Model.SetParameterValue(Nidxs,vs);
     }
   }//setValue
@@ -575,10 +463,7 @@ public class ParameterImpl : Parameter, Expression
     // The array is sized by the full Size, not by the stored count. For a sparse parameter it is
     // therefore longer than Nidxs.
     double[] vs = new double[Size];
-    {
-    int _78 = 0;
-    int _79 = (int) Size;
-    for (; _78 < _79; ++_78)   vs[_78] = value;}
+    for (int i = 0; i < (int) Size; ++i)   vs[i] = value;
     Model.SetParameterValue(Nidxs,vs);
   }//setValue
 
