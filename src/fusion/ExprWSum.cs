@@ -47,18 +47,12 @@ namespace evnerel.fusion
                     if (shape[d] != shape2[d])
                         throw new DimensionError("Mismatching expression shapes");
             }
-            int i_1 = 0;
-            int j_2 = 0;
-            int k_3 = es.Length;
 
             // Copies the whole range [0, es.Length) into a new array, so the node does not share
             // the caller's array.
-            Expression[] _tmp_1 = new Expression[k_3 > j_2 ? k_3 - j_2 : 0];
-            for (int p = j_2; p < k_3; ++p, ++i_1)
-            {
-                _tmp_1[i_1] = es[p];
-            }
-            Es = _tmp_1;
+            Es = new Expression[es.Length];
+            for (int i = 0; i < es.Length; ++i)
+                Es[i] = es[i];
         }
 
 
@@ -127,10 +121,9 @@ namespace evnerel.fusion
             if (!_good)
                 throw new DimensionError("Mismatching operand shapes");
 
-            int _shape_ptr = 0, _shape_bas = 0, _shape_len = _nd[0];
-            int[] _shape = new int[_shape_len > _shape_bas ? _shape_len - _shape_bas : 0];
-            for (int d_2 = _shape_bas; d_2 < _shape_len; ++d_2, ++_shape_ptr)
-                _shape[_shape_ptr] = I32[_shapeb[0] + d_2];
+            int[] _shape = new int[_nd[0]];
+            for (int d = 0; d < _nd[0]; ++d)
+                _shape[d] = I32[_shapeb[0] + d];
 
             // If any operand is dense (no sparsity pattern), the result is dense over the whole
             // shape; the result is sparse only when every operand is sparse.
