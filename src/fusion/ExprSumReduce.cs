@@ -63,7 +63,7 @@ namespace evnerel.fusion
                 // The scratch counting array is sized to the largest dimension, so it can serve
                 // every counting-sort pass.
                 int gnelem = 0;
-                for (int d = 0, nd_1 = nd; d < nd_1; ++d)
+                for (int d = 0; d < nd; ++d)
                     if (gnelem < I32[shape_bas + d])
                         gnelem = I32[shape_bas + d];
 
@@ -190,22 +190,22 @@ namespace evnerel.fusion
                 int nzout = 0,
                     ptr1 = 0, ptr2 = 0;
 
-                int i_1 = 0;
-                while (i_1 < nelem)
+                int pos = 0;
+                while (pos < nelem)
                 {
-                    int first = i_1;
+                    int first = pos;
 
                     long Jidx1 = (I64[sp_bas + XI32[An + first]] / J) % J1;
                     long Jidx2 = (I64[sp_bas + XI32[An + first]] % J3);
 
-                    ++i_1;
+                    ++pos;
 
                     // Extends the run while the elements keep the same result index.
-                    for (; (i_1 < nelem) && (Jidx1 == ((I64[sp_bas + XI32[An + i_1]] / J) % J1) && (Jidx2 == (I64[sp_bas + XI32[An + i_1]] % J3))); ++i_1) ;
+                    for (; (pos < nelem) && (Jidx1 == ((I64[sp_bas + XI32[An + pos]] / J) % J1) && (Jidx2 == (I64[sp_bas + XI32[An + pos]] % J3))); ++pos) ;
 
-                    for (int _p1 = first, _p2 = i_1; _p1 < _p2; ++_p1)
+                    for (int p = first; p < pos; ++p)
                     {
-                        int ii = XI32[An + _p1];
+                        int ii = XI32[An + p];
                         for (int t = I32[ptr_base + ii], tmax = I32[ptr_base + ii + 1]; t < tmax; ++t)
                         {
 
