@@ -16,7 +16,7 @@ namespace evnerel.fusion {
             Dim0 = dim0_; Dim1 = dim1_;
         }
         public ExprDenseTril(int dim0_, int dim1_, Expression expr_) : 
-            this(dim0_,dim1_,expr_,(int)1) {
+            this(dim0_,dim1_,expr_,1) {
             int[] shp = expr_.GetShape();
             // Both dimensions must be distinct, in range and of equal extent. Either order is
             // accepted, since the order picks which triangle is kept.
@@ -159,7 +159,7 @@ namespace evnerel.fusion {
                             for (int i3 = 0; i3 < dims[4]; ++i3) {
                             // The loop nesting i0, i1, i2, j1, i3 matches the stride order, so cnt
                             // walks the indices in ascending order.
-                            rI64[rSp_base +     cnt] = (long)(i0*stride[0]+i1*stride[1]+i2*stride[2]+j1*stride[3]+i3*stride[4]);
+                            rI64[rSp_base +     cnt] = i0*stride[0]+i1*stride[1]+i2*stride[2]+j1*stride[3]+i3*stride[4];
                             ++cnt;
                             }
                         }
@@ -174,7 +174,7 @@ namespace evnerel.fusion {
                         for (int i2 = 0; i2 < dims[2]; ++i2) {
                         for (int j1 = i1; j1 < dims[3]; ++ j1) {
                             for (int i3 = 0; i3 < dims[4]; ++i3) {
-                                rI64[rSp_base +     cnt] = (long)(i0*stride[0]+i1*stride[1]+i2*stride[2]+j1*stride[3]+i3*stride[4]);
+                                rI64[rSp_base +     cnt] = i0*stride[0]+i1*stride[1]+i2*stride[2]+j1*stride[3]+i3*stride[4];
                                 ++cnt;
                             }
                         }
