@@ -18,7 +18,7 @@ namespace evnerel.fusion {
             else { Dim0 = dim1_; Dim1 = dim0_; }
         }
         public ExprSymmetrize(int dim0_, int dim1_, Expression expr_) : 
-            this(dim0_,dim1_,expr_,(int)1) {
+            this(dim0_,dim1_,expr_,1) {
             int[] shp = expr_.GetShape();
             // The ordering was fixed by the constructor above, so Dim0 < 0 and Dim1 >= rank cover
             // both range checks.
@@ -99,21 +99,21 @@ namespace evnerel.fusion {
                             // there.
                             if (idim > 1) {
                                 {
-                                    for (int n_i = 0, _n_ib = (int)(idim+1); n_i < _n_ib; ++n_i) I32_xs[buf_cnts + n_i]=0;
+                                    for (int n_i = 0; n_i < idim+1; ++n_i) I32_xs[buf_cnts + n_i]=0;
                                 }
                                 {
                                     // Counts digits at offset +1, so that the prefix sum below
                                     // gives each bucket its start position.
-                                    for (int n_i = 0, _n_ib = Nelem; n_i < _n_ib; ++n_i) ++I32_xs[(int)(buf_cnts + I64[Sp_base + I32_xs[buf_ids_1 + n_i]]/istride%(long)(idim)+1)];
+                                    for (int n_i = 0; n_i < Nelem; ++n_i) ++I32_xs[(int)(buf_cnts + I64[Sp_base + I32_xs[buf_ids_1 + n_i]]/istride%idim+1)];
                                 }
                                 {
-                                    { for (int n_i = 0, _n_ib = idim; n_i < _n_ib; ++n_i) I32_xs[(int)(buf_cnts + n_i+1)]+=I32_xs[(int)(buf_cnts + n_i)]; }
+                                    { for (int n_i = 0; n_i < idim; ++n_i) I32_xs[buf_cnts + n_i+1]+=I32_xs[buf_cnts + n_i]; }
                                 }
                                 {
-                                    for (int n_i = 0, _n_ib = Nelem; n_i < _n_ib; ++n_i) {
+                                    for (int n_i = 0; n_i < Nelem; ++n_i) {
                                         int m_j = I32_xs[buf_ids_1 + n_i];
-                                        long m_inj = I64[Sp_base+m_j]/istride%(long)(idim);
-                                        (I32_xs)[(int)(tbuf + I32_xs[(int)(buf_cnts + m_inj)])] = m_j;
+                                        long m_inj = I64[Sp_base+m_j]/istride%idim;
+                                        (I32_xs)[tbuf + I32_xs[(int)(buf_cnts + m_inj)]] = m_j;
                                         // Stable placement keeps the order from earlier passes,
                                         // which the LSD sort requires.
                                         I32_xs[(int)(buf_cnts + m_inj)]+=1;;
@@ -127,7 +127,7 @@ namespace evnerel.fusion {
                         }
                     }
                     {
-                        for(int n_i = 0, _n_ib = Nelem; n_i < _n_ib; ++n_i) {
+                        for(int n_i = 0; n_i < Nelem; ++n_i) {
                             long sp_i = I64[Sp_base + n_i];
                             // The mirrored linear index swaps the block 1 and block 3 coordinates.
                             // An entry at (a,b) maps to position (b,a).
