@@ -54,8 +54,8 @@ namespace evnerel.fusion {
             maxnelem_perdim = Math.Max(maxnelem_perdim, Math.Max(blk0, blk2));
 
             // Allocate work buffers
-            int buf_ids_1 = xs.Alloci32(Nelem);
-            int buf_ids_2 = xs.Alloci32(Nelem);
+            int buf_ids = xs.Alloci32(Nelem);
+            int buf_swap = xs.Alloci32(Nelem);
             // Holds the counters for the counting sort, with one extra slot used for the prefix
             // shift.
             int buf_cnts  = xs.Alloci32(maxnelem_perdim+1);
@@ -80,12 +80,12 @@ namespace evnerel.fusion {
                 
                 if (hassp) {
                     {
-                        int  tmp  = buf_ids_1;
+                        int  tmp  = buf_ids;
                         for (int i = 0; i < Nelem; ++i) I32_xs[tmp + i]=i;
                     }
                     {
                         
-                        int tbuf  = buf_ids_2;
+                        int tbuf  = buf_swap;
                         // An LSD radix sort of element ids by their mirrored index. Keys are
                         // sorted by blocks 1, 2, 3, then 0, from least to most significant. In the
                         // mirrored index, block 1 moves to the stride of block 3. Block 4 is
@@ -104,23 +104,23 @@ namespace evnerel.fusion {
                                 {
                                     // Counts digits at offset +1, so that the prefix sum below
                                     // gives each bucket its start position.
-                                    for (int n_i = 0; n_i < Nelem; ++n_i) ++I32_xs[(int)(buf_cnts + I64[Sp_base + I32_xs[buf_ids_1 + n_i]]/istride%idim+1)];
+                                    for (int n_i = 0; n_i < Nelem; ++n_i) ++I32_xs[(int)(buf_cnts + I64[Sp_base + I32_xs[buf_ids + n_i]]/istride%idim+1)];
                                 }
                                 {
                                     { for (int n_i = 0; n_i < idim; ++n_i) I32_xs[buf_cnts + n_i+1]+=I32_xs[buf_cnts + n_i]; }
                                 }
                                 {
                                     for (int n_i = 0; n_i < Nelem; ++n_i) {
-                                        int m_j = I32_xs[buf_ids_1 + n_i];
+                                        int m_j = I32_xs[buf_ids + n_i];
                                         long m_inj = I64[Sp_base+m_j]/istride%idim;
                                         (I32_xs)[tbuf + I32_xs[(int)(buf_cnts + m_inj)]] = m_j;
                                         // Stable placement keeps the order from earlier passes,
                                         // which the LSD sort requires.
                                         I32_xs[(int)(buf_cnts + m_inj)]+=1;;
                                     }
-                                    // Swaps buffers so buf_ids_1 always holds the latest ordering.
-                                    int tmp=buf_ids_1;
-                                    buf_ids_1 = tbuf;
+                                    // Swaps buffers so buf_ids always holds the latest ordering.
+                                    int tmp=buf_ids;
+                                    buf_ids = tbuf;
                                     tbuf = tmp;
                                 }
                             }
@@ -140,7 +140,7 @@ namespace evnerel.fusion {
                     // Merges the element indices, ascending, with the mirrored indices in their
                     // sorted order. The output pattern is the union of both.
                     while (k_xs < Nelem || n_xs < Nelem) {
-                        int i_xs = I32_xs[buf_ids_1 + n_xs];;
+                        int i_xs = I32_xs[buf_ids + n_xs];;
                         // The position appears only in the input, so the output there is half of
                         // that element.
                         if (k_xs < Nelem && (n_xs == Nelem || I64[Sp_base + k_xs] < L64_xs[buf_index + i_xs])) {
@@ -204,7 +204,7 @@ namespace evnerel.fusion {
                             // When n_xs == Nelem this read is past the sorted list. It still stays
                             // within the xs buffer, and the result is not used because n_xs ==
                             // Nelem short-circuits.
-                            int i_xs = I32_xs[buf_ids_1 + n_xs];
+                            int i_xs = I32_xs[buf_ids + n_xs];
                             if (k_xs < Nelem && (n_xs == Nelem || ((I64[Sp_base + k_xs] < L64_xs[buf_index + i_xs])))) {
                                 if (new_ncode == 0) {
                                     for (int kk=I32[Ptr_base+k_xs]; kk<I32[Ptr_base+k_xs+1]; ++kk) {
