@@ -140,15 +140,15 @@ namespace evnerel.fusion
 
 
                 int rnelem = 0;
-                long Jidx_1 = -1, Jidx_2 = -1;
+                long last_j1 = -1, last_j2 = -1;
                 for (int i = 0; i < nelem; ++i)
                 {
                     int ii = XI32[An + i];
                     long j1 = (I64[sp_bas + ii] / J) % J1;
                     long j2 = (I64[sp_bas + ii] % J3);
-                    if ((Jidx_1 != j1) || (Jidx_2 != j2))
+                    if ((last_j1 != j1) || (last_j2 != j2))
                     {
-                        Jidx_1 = j1; Jidx_2 = j2;
+                        last_j1 = j1; last_j2 = j2;
                         ++rnelem;
                     }
                 }
