@@ -13,13 +13,11 @@ namespace evnerel.fusion
 
     public ExprStack(Expression[] exprs, int dim) : base(Getshape(exprs, dim))
     {
-      int p = 0;
       // Copy the array so that later changes to the caller's array do not reach this expression.
-      System.Collections.Generic.List<Expression> _ = new System.Collections.Generic.List<Expression>(exprs);
+      this.Exprs = new Expression[exprs.Length];
       for (int i = 0, nelem = exprs.Length; i < nelem; ++i)
-        _[p++] = exprs[i];
+        this.Exprs[i] = exprs[i];
 
-      this.Exprs = _.ToArray();
       this.Dim = dim;
     }
 
@@ -32,7 +30,6 @@ namespace evnerel.fusion
 
       int nargs = Exprs.Length;
 
-      // 1
       if (nargs == 1)
       {
         // A single operand is evaluated straight into rs, with no copy.
@@ -341,16 +338,16 @@ namespace evnerel.fusion
         else
         {
           // The count array must cover the largest extent of any result dimension.
-          int result_nelem = 0;
+          int maxextent = 0;
           for (int i = 0; i < rnd; ++i)
-            result_nelem = System.Math.Max(result_nelem, rs_i32[result_shape_base + i]);
+            maxextent = System.Math.Max(maxextent, rs_i32[result_shape_base + i]);
 
           int temp_perm_key_base = xs.Alloci64(rnelem);
           int temp_perm_perm_base = xs.Alloci32(rnelem);
           int temp_perm_perm2_base = xs.Alloci32(rnelem);
           int temp_perm_idxptr_base = xs.Alloci32(rnelem);
           int temp_perm_idxptr2_base = xs.Alloci32(rnelem);
-          int temp_perm_cnts_base = xs.Alloci32(result_nelem + 1);
+          int temp_perm_cnts_base = xs.Alloci32(maxextent + 1);
 
           int[] xs_i32 = xs.I32;
           long[] xs_i64 = xs.I64;
@@ -504,11 +501,9 @@ namespace evnerel.fusion
         return es[0].GetShape();
       else
       {
-        int p = 0;
-        int[][] _ = new int[es.Length][];
+        int[][] shapes = new int[es.Length][];
         for (int i = 0, n = es.Length; i < n; ++i)
-          _[p++] = es[i].GetShape();
-        int[][] shapes = _;
+          shapes[i] = es[i].GetShape();
 
         int[] fstshape = shapes[0];
         int nd = fstshape.Length;
