@@ -26,18 +26,18 @@ public  class ExprMulElement : BaseExpression
       // the object is returned.
       long shapesize  = Set.Size(exprShape);
 
-      bool rngok = false, ijsorted = false;
+      bool outofrange = false, unsorted = false;
       for ( int i = 0, e = msp.Length; i < e; ++i )
         if ( msp[i] < 0  || msp[i] >= shapesize )
-          rngok = true;
+          outofrange = true;
 
       for (int i = 0, e = msp.Length-1; i < e; ++i)
         if ( msp[i] >= msp[i+1] )
-          ijsorted = true;
+          unsorted = true;
  
-      if (rngok)
+      if (outofrange)
         throw new IndexError("Invalid matrix data");
-      if (ijsorted)
+      if (unsorted)
         throw new IndexError("Matrix data not sorted");
     }
 
@@ -110,10 +110,10 @@ public  class ExprMulElement : BaseExpression
 
       // Full element count of the shape; e.g. shape 3 by 4 gives 12, so fewer than 12 elements
       // needs a sparsity pattern.
-      long _newshapesize = 1;
+      long newshapesize = 1;
       for (int i = 0, e = nd; i < e; ++i)
-        _newshapesize *= narr[shape_base+i];
-      bool newsp = newnd < _newshapesize;
+        newshapesize *= narr[shape_base+i];
+      bool newsp = newnd < newshapesize;
 
       int newshapelen = nd;
 
