@@ -58,10 +58,10 @@ namespace fusion
             var Pidxs   = xs.I32;
 
             // The result has the same number of dimensions as the operand.
-            var bnelem = dim_n;
+            var newdim_n = dim_n;
             
-            var newdimsp = 0;
             var newdimnz = 0;
+            var newdimelem = 0;
             var newdimcode = 0;
 
             // First pass only counts elements, terms and code words so the result can be allocated
@@ -74,22 +74,22 @@ namespace fusion
                     else if (subj[idx_base + i] > Psp_sub[Psp_ + j]) j++;
                     else {
                         var n = subi[ptr_base + i + 1] - subi[ptr_base + i];
-                        newdimsp += n;
+                        newdimnz += n;
                         // Each term gets CONST and VAR and MUL (3 words), plus its copied code and
                         // an ADD when code atoms exist (4 words plus copied code). For example, 2
                         // terms with 5 copied words give 5 + 8 = 13.
                         newdimcode += code_atom > 0 ? (subi[codeptr_base + subi[ptr_base + i + 1]] -
                                                        subi[codeptr_base + subi[ptr_base + i]]) + 4 * n : 3 * n;
-                        ++newdimnz; ++i; ++j;
+                        ++newdimelem; ++i; ++j;
                     }
                 }
             } else {
                 // With a dense operand, every parameter nonzero selects an element, and its flat
                 // index is used directly as the element number.
-                newdimnz = Psp;
+                newdimelem = Psp;
                 for (var tidx = 0; tidx < Psp; ++tidx)
                 {
-                    newdimsp += (subi[ptr_base + Psp_sub[Psp_ + tidx] + 1] - subi[ptr_base + Psp_sub[Psp_ + tidx]]);
+                    newdimnz += (subi[ptr_base + Psp_sub[Psp_ + tidx] + 1] - subi[ptr_base + Psp_sub[Psp_ + tidx]]);
                 }
                 if (code_atom > 0) 
                 {
@@ -112,15 +112,15 @@ namespace fusion
             for (int i = 0;i < dim_n;++i) nshapesize *= subi[dim_base + i];
             // The result is stored sparse only when it has fewer elements than the full shape; a
             // 2x3 shape with 6 matches is stored dense.
-            bool nel_sp = newdimnz < nshapesize;
+            bool nel_sp = newdimelem < nshapesize;
             
-            rs.Alloc_expr(bnelem, newdimnz, newdimsp, nel_sp, newdimcode);
+            rs.Alloc_expr(newdim_n, newdimelem, newdimnz, nel_sp, newdimcode);
 
             var iptrb = rs.Ptr_base;
             var iidxb = rs.Nidxs_base;
             // A dense result still needs a temporary index array for writing; it is popped again
             // at the end.
-            var idxb = nel_sp ? rs.Sp_base : rs.Alloci64(newdimnz);
+            var idxb = nel_sp ? rs.Sp_base : rs.Alloci64(newdimelem);
             var valb = rs.Cof_base;
             var hasspb = rs.Hassp;
             var dimb = rs.Shape_base;
@@ -143,54 +143,53 @@ namespace fusion
             }
 
             if (hassp) {
-                var c1 = 0; var c2 = 0; var c3 = 0; var c4 = 0;
+                var termi = 0; var nzi = 0; var codei = 0; var elmi = 0;
                 for (int i = 0, j = 0; i < nelem && j < Psp; ) {
                     if (subj[idx_base + i] < Psp_sub[Psp_ + j]) ++i;
                     else if (subj[idx_base + i] > Psp_sub[Psp_ + j]) ++j;
                     else {
                         for (int k1 = subi[ptr_base + i], k2 = subi[ptr_base + i + 1]; k1 < k2; ++k1) {
-                            subk[iidxb + c1] = subj[idxs_base + k1];
+                            subk[iidxb + termi] = subj[idxs_base + k1];
                             // The linear coefficient is zero; the coefficient value comes from
                             // evaluating the code program instead.
-                            cofk[valb + c1] = 0.0;
+                            cofk[valb + termi] = 0.0;
                             // Program per term: push the original coefficient, optionally apply
                             // its own code, then push the parameter value and multiply.
-                            subik[codeb + c3++] = Utils.Code.CONST;
-                            cofk[cconstb + c3 - 1] = cof[cof_base + k1];
+                            subik[codeb + codei++] = Utils.Code.CONST;
+                            cofk[cconstb + codei - 1] = cof[cof_base + k1];
                             if (code_atom > 0) {
                                 for (var k3 = subi[codeptr_base + k1]; k3 < subi[codeptr_base + k1 + 1]; ++k3) {
-                                    subik[codeb + c3++] = subi[code_base + k3];
-                                    cofk[cconstb + c3 - 1] = cof[cconst_base + k3];
+                                    subik[codeb + codei++] = subi[code_base + k3];
+                                    cofk[cconstb + codei - 1] = cof[cconst_base + k3];
                                 }
-                                subik[codeb + c3++] = Utils.Code.ADD;
+                                subik[codeb + codei++] = Utils.Code.ADD;
                             }
-                            subik[codeb + c3++] = Utils.Code.VAR;
+                            subik[codeb + codei++] = Utils.Code.VAR;
                             // The parameter is referenced by its value index, stored in the
                             // constant slot of the VAR instruction.
-                            cofk[cconstb + c3 - 1] = Pidxs[Pidxs_ + j];
-                            subik[codeb + c3++] = Utils.Code.MUL;
-                            subik[codeptrb + c1 + 1] = c3;
-                            c2++; c1++;
+                            cofk[cconstb + codei - 1] = Pidxs[Pidxs_ + j];
+                            subik[codeb + codei++] = Utils.Code.MUL;
+                            subik[codeptrb + termi + 1] = codei;
+                            nzi++; termi++;
                             
                         }
-                        subk[idxb + c4] = subj[idx_base + i];
-                        subik[iptrb + c4 + 1] = c2;
-                        ++c4;
+                        subk[idxb + elmi] = subj[idx_base + i];
+                        subik[iptrb + elmi + 1] = nzi;
+                        ++elmi;
 
                         ++i; ++j;
                     }
                 }
                 // The counts must agree with the first pass, otherwise the allocation would not
                 // match what was written.
-                if (c4 != newdimnz) throw new UnexpectedError("Internal: broken elmi");
-                if (c2 != newdimsp) throw new UnexpectedError("Internal: broken nzi");
-                if (c3 != newdimcode) throw new UnexpectedError("Internal: broken codei");
+                if (elmi != newdimelem) throw new UnexpectedError("Internal: broken elmi");
+                if (nzi != newdimnz) throw new UnexpectedError("Internal: broken nzi");
+                if (codei != newdimcode) throw new UnexpectedError("Internal: broken codei");
 
 
             } else {
                 var numnz = 0; var numsp = 0; var numcode = 0;
                 for (int itt = 0; itt < Psp; ++itt) {
-                    var alpha = itt;
                     var t = Psp_sub[Psp_ + itt];
                     for (int k1 = subi[ptr_base + t], k2 = subi[ptr_base + t + 1]; k1 < k2; ++k1) {
                         subk[iidxb + numnz] = subj[idxs_base + k1];
@@ -211,14 +210,14 @@ namespace fusion
                         ++numsp;
                         ++numnz;
                     }
-                    subk[idxb + alpha] = t;
-                    subik[iptrb + alpha + 1] = numsp;
+                    subk[idxb + itt] = t;
+                    subik[iptrb + itt + 1] = numsp;
                 }
                 if (newdimcode != numcode) throw new UnexpectedError("Internal! Invalid code list result");
              }
 
              // Drops the temporary index array reserved for a dense result.
-             if (!hasspb) rs.Popi64(newdimnz);
+             if (!hasspb) rs.Popi64(newdimelem);
 
              // Scratch space on xs is only valid within this call.
              xs.Clear();
