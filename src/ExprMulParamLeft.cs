@@ -169,8 +169,7 @@ namespace fusion
 
                 // Each nonempty parameter row yields k4 elements; storage is sparse if some rows
                 // are empty.
-                var nz=(nelem < k1*k4);
-                bool spout = nz;
+                bool spout = nelem < k1*k4;
 
                 int ist=2;
 
@@ -361,8 +360,8 @@ namespace fusion
                     while (itt < dimVec) 
                     { //keep the column fixed
                         var itt0 = itt;
-                        var jj0_1 = subj[idx_base+iwork[Pszsub+itt]]%k4;
-                        for (itt=itt+1;itt<dimVec && subj[idx_base+iwork[Pszsub+itt]]%k4==jj0_1;++itt) ;
+                        var jj0 = subj[idx_base+iwork[Pszsub+itt]]%k4;
+                        for (itt=itt+1;itt<dimVec && subj[idx_base+iwork[Pszsub+itt]]%k4==jj0;++itt) ;
                             
                         var iit=ii;
                         var kk=itt0;
@@ -411,7 +410,7 @@ namespace fusion
                         if(iti>0) {
                             // Elements come out row by row, and within a row in column order, so
                             // flat indexes ascend.
-                            idxk[idxb + iielems] = i2*k4+jj0_1;
+                            idxk[idxb + iielems] = i2*k4+jj0;
                             subik[iptrb+iielems+1]=innz;
                             ++iielems;
                         }
