@@ -126,12 +126,12 @@ namespace fusion
                         // Merge of E's row by its column index against the parameter column by its
                         // row index; an output element exists only if at least one pair matches.
                         while (iit < it && pj < kk) {
-                            var i1J1A = subj[idx_base + iit] % k2;
-                            var i2J2A = Psp_sub[Psp_ + Pidxs[perm + pj]] / num3;
+                            var ecol = subj[idx_base + iit] % k2;
+                            var prow = Psp_sub[Psp_ + Pidxs[perm + pj]] / num3;
 
-                            if (i1J1A < i2J2A)
+                            if (ecol < prow)
                                 iit += 1;
-                            else if (i1J1A > i2J2A)
+                            else if (ecol > prow)
                                 pj += 1;
                             else {
                                 var tmp = subi[ptr_base + iit + 1] - subi[ptr_base + iit];
@@ -195,7 +195,7 @@ namespace fusion
                                 cofz[cconstb + ncode1] = cof[cof_base + ptr];
                                 ++ncode1;
                                 if (code_atom > 0) {
-                                    for (int k3 = subi[codeptr_base + ptr], snk = subi[codeptr_base + ptr + 1]; k3 < snk; ++k3) {
+                                    for (int k3 = subi[codeptr_base + ptr], kend = subi[codeptr_base + ptr + 1]; k3 < kend; ++k3) {
                                         subiz[codeb + ncode1] = subi[code_base + k3];
                                         cofz[cconstb + ncode1] = cof[cconst_base + k3];
                                         ++ncode1;
@@ -236,15 +236,15 @@ namespace fusion
                         var pj = kk0;
                         var iit = it0;
                         while (iit < it && pj < kk) {
-                            var i1J1A = subj[idx_base + iit] % k2;
-                            var i2J2A = Psp_sub[Psp_ + Pidxs[perm + pj]] / num3;
-                            if (i1J1A < i2J2A)
+                            var ecol = subj[idx_base + iit] % k2;
+                            var prow = Psp_sub[Psp_ + Pidxs[perm + pj]] / num3;
+                            if (ecol < prow)
                                 iit += 1;
-                            else if (i1J1A > i2J2A)
+                            else if (ecol > prow)
                                 pj += 1;
                             else {
                                 var pidx = Pidxs[Pidxs_ + Pidxs[perm + pj]];
-                                for (int ptr = subi[ptr_base + iit], snk = subi[ptr_base + iit + 1]; ptr < snk; ++ptr) {
+                                for (int ptr = subi[ptr_base + iit], end = subi[ptr_base + iit + 1]; ptr < end; ++ptr) {
                                     subz[iidxb + nnz1] = subj[idxs_base + ptr];
                                     cofz[valb + nnz1] = 0.0;
                                     subiz[codeb + ncode1] = Utils.Code.CONST;
