@@ -21,7 +21,7 @@ namespace evnerel.fusion
             if (p.GetND() != e.GetND())
                 throw new DimensionError("Mismatching operand dimensions");
 
-            for (int i = 0, i_pastLast = p.GetND(); i < i_pastLast; ++i)
+            for (int i = 0, n = p.GetND(); i < n; ++i)
                 if (p.GetDim(i) != e.GetDim(i))
                     throw new DimensionError("Mismatching operand dimensions");
         }
