@@ -28,7 +28,7 @@ namespace fusion
             var subj    = ws.I64;
             double[] cof  = ws.F64;
             var dim_n   = ws.Nd;
-            var dimVec  = ws.Nelem;
+            var enelem  = ws.Nelem;
             var cof_nz  = ws.Nnz;
             var hassp   = ws.Hassp;
             var code_atom = ws.Ncodeatom;
@@ -256,7 +256,7 @@ namespace fusion
 
                 // Pszsub becomes a permutation ordering the operand's entries by column, so each
                 // output column can be merged against a parameter row.
-                var Pszsub = xs.Alloci32(dimVec);
+                var Pszsub = xs.Alloci32(enelem);
                 var Psp_ = xs.Alloci64(Psp);
                 var bit = xs.Alloci32(k4+1); 
                 var iwork = xs.I32;
@@ -266,9 +266,9 @@ namespace fusion
 
                 // order the nonzeros of the expression by column
                 for (var itt=0;itt<k4+1;++itt) iwork[bit + itt]=0;
-                for (var itt=0;itt<dimVec ;++itt) ++iwork[bit + (int)(subj[idx_base+itt] %k4)+1];
+                for (var itt=0;itt<enelem ;++itt) ++iwork[bit + (int)(subj[idx_base+itt] %k4)+1];
                 for (var itt=0;itt<k4;++itt) iwork[bit + itt+1]+=iwork[bit+itt];
-                for (var itt=0;itt<dimVec ;++itt) {
+                for (var itt=0;itt<enelem ;++itt) {
                   // Stable counting sort; within a column the entries stay in ascending row order,
                   // which the merge below needs.
                   iwork[Pszsub + iwork[bit + (int)(subj[idx_base+itt]%k4)]] = itt;
@@ -285,11 +285,11 @@ namespace fusion
                     for (; phi < Psp && Psp_sub[Psp_ + phi] < (i2 + 1) * k2; ++phi) ;
                     
                     var itt=0;
-                    while (itt < dimVec) 
+                    while (itt < enelem) 
                     { //keep the column fixed
                         var itt0 = itt;
                         var jj0 = subj[idx_base+iwork[Pszsub+itt]] %k4;
-                        for (itt=itt+1;itt<dimVec && subj[idx_base+iwork[Pszsub+itt]] %k4==jj0;++itt) ;
+                        for (itt=itt+1;itt<enelem && subj[idx_base+iwork[Pszsub+itt]] %k4==jj0;++itt) ;
 
                         var iit=ii;
                         var kk=itt0;
@@ -357,11 +357,11 @@ namespace fusion
                     for (; jphi < Psp && Psp_sub[Psp_+jphi] < (i2 + 1) * k2; ++jphi) ;
 
                     var itt = 0;
-                    while (itt < dimVec) 
+                    while (itt < enelem) 
                     { //keep the column fixed
                         var itt0 = itt;
                         var jj0 = subj[idx_base+iwork[Pszsub+itt]]%k4;
-                        for (itt=itt+1;itt<dimVec && subj[idx_base+iwork[Pszsub+itt]]%k4==jj0;++itt) ;
+                        for (itt=itt+1;itt<enelem && subj[idx_base+iwork[Pszsub+itt]]%k4==jj0;++itt) ;
                             
                         var iit=ii;
                         var kk=itt0;

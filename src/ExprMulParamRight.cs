@@ -29,7 +29,7 @@ namespace fusion
             var subj    = ws.I64;
             double[] cof  = ws.F64;
             var dim_n   = ws.Nd;
-            var dimVec  = ws.Nelem;
+            var enelem  = ws.Nelem;
             var cof_nz  = ws.Nnz;
             var hassp   = ws.Hassp;
             var ptr_base = ws.Ptr_base;
@@ -109,10 +109,10 @@ namespace fusion
             {
                 var it = 0;
                 // Sparse operand: entries are grouped by row, with [it0, it) holding one row of E.
-                while (it < dimVec) {
+                while (it < enelem) {
                     var i1 = subj[idx_base + it] / k2;
                     var it0 = it;
-                    for (var rowend = (i1 + 1) * k2; it < dimVec && subj[idx_base + it] < rowend; ++it) ;
+                    for (var rowend = (i1 + 1) * k2; it < enelem && subj[idx_base + it] < rowend; ++it) ;
 
                     var kk = 0;
                     while (kk < Psp) {
@@ -221,10 +221,10 @@ namespace fusion
                 }
             } else {
                 var it = 0;
-                while (it < dimVec) {
+                while (it < enelem) {
                     var i1 = subj[idx_base + it] / k2;
                     var it0 = it;
-                    for (var rowend = (i1 + 1) * k2; it < dimVec && subj[idx_base + it] < rowend; ++it) ;
+                    for (var rowend = (i1 + 1) * k2; it < enelem && subj[idx_base + it] < rowend; ++it) ;
 
                     var kk = 0;
                     while (kk < Psp) {
