@@ -31,7 +31,7 @@ namespace evnerel.fusion
             E.Eval(ws, rs, xs);
             ws.Pop_expr();
 
-            int[]    Eshape = ws.I32;
+            int[]    Ei32   = ws.I32;
             long[]   Esp    = ws.I64;
             double[] Ecof   = ws.F64;
 
@@ -78,10 +78,10 @@ namespace evnerel.fusion
                         ++aptr;
                     else
                     {
-                        int nfill = Eshape[e_nz_ptr+jp+1] - Eshape[e_nz_ptr+jp];
+                        int nfill = Ei32[e_nz_ptr+jp+1] - Ei32[e_nz_ptr+jp];
                         nnz += nfill;
                         ncode += cofidx_atom_count > 0 ?
-                            (Eshape[Ecodep+Eshape[e_nz_ptr+jp+1]] - Eshape[Ecodep+Eshape[e_nz_ptr+jp]]) + 4*nfill : 3*nfill;
+                            (Ei32[Ecodep+Ei32[e_nz_ptr+jp+1]] - Ei32[Ecodep+Ei32[e_nz_ptr+jp]]) + 4*nfill : 3*nfill;
                         ++jp;++aptr;
                     }
                 }
@@ -91,19 +91,19 @@ namespace evnerel.fusion
                 // Dense E: each P nonzero index is E's element number, so its term range is read
                 // directly.
                 for (j = 0, jnit = other_nnz; j < jnit; ++j)
-                    nnz += Eshape[e_nz_ptr + xsp[xspi + j]+1] - Eshape[e_nz_ptr + xsp[xspi + j]];
+                    nnz += Ei32[e_nz_ptr + xsp[xspi + j]+1] - Ei32[e_nz_ptr + xsp[xspi + j]];
                 if (cofidx_atom_count > 0)
                     for (j = 0, jnit = other_nnz; j < jnit; ++j)
-                        ncode += (Eshape[Ecodep+Eshape[e_nz_ptr+xsp[xspi+j]+1]] - Eshape[Ecodep+Eshape[e_nz_ptr+xsp[xspi+j]]]) + 4*(Eshape[e_nz_ptr+xsp[xspi+j]+1] - Eshape[e_nz_ptr+xsp[xspi+j]]);
+                        ncode += (Ei32[Ecodep+Ei32[e_nz_ptr+xsp[xspi+j]+1]] - Ei32[Ecodep+Ei32[e_nz_ptr+xsp[xspi+j]]]) + 4*(Ei32[e_nz_ptr+xsp[xspi+j]+1] - Ei32[e_nz_ptr+xsp[xspi+j]]);
                 else
                     for (j = 0, jnit = other_nnz; j < jnit; ++j)
-                        ncode += 3 * (Eshape[e_nz_ptr+xsp[xspi+j]+1] - Eshape[e_nz_ptr+xsp[xspi+j]]);
+                        ncode += 3 * (Ei32[e_nz_ptr+xsp[xspi+j]+1] - Ei32[e_nz_ptr+xsp[xspi+j]]);
             }
 
             long shapesz = 1;
 
             for (int sdim = 0; sdim < ND; ++sdim)
-                shapesz *= Eshape[e_shape+sdim];
+                shapesz *= Ei32[e_shape+sdim];
 
             // One element with no dimensions. The whole sum is a single output entry holding nnz
             // terms.
@@ -149,7 +149,7 @@ namespace evnerel.fusion
                         ++aptr;
                     else
                     {
-                        for (j = Eshape[e_nz_ptr+jp], jnit = Eshape[e_nz_ptr+jp+1]; j < jnit; ++j)
+                        for (j = Ei32[e_nz_ptr+jp], jnit = Ei32[e_nz_ptr+jp+1]; j < jnit; ++j)
                         {
                             elm_nidxs[elmnidxs_base+inz] = Esp[Eidxs+j];
                             elm_cof[elmcof+inz] = 0.0;
@@ -164,9 +164,9 @@ namespace evnerel.fusion
                             if (cofidx_atom_count > 0)
                             {
                                 int capp,cit;
-                                for (cit=Eshape[Ecodep + j], capp = Eshape[Ecodep + j + 1]; cit<capp; ++cit)
+                                for (cit=Ei32[Ecodep + j], capp = Ei32[Ecodep + j + 1]; cit<capp; ++cit)
                                 {
-                                    ewsh[elmcode+nextcode] = Eshape[Ecode+cit];
+                                    ewsh[elmcode+nextcode] = Ei32[Ecode+cit];
                                     elm_cof[elmconst+nextcode] = Ecof[Econst+cit];
                                     ++nextcode;
                                 }
@@ -207,7 +207,7 @@ namespace evnerel.fusion
                 for (i = 0, iit = other_nnz; i < iit; ++i)
                 {
                     long idx = xsp[xspi + i];
-                    for (j = Eshape[e_nz_ptr+idx], jnit = Eshape[e_nz_ptr+idx+1]; j < jnit; ++j)
+                    for (j = Ei32[e_nz_ptr+idx], jnit = Ei32[e_nz_ptr+idx+1]; j < jnit; ++j)
                     {
                         elm_nidxs[elmnidxs_base+inz] = Esp[Eidxs+j];
                         elm_cof[elmcof+inz] = 0.0;
@@ -219,9 +219,9 @@ namespace evnerel.fusion
                         if (cofidx_atom_count > 0)
                         {
                             int capp,cit;
-                            for (cit=Eshape[Ecodep + j], capp=Eshape[Ecodep + j + 1]; cit<capp; ++cit)
+                            for (cit=Ei32[Ecodep + j], capp=Ei32[Ecodep + j + 1]; cit<capp; ++cit)
                             {
-                                ewsh[elmcode+nextcode] = Eshape[Ecode+cit];
+                                ewsh[elmcode+nextcode] = Ei32[Ecode+cit];
                                 elm_cof[elmconst+nextcode] = Ecof[Econst+cit];
                                 ++nextcode;
                             }

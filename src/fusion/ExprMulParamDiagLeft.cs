@@ -33,7 +33,7 @@ namespace evnerel.fusion
             E.Eval(ws, rs, xs);
             ws.Pop_expr();
 
-            int[]    Eshape = ws.I32;
+            int[]    Ei32   = ws.I32;
             long[]   Esp    = ws.I64;
             double[] Ecof   = ws.F64;
 
@@ -55,7 +55,7 @@ namespace evnerel.fusion
 
             // The shape is checked again on the evaluated E, because it is what the index
             // arithmetic below relies on.
-            if (ND != 2 || Eshape[e_shape] != P.GetDim(1) || Eshape[e_shape+1] != P.GetDim(0))
+            if (ND != 2 || Ei32[e_shape] != P.GetDim(1) || Ei32[e_shape+1] != P.GetDim(0))
                 throw new DimensionError("Invalid operand dimensions for multiplication");
 
             // Parameter stuff
@@ -68,7 +68,7 @@ namespace evnerel.fusion
             int    rows = P.GetDim(0);
             int    cols = P.GetDim(1);
 
-            int nzrows = Eshape[e_shape], nzcols = Eshape[e_shape+1];
+            int nzrows = Ei32[e_shape], nzcols = Ei32[e_shape+1];
 
             // These are the parameter's value indexes, written into the code stream so the value
             // can be looked up at solve time.
@@ -166,11 +166,11 @@ namespace evnerel.fusion
                                     // Each matched E entry adds as many terms as it has; its code
                                     // length is its own atoms plus 4 per term, or 3 per term when
                                     // E has no code.
-                                    int ecl = Eshape[e_nz_ptr+ej+1] - Eshape[e_nz_ptr+ej];
+                                    int ecl = Ei32[e_nz_ptr+ej+1] - Ei32[e_nz_ptr+ej];
                                     nnz += ecl;
                                     hit = true;
                                     if (cofidx_atom_count > 0)
-                                        ncode += (Eshape[Ecodep+Eshape[e_nz_ptr+ej+1]] - Eshape[Ecodep+Eshape[e_nz_ptr+ej]]) + 4*ecl;
+                                        ncode += (Ei32[Ecodep+Ei32[e_nz_ptr+ej+1]] - Ei32[Ecodep+Ei32[e_nz_ptr+ej]]) + 4*ecl;
                                     else
                                         ncode += 3 * ecl;
                                     ++jp0; ++ie0;
@@ -251,7 +251,7 @@ namespace evnerel.fusion
                                     {
                                         int jc;
 
-                                        for (jc=Eshape[e_nz_ptr+ej]; jc < Eshape[e_nz_ptr+ej+1]; ++jc)
+                                        for (jc=Ei32[e_nz_ptr+ej]; jc < Ei32[e_nz_ptr+ej+1]; ++jc)
                                         {
                                             elm_cof[elmcof + ic] = 0.0;
                                             elm_nidxs[elmnidxs_base + ic] = Esp[Eidxs + jc];
@@ -267,9 +267,9 @@ namespace evnerel.fusion
                                             if (cofidx_atom_count > 0)
                                             {
                                                 int capp, cit;
-                                                for (cit = Eshape[Ecodep + jc], capp = Eshape[Ecodep + jc + 1]; cit < capp; ++cit)
+                                                for (cit = Ei32[Ecodep + jc], capp = Ei32[Ecodep + jc + 1]; cit < capp; ++cit)
                                                 {
-                                                    ewsh[elmcode + icode] = Eshape[Ecode + cit];
+                                                    ewsh[elmcode + icode] = Ei32[Ecode + cit];
                                                     elm_cof[elmconst + icode] = Ecof[Econst + cit];
                                                     ++icode;
                                                 }
@@ -339,11 +339,11 @@ namespace evnerel.fusion
                         // col*m+row, so each P[row,col] reads E[col,row] directly and no merge is
                         // needed.
                         long inlinidx = col * nzcols + row;
-                        int cl = Eshape[e_nz_ptr + inlinidx+1] - Eshape[e_nz_ptr+inlinidx];
+                        int cl = Ei32[e_nz_ptr + inlinidx+1] - Ei32[e_nz_ptr+inlinidx];
                         outnnz += cl;
                         havenext = true;
                         incodeptr += cofidx_atom_count > 0 ?
-                            (Eshape[Ecodep+Eshape[e_nz_ptr+inlinidx+1]]-Eshape[Ecodep+Eshape[e_nz_ptr+inlinidx]]) + 4*cl :
+                            (Ei32[Ecodep+Ei32[e_nz_ptr+inlinidx+1]]-Ei32[Ecodep+Ei32[e_nz_ptr+inlinidx]]) + 4*cl :
                             3*cl;
                     }
 
@@ -392,7 +392,7 @@ namespace evnerel.fusion
                         long col = xsp[xspi+nnzwritten] % cols;
                         long inlinidx = col * nzcols + row;
 
-                        for (j=Eshape[e_nz_ptr+inlinidx]; j < Eshape[e_nz_ptr+inlinidx+1]; ++j)
+                        for (j=Ei32[e_nz_ptr+inlinidx]; j < Ei32[e_nz_ptr+inlinidx+1]; ++j)
                         {
                             elm_cof[elmcof+ic] = 0.0;
                             elm_nidxs[elmnidxs_base + ic] = Esp[Eidxs+j];
@@ -404,9 +404,9 @@ namespace evnerel.fusion
                             if (cofidx_atom_count > 0)
                             {
                                 int capp,cit;
-                                for (cit=Eshape[Ecodep+j],capp=Eshape[Ecodep+j+1]; cit<capp;++cit)
+                                for (cit=Ei32[Ecodep+j],capp=Ei32[Ecodep+j+1]; cit<capp;++cit)
                                 {
-                                    ewsh[elmcode+icode] = Eshape[Ecode + cit];
+                                    ewsh[elmcode+icode] = Ei32[Ecode + cit];
                                     elm_cof[elmconst+icode] = Ecof[Econst + cit];
                                     ++icode;
                                 }

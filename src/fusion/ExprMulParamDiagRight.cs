@@ -31,7 +31,7 @@ namespace evnerel.fusion
             E.Eval(ws, rs, xs);
             ws.Pop_expr();
 
-            int[]    Eshape = ws.I32;
+            int[]    Ei32 = ws.I32;
             long[]   Esp  = ws.I64;
             double[] Ecof = ws.F64;
 
@@ -48,7 +48,7 @@ namespace evnerel.fusion
             int    Ecodep  = ws.Codeptr_base;
             int    Ecode   = ws.Code_base;
 
-            if (ND != 2 || Eshape[e_shape] != P.GetDim(1) || Eshape[e_shape+1] != P.GetDim(0))
+            if (ND != 2 || Ei32[e_shape] != P.GetDim(1) || Ei32[e_shape+1] != P.GetDim(0))
                 throw new DimensionError("Invalid operand dimensions for multiplication");
 
             // Parameter stuff
@@ -69,8 +69,8 @@ namespace evnerel.fusion
                .... emit one linear expression
                */
 
-            int nzrows = Eshape[e_shape];
-            int nzcols = Eshape[e_shape+1];
+            int nzrows = Ei32[e_shape];
+            int nzcols = Ei32[e_shape+1];
 
             int pidxspi = xs.Alloci32(other_nnz);
             // Counting sort of P's nonzeros by column: qp holds the counts and then the column
@@ -145,10 +145,10 @@ namespace evnerel.fusion
                                 else
                                 {
                                     hit = true;
-                                    int ecl = Eshape[e_nz_ptr + ie0+1] - Eshape[e_nz_ptr+ie0];
+                                    int ecl = Ei32[e_nz_ptr + ie0+1] - Ei32[e_nz_ptr+ie0];
                                     nnz += ecl;
                                     if (cofidx_atom_count > 0)
-                                        ncode += (Eshape[Ecodep+Eshape[e_nz_ptr+ie0+1]] - Eshape[Ecodep+Eshape[e_nz_ptr+ie0]]) + 4*ecl;
+                                        ncode += (Ei32[Ecodep+Ei32[e_nz_ptr+ie0+1]] - Ei32[Ecodep+Ei32[e_nz_ptr+ie0]]) + 4*ecl;
                                     else
                                         ncode += 3 * ecl;
                                     ++ie0;
@@ -224,7 +224,7 @@ namespace evnerel.fusion
                                 else
                                 {
                                     int cl;
-                                    for (cl=Eshape[e_nz_ptr+ie0]; cl < Eshape[e_nz_ptr+ie0+1]; ++cl)
+                                    for (cl=Ei32[e_nz_ptr+ie0]; cl < Ei32[e_nz_ptr+ie0+1]; ++cl)
                                     {
                                         elm_nidxs[elmnidxs_base + ic] = Esp[Eidxs + cl];
                                         elm_cof[elmcof + ic] = 0.0;
@@ -236,9 +236,9 @@ namespace evnerel.fusion
                                         if (cofidx_atom_count > 0)
                                         {
                                             int capp,cit;
-                                            for (cit = Eshape[Ecodep + cl], capp = Eshape[Ecodep + cl + 1]; cit<capp; ++cit)
+                                            for (cit = Ei32[Ecodep + cl], capp = Ei32[Ecodep + cl + 1]; cit<capp; ++cit)
                                             {
-                                                ewsh[elmcode+icode] = Eshape[Ecode + cit];
+                                                ewsh[elmcode+icode] = Ei32[Ecode + cit];
                                                 elm_cof[elmconst+icode] = Ecof[Econst + cit];
                                                 ++icode;
                                             }
@@ -308,10 +308,10 @@ namespace evnerel.fusion
                         // E[row,col] of a dense m x n E is element row*n+col. This computes
                         // col*nzcols+row, which is the same index only while n equals m.
                         long inlinidx = col * nzcols + row;
-                        int cl =  Eshape[e_nz_ptr + inlinidx+1] - Eshape[e_nz_ptr+inlinidx];
+                        int cl =  Ei32[e_nz_ptr + inlinidx+1] - Ei32[e_nz_ptr+inlinidx];
                         outnnz += cl;
                         incodeptr += cofidx_atom_count > 0 ?
-                            (Eshape[Ecodep+Eshape[e_nz_ptr+inlinidx+1]]  - Eshape[Ecodep+Eshape[e_nz_ptr+inlinidx]]) + 4*cl :
+                            (Ei32[Ecodep+Ei32[e_nz_ptr+inlinidx+1]]  - Ei32[Ecodep+Ei32[e_nz_ptr+inlinidx]]) + 4*cl :
                             3*cl;
                     }
 
@@ -361,7 +361,7 @@ namespace evnerel.fusion
                         long inlinidx = col * nzcols + row;
 
                         int j;
-                        for (j=Eshape[e_nz_ptr+inlinidx]; j < Eshape[e_nz_ptr+inlinidx+1]; ++j)
+                        for (j=Ei32[e_nz_ptr+inlinidx]; j < Ei32[e_nz_ptr+inlinidx+1]; ++j)
                         {
                             elm_nidxs[elmnidxs_base + ic] = Esp[Eidxs + j];
                             elm_cof[elmcof + ic] = 0.0;
@@ -372,9 +372,9 @@ namespace evnerel.fusion
                             if (cofidx_atom_count > 0)
                             {
                                 int capp,cit;
-                                for (cit = Eshape[Ecodep+j],capp=Eshape[Ecodep+j+1]; cit<capp; ++cit)
+                                for (cit = Ei32[Ecodep+j],capp=Ei32[Ecodep+j+1]; cit<capp; ++cit)
                                 {
-                                    ewsh[elmcode+icode] = Eshape[Ecode + cit];
+                                    ewsh[elmcode+icode] = Ei32[Ecode + cit];
                                     elm_cof[elmconst+icode] = Ecof[Econst + cit];
                                     ++icode;
                                 }
