@@ -55,13 +55,9 @@ namespace evnerel.fusion {
                     stackptr = 0;
                     ccount = 0;
                     ixs[cptr] = 0;
-                    {
-                        int _0i=0;
-                        int _0imin=eptr-bptr;
-                        // Node kinds are set to a marker value that matches no real code, so that
-                        // stale kinds from the previous nonzero are not read as CONST.
-                        for (;_0i<_0imin;++_0i) xs_i32[coptim+_0i]= (-9999);
-                    }
+                    // Node kinds are set to a marker value that matches no real code, so that
+                    // stale kinds from the previous nonzero are not read as CONST.
+                    for (int k = 0; k < eptr-bptr; ++k) xs_i32[coptim+k]= -9999;
 
                     for (int pos = bptr; pos < eptr; ++pos) {
                         int code_i = code[code_base+pos];
@@ -450,40 +446,20 @@ namespace evnerel.fusion {
                 int nidxs_base1 = rs.Nidxs_base;
                 int cof_base1 = rs.Cof_base;
                 int shape_base1 = rs.Shape_base;
-                int[] i32_ = rs.I32;
-                long[] i64_ = rs.I64;
-                double[] f64_ = rs.F64;
+                int[] rs_i32 = rs.I32;
+                long[] rs_i64 = rs.I64;
+                double[] rs_f64 = rs.F64;
 
-                {
-                int _1i=0;
-                int _1imin=nrows+1;
-                for (;_1i<_1imin;++_1i) i32_[ptr_base1+_1i]= i32[ptr+_1i];
-                }
+                for (int i = 0; i < nrows+1; ++i) rs_i32[ptr_base1+i]= i32[ptr+i];
                 
-                {
-                int _2i=0;
-                int _2imin=nd;
-                for (;_2i<_2imin;++_2i) i32_[shape_base1+_2i]= i32[shp+_2i];
-                }
+                for (int i = 0; i < nd; ++i) rs_i32[shape_base1+i]= i32[shp+i];
                 
-                {
-                int _3i=0;
-                int _3imin=nnz;
-                for (;_3i<_3imin;++_3i) i64_[nidxs_base1+_3i]= i64[idxs+_3i];
-                }
+                for (int i = 0; i < nnz; ++i) rs_i64[nidxs_base1+i]= i64[idxs+i];
                 
-                {
-                int _4i=0;
-                int _4imin=nnz;
-                for (;_4i<_4imin;++_4i) f64_[cof_base1+_4i]= f64[cof+_4i];
-                }
+                for (int i = 0; i < nnz; ++i) rs_f64[cof_base1+i]= f64[cof+i];
                 
                 if (hassp) {
-                    {
-                        int _5i=0;
-                        int _5imin=nrows;
-                        for (;_5i<_5imin;++_5i) i64_[sp_base1+_5i]= i64[sp+_5i];
-                        }
+                    for (int i = 0; i < nrows; ++i) rs_i64[sp_base1+i]= i64[sp+i];
                 }
                 }
             else {
@@ -499,19 +475,16 @@ namespace evnerel.fusion {
                               f64,codeconsts,
                               compressedcode,compressedconsts,compressedcodeptr);
 
-                int[] i32_ = xs.I32;
-                double[] f64_ = xs.F64;
+                int[] xs_i32 = xs.I32;
+                double[] xs_f64 = xs.F64;
 
                 // Calculate size of result value
                 int totalcode = 0;
                 int totalnnz = 0;
                 int projelem = 0;
-                {
-                int _6i=0;
-                int _6imin=nrows;
-                for (;_6i<_6imin;++_6i) {
+                for (int i = 0; i < nrows; ++i) {
                 int rownnz = 0;
-                for (int pos = i32[ptr+_6i]; pos < i32[ptr+_6i+1]; ++pos) {
+                for (int pos = i32[ptr+i]; pos < i32[ptr+i+1]; ++pos) {
                     // A nonzero with a nonzero coefficient is counted with one atom only, even
                     // though its compressed code may hold more. The copy loop below relies on this
                     // same count.
@@ -519,11 +492,11 @@ namespace evnerel.fusion {
                         ++totalnnz;
                         ++rownnz;
                         ++totalcode;
-                    } else if (i32_[compressedcodeptr+pos+1] - i32_[compressedcodeptr+pos] > 1) {
+                    } else if (xs_i32[compressedcodeptr+pos+1] - xs_i32[compressedcodeptr+pos] > 1) {
                         ++totalnnz;
                         ++rownnz;
-                        totalcode += i32_[compressedcodeptr+pos+1] - i32_[compressedcodeptr+pos];
-                    } else if (i32_[compressedcode+i32_[compressedcodeptr+pos]] != 10)   {
+                        totalcode += xs_i32[compressedcodeptr+pos+1] - xs_i32[compressedcodeptr+pos];
+                    } else if (xs_i32[compressedcode+xs_i32[compressedcodeptr+pos]] != 10)   {
                         ++rownnz;
                         ++totalcode;
                         ++totalnnz;
@@ -533,16 +506,11 @@ namespace evnerel.fusion {
                 // whenever fewer rows remain than the dense size.
                 if (rownnz > 0)   ++projelem;
                 }
-                }
                 
                 bool hasspres = false;
                 {
                     long size = 1;
-                    {
-                        int _7i=0;
-                        int _7imin=nd;
-                        for (;_7i<_7imin;++_7i) size *= i32[shp+_7i];
-                        }
+                    for (int i = 0; i < nd; ++i) size *= i32[shp+i];
                     
                     hasspres = size > projelem;
                 }
@@ -556,43 +524,24 @@ namespace evnerel.fusion {
                 int code_base2 = rs.Code_base;
                 int codeptr_base2 = rs.Codeptr_base;
                 int codeconsts_base2 = rs.Cconst_base;
-                int[] i32_2 = rs.I32;
-                long[] i64_2 = rs.I64;
-                double[] f64_2 = rs.F64;
+                int[] rs_i32 = rs.I32;
+                long[] rs_i64 = rs.I64;
+                double[] rs_f64 = rs.F64;
 
-                {
-                int _8i=0;
-                int _8imin=nd;
-                for (;_8i<_8imin;++_8i) i32_2[shape_base2+_8i]= i32[shp+_8i];
-                }
+                for (int i = 0; i < nd; ++i) rs_i32[shape_base2+i]= i32[shp+i];
                 
                 // totalcode is zero only when every nonzero was dropped, so the result has no rows
                 // and no nonzeros, and this copy writes only ptr[0].
                 if (totalcode == 0) {
-                    {
-                        int _9i=0;
-                        int _9imin=totalnnz;
-                        for (;_9i<_9imin;++_9i) i64_2[idxs_base2+_9i]= i64[idxs+_9i];
-                        }
+                    for (int i = 0; i < totalnnz; ++i) rs_i64[idxs_base2+i]= i64[idxs+i];
                     
-                    {
-                        int _10i=0;
-                        int _10imin=totalnnz;
-                        for (;_10i<_10imin;++_10i) f64_2[cof_base2+_10i]= f64[cof+_10i];
-                        }
+                    for (int i = 0; i < totalnnz; ++i) rs_f64[cof_base2+i]= f64[cof+i];
                     
-                    {
-                        int _11i=0;
-                        int _11imin=projelem+1;
-                        for (;_11i<_11imin;++_11i) i32_2[ptr_base2+_11i]= i32[ptr+_11i];}
+                    for (int i = 0; i < projelem+1; ++i) rs_i32[ptr_base2+i]= i32[ptr+i];
 
                     if (hassp) {
                         
-                        {
-                            int _12i=0;
-                            int _12imin=projelem;
-                            for (;_12i<_12imin;++_12i) i64_2[sp_base2+_12i]= i64[sp+_12i];
-                            }
+                        for (int i = 0; i < projelem; ++i) rs_i64[sp_base2+i]= i64[sp+i];
                     
                     }
                     }
@@ -600,45 +549,38 @@ namespace evnerel.fusion {
                     int consti = 0;
                     int nnzi = 0;
                     int rowi = 0;
-                    i32_2[ptr_base2] = 0;
+                    rs_i32[ptr_base2] = 0;
                     if (totalcode > 0) {
-                        i32_2[codeptr_base2] = 0;
+                        rs_i32[codeptr_base2] = 0;
                     }//if
-                    {
-                    int _13i=0;
-                    int _13imin=nrows;
-                    for (;_13i<_13imin;++_13i) {
+                    for (int i = 0; i < nrows; ++i) {
                     int rownnz = 0;
-                    for (int pos = i32[ptr+_13i]; pos < i32[ptr+_13i+1]; ++pos) {
+                    for (int pos = i32[ptr+i]; pos < i32[ptr+i+1]; ++pos) {
                         if (f64[cof+pos] < 0.0 || 0.0 < f64[cof+pos]) {
                             {
-                                i64_2[idxs_base2+nnzi]=i64[idxs+pos];
-                                f64_2[cof_base2+nnzi]=f64[cof+pos];
+                                rs_i64[idxs_base2+nnzi]=i64[idxs+pos];
+                                rs_f64[cof_base2+nnzi]=f64[cof+pos];
                                 // Only the first compressed atom is copied here, which keeps
                                 // consti in step with the count made earlier.
-                                i32_2[code_base2+consti]=i32_[compressedcode+i32_[compressedcodeptr+pos]];
-                                f64_2[codeconsts_base2+consti]=f64_[compressedconsts+i32_[compressedcodeptr+pos]];
+                                rs_i32[code_base2+consti]=xs_i32[compressedcode+xs_i32[compressedcodeptr+pos]];
+                                rs_f64[codeconsts_base2+consti]=xs_f64[compressedconsts+xs_i32[compressedcodeptr+pos]];
                                 ++consti;
-                                i32_2[codeptr_base2+nnzi+1]=consti;
+                                rs_i32[codeptr_base2+nnzi+1]=consti;
                                 ++nnzi;
                                 ++rownnz;
                                 }
                             }
-                        else if (i32_[compressedcodeptr+pos+1] - i32_[compressedcodeptr+pos] > 1 || i32_[compressedcode+i32_[compressedcodeptr+pos]] != 10)  {
+                        else if (xs_i32[compressedcodeptr+pos+1] - xs_i32[compressedcodeptr+pos] > 1 || xs_i32[compressedcode+xs_i32[compressedcodeptr+pos]] != 10)  {
                             {
-                                i64_2[idxs_base2+nnzi]=i64[idxs+pos];
-                                f64_2[cof_base2+nnzi]=0.0;
-                                {
-                                int _14j=i32_[compressedcodeptr+pos];
-                                int _14jmin=i32_[compressedcodeptr+pos+1];
-                                for (;_14j<_14jmin;++_14j) {
+                                rs_i64[idxs_base2+nnzi]=i64[idxs+pos];
+                                rs_f64[cof_base2+nnzi]=0.0;
+                                for (int j = xs_i32[compressedcodeptr+pos]; j < xs_i32[compressedcodeptr+pos+1]; ++j) {
                                     {
-                                        i32_2[code_base2+consti]=i32_[compressedcode+_14j];
-                                        f64_2[codeconsts_base2+consti]=f64_[compressedconsts+_14j];
+                                        rs_i32[code_base2+consti]=xs_i32[compressedcode+j];
+                                        rs_f64[codeconsts_base2+consti]=xs_f64[compressedconsts+j];
                                         ++consti;
                                         }}
-                                }
-                                i32_2[codeptr_base2+nnzi+1]=consti;
+                                rs_i32[codeptr_base2+nnzi+1]=consti;
                                 ++nnzi;
                                 ++rownnz;
                                 }
@@ -646,14 +588,13 @@ namespace evnerel.fusion {
                     }//for
                     if (rownnz > 0) {
                     {
-                    i32_2[ptr_base2+rowi+1]=nnzi;
+                    rs_i32[ptr_base2+rowi+1]=nnzi;
                     // A sparse result takes the row's index from the input's sp, or, when the input
                     // was dense, the row's position itself.
-                    if (hasspres)   i64_2[sp_base2+rowi]= hassp ? i64[sp+_13i] : _13i;
+                    if (hasspres)   rs_i64[sp_base2+rowi]= hassp ? i64[sp+i] : i;
                     ++rowi;
                     }
                     }//if
-                    }
                     }
                     // These checks confirm that the copy pass produced exactly the sizes that were
                     // allocated from the counting pass.
@@ -663,7 +604,7 @@ namespace evnerel.fusion {
                         throw new evnerel.fusion.UnexpectedError("Internal: Incorrect result nnz");
                     else if (consti != totalcode)
                         throw new evnerel.fusion.UnexpectedError("Internal: Incorrect result num code atoms");
-                    else if (totalcode > 0 && i32_2[codeptr_base2+totalnnz] != totalcode) throw new evnerel.fusion.UnexpectedError("Internal: Incorrect codeptr");
+                    else if (totalcode > 0 && rs_i32[codeptr_base2+totalnnz] != totalcode) throw new evnerel.fusion.UnexpectedError("Internal: Incorrect codeptr");
                 }//if
             }//if
         }
