@@ -13,7 +13,7 @@ public class ExprFromVar: BaseExpression
     public override void Eval(WorkStack rs, WorkStack ws, WorkStack xs)
     {
       int[] shape = this.GetShape();
-      long numelem = (long)evnerel.fusion.Set.Size(shape);
+      long numelem = evnerel.fusion.Set.Size(shape);
       int numinst = this.X.NumInst();
 
       int nnz = numinst;
@@ -30,15 +30,15 @@ public class ExprFromVar: BaseExpression
       long[] i64 = rs.I64;
       double[] f64 = rs.F64;
 
-      for (int i = 0, _lim = shape.Length; i < _lim; ++i)
-        i32[rs_shape + (int)i] = (int)shape[i];
+      for (int i = 0; i < shape.Length; ++i)
+        i32[rs_shape + i] = shape[i];
 
 
-      for (int i = 0, _lim = (int)numinst + 1; i < _lim; ++i)
-        i32[rs_ptr + (int)i] = i;
+      for (int i = 0; i < numinst + 1; ++i)
+        i32[rs_ptr + i] = i;
 
-      for (int i = 0, _lim = (int)nnz; i < _lim; ++i)
-        f64[rs_cof + (int)i] = 1.0;
+      for (int i = 0; i < nnz; ++i)
+        f64[rs_cof + i] = 1.0;
 
 
       if (sparse)
@@ -51,7 +51,7 @@ public class ExprFromVar: BaseExpression
     {
       return new evnerel.fusion.Utils.StringBuffer()
         .A("Expr(")
-        .A(((evnerel.fusion.Expression)this.X).ToString())
+        .A(this.X.ToString())
         .A(")").ToString();
     }
   }

@@ -24,7 +24,7 @@ public class ExprReshape: BaseExpression
 
     int nd = rs.Popi32();
     long numelem = 1;
-    for (int i = 0, _n = nd; i < _n; ++i)
+    for (int i = 0; i < nd; ++i)
       numelem *= rs.Popi32();
 
     if (numelem != this.GetSize())
@@ -32,10 +32,10 @@ public class ExprReshape: BaseExpression
       throw new evnerel.fusion.DimensionError("The two shapes have different sizes");
     }
 
-    for (int i = 0, _n = shape.Length; i < _n; ++i)
-      rs.Pushi32((int)shape[i]);
+    for (int i = 0; i < shape.Length; ++i)
+      rs.Pushi32(shape[i]);
 
-    rs.Pushi32((int)shape.Length);
+    rs.Pushi32(shape.Length);
   }
 
   public override string ToString()
@@ -45,7 +45,7 @@ public class ExprReshape: BaseExpression
     if (this.GetND() > 0)
     {
       sb.A(this.GetDim(0));
-      for (int i = 1, _n = this.GetND(); i < _n; ++i)
+      for (int i = 1; i < this.GetND(); ++i)
         sb.A(",").A(this.GetDim(i));
     }
     sb.A("),").A(this.E.ToString()).A(")");

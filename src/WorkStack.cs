@@ -39,15 +39,15 @@ public class WorkStack
     if (Hassp)
       sb.A("  sp        = ").A(Slice(I64, Sp_base, 0, Nelem)).A("\n");
 
-    for (int r = 0, _n = Nelem; r < _n; ++r)
+    for (int r = 0; r < Nelem; ++r)
     {
       sb.A("  row[").A(r).A("]").A("\n")
                     .A("    nidx : ").A(Slice(I64, Nidxs_base, I32[Ptr_base + r], I32[Ptr_base + r + 1])).A("\n")
                     .A("    cof  : ").A(Slice(F64, Cof_base, I32[Ptr_base + r], I32[Ptr_base + r + 1])).A("\n");
 
       if (Ncodeatom > 0)
-        for (int i = I32[Ptr_base + r], _lim = I32[Ptr_base + r + 1]; i < _lim; ++i)
-          sb.A("      code[").A((double)I64[Nidxs_base + i]).A("] ").A(Slice(I32, Code_base, I32[Codeptr_base + i], I32[Codeptr_base + i + 1])).A(Slice(F64, Cconst_base, I32[Codeptr_base + i], I32[Codeptr_base + i + 1])).A("\n");
+        for (int i = I32[Ptr_base + r]; i < I32[Ptr_base + r + 1]; ++i)
+          sb.A("      code[").A(I64[Nidxs_base + i]).A("] ").A(Slice(I32, Code_base, I32[Codeptr_base + i], I32[Codeptr_base + i + 1])).A(Slice(F64, Cconst_base, I32[Codeptr_base + i], I32[Codeptr_base + i + 1])).A("\n");
     }
     return sb.ToString();
   }
@@ -64,14 +64,14 @@ public class WorkStack
     this.Cof_base = this.Allocf64(nnz);
     this.Cconst_base = this.Allocf64(ncodeatom);
     this.Nidxs_base = this.Alloci64(nnz);
-    this.Sp_base = (hassp) ? this.Alloci64(nelem) : ((int)-9999);
+    this.Sp_base = (hassp) ? this.Alloci64(nelem) : -9999;
     this.Code_base = this.Alloci32(ncodeatom);
-    this.Codeptr_base = (ncodeatom > 0) ? this.Alloci32(nnz + 1) : ((int)-9999);
+    this.Codeptr_base = (ncodeatom > 0) ? this.Alloci32(nnz + 1) : -9999;
     this.Ptr_base = this.Alloci32(nelem + 1);
-    this.Pushi32((int)ncodeatom);
-    this.Pushi32((int)((hassp) ? 1 : 0));
-    this.Pushi32((int)nnz);
-    this.Pushi32((int)nelem);
+    this.Pushi32(ncodeatom);
+    this.Pushi32((hassp) ? 1 : 0);
+    this.Pushi32(nnz);
+    this.Pushi32(nelem);
 
     this.Shape_base = this.Alloci32(nd);
     this.Pushi32(nd);
@@ -86,19 +86,19 @@ public class WorkStack
   virtual public void Pop_expr()
   {
     this.Nd = this.Popi32();
-    this.Shape_base = this.Popi32((int)Nd);
+    this.Shape_base = this.Popi32(Nd);
     this.Nelem = this.Popi32();
     this.Nnz = this.Popi32();
     this.Hassp = !(this.Popi32() == 0);
     this.Ncodeatom = this.Popi32();
 
-    this.Ptr_base = this.Popi32((int)(Nelem + 1));
-    this.Codeptr_base = (Ncodeatom > 0) ? this.Popi32((int)(Nnz + 1)) : ((int)-9999);
-    this.Code_base = this.Popi32((int)Ncodeatom);
-    this.Sp_base = (Hassp) ? this.Popi64((int)Nelem) : ((int)-9999);
-    this.Nidxs_base = this.Popi64((int)Nnz);
-    this.Cconst_base = this.Popf64((int)Ncodeatom);
-    this.Cof_base = this.Popf64((int)Nnz);
+    this.Ptr_base = this.Popi32(Nelem + 1);
+    this.Codeptr_base = (Ncodeatom > 0) ? this.Popi32(Nnz + 1) : -9999;
+    this.Code_base = this.Popi32(Ncodeatom);
+    this.Sp_base = (Hassp) ? this.Popi64(Nelem) : -9999;
+    this.Nidxs_base = this.Popi64(Nnz);
+    this.Cconst_base = this.Popf64(Ncodeatom);
+    this.Cof_base = this.Popf64(Nnz);
   }
 
   virtual public void Move_expr(WorkStack to)
@@ -131,8 +131,8 @@ public class WorkStack
     {
       I32[Pi32 - nd - 4] = 1;
       int ofs = this.Alloci64(nelem);
-      for (int i = 0, _n = nelem; i < _n; ++i)
-        I64[ofs + i] = (long)i;
+      for (int i = 0; i < nelem; ++i)
+        I64[ofs + i] = i;
     }
   }
 
