@@ -228,9 +228,9 @@ namespace evnerel.fusion
     /// </summary>
     private static long[] Range(int n)
     {
-      long[] ret = new long[n > 0 ? n - 0 : 0];
+      long[] ret = new long[n > 0 ? n : 0];
       for (int i = 0; i < n; ++i)
-        ret[i] = (long)i;
+        ret[i] = i;
       return ret;
     }
 

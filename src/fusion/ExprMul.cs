@@ -11,7 +11,7 @@ namespace evnerel.fusion {
     public ExprMulParamScalarExpr(Parameter p,Expression e) : base(p.GetShape()) { 
       P = p;
       E = e;
-      if (e.GetND() != (int)0)
+      if (e.GetND() != 0)
         throw new DimensionError("Invalid operand dimensions for multiplication");
     }
 
@@ -114,7 +114,7 @@ namespace evnerel.fusion {
     }
 
     public override string ToString() { 
-      return new evnerel.fusion.Utils.StringBuffer().A("ExprMulParamScalarExpr(").A(((Expression)P).ToString()).A(",").A(E.ToString()).A(")").ToString();
+      return new evnerel.fusion.Utils.StringBuffer().A("ExprMulParamScalarExpr(").A(P.ToString()).A(",").A(E.ToString()).A(")").ToString();
     }
   }
   /** e*p */
@@ -125,7 +125,7 @@ namespace evnerel.fusion {
     { 
       P = p;
       E = e;
-      if (p.GetND() != (int)0) 
+      if (p.GetND() != 0) 
         throw new DimensionError("Invalid operand dimensions for multiplication");
     }
 
@@ -135,8 +135,8 @@ namespace evnerel.fusion {
       int[] I32       = ws.I32;
       long[] I64       = ws.I64;
       double[] F64       = ws.F64;
-      int Nd        = (int)ws.Nd;
-      int Nelem   = (int)ws.Nelem;
+      int Nd        = ws.Nd;
+      int Nelem   = ws.Nelem;
       int Nnz        = ws.Nnz;
       bool Hassp     = ws.Hassp;
       int Ptr_base   = ws.Ptr_base;
@@ -219,7 +219,7 @@ namespace evnerel.fusion {
     }
 
     public override string ToString() { 
-      return new evnerel.fusion.Utils.StringBuffer().A("ExprMulParamScalar(").A(((Expression)P).ToString()).A(",").A(E.ToString()).A(")").ToString();
+      return new evnerel.fusion.Utils.StringBuffer().A("ExprMulParamScalar(").A(P.ToString()).A(",").A(E.ToString()).A(")").ToString();
     }
   }
 }

@@ -116,7 +116,7 @@ namespace evnerel.fusion
                     perm[i] = i;
                 // Permuted indexes are no longer ascending, so the elements are ordered by their
                 // new index. The sparsity pattern of the result is written in that sorted order.
-                CommonTools.ArgQsort(perm, idx, (long[])null, 0L, (long)n);
+                CommonTools.ArgQsort(perm, idx, null, 0L, n);
 
                 iiref[iptrbase] = 0;
                 if (ncodeatom > 0) iiref[icodeptrbase] = 0;
@@ -198,7 +198,7 @@ namespace evnerel.fusion
             int j = 0;
             // Result dimension i takes the size of input dimension perm[i]. Example: shape {2,3,4}
             // with perm {2,0,1} gives {4,2,3}.
-            int[] res = new int[perm.Length - 0];
+            int[] res = new int[perm.Length];
             for (int i = 0; i < perm.Length; ++i)
                 res[j++] = shape[perm[i]];
 
@@ -241,7 +241,7 @@ namespace evnerel.fusion
             int ptrbase = ws.Ptr_base, sparsitybase = ws.Sp_base, subsbase = ws.Nidxs_base, cofbase = ws.Cof_base, codebase = ws.Code_base, codeptrbase = ws.Codeptr_base, cconstbase = ws.Cconst_base;
 
             /* reversed shape */
-            int m = ws.I32[shapebase], o = ws.I32[(1) + shapebase];
+            int m = ws.I32[shapebase], o = ws.I32[shapebase + 1];
             int[] iref = ws.I32;
             long[] lref = ws.I64;
             double[] dref = ws.F64;
@@ -252,8 +252,8 @@ namespace evnerel.fusion
             long[] ilref = rs.I64;
             double[] idref = rs.F64;
 
-            iiref[(0) + idimsbase] = (int)o;
-            iiref[(1) + idimsbase] = (int)m;
+            iiref[idimsbase] = o;
+            iiref[idimsbase + 1] = m;
 
             iiref[iptrbase] = 0;
             if (akz > 0)

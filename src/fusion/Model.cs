@@ -1613,7 +1613,7 @@ namespace evnerel.fusion
     private evnerel.fusion.Parameter Parameter_(string name, int[] shape, int[,] sparsity)
     {
       if (sparsity == null)
-        return Parameter_unchecked(name, shape, (long[])null);
+        return Parameter_unchecked(name, shape, null);
       int num = sparsity.GetLength(0), ndim = sparsity.GetLength(1);
       if (shape.Length != ndim)
         throw new LengthError("Invalid sparsity");
@@ -2111,7 +2111,7 @@ namespace evnerel.fusion
       for (int i = 0; i < numvar; ++i)
         Natvarmap_idx[nativeidxs[i]] = varid;
       Task_var_putboundlist_ra(nativeidxs, lb, ub);
-      evnerel.fusion.RangedVariable res = new evnerel.fusion.RangedVariable(this, name, (long)varid, shape, sparsity, nativeidxs);
+      evnerel.fusion.RangedVariable res = new evnerel.fusion.RangedVariable(this, name, varid, shape, sparsity, nativeidxs);
       if (dom.Cardinal_flag)
         Task_var_putintlist(nativeidxs);
       Vars[varid] = res;
@@ -2370,7 +2370,7 @@ namespace evnerel.fusion
         Natvarmap_type[varid] = 5;
       }
 
-      evnerel.fusion.LinearVariable res = new evnerel.fusion.LinearVariable(this, name, (long)varid, shape, sparsity, nativeidxs);
+      evnerel.fusion.LinearVariable res = new evnerel.fusion.LinearVariable(this, name, varid, shape, sparsity, nativeidxs);
       if (dom.Cardinal_flag)
         Task_var_putintlist(nativeidxs);
       Vars[varid] = res;
@@ -3826,7 +3826,7 @@ namespace evnerel.fusion
         for (int i = 0; i < xnum; ++i)
           ordering[i] = i;
 
-        CommonTools.ArgQsort(ordering,nidxs,(long[])null,0L,(long)xnum);
+        CommonTools.ArgQsort(ordering,nidxs,null,0L,xnum);
         subj = new int[xnum];
         for (int i = 0; i < xnum; ++i)
           subj[i] = (int) nidxs[(int) ordering[i]];
