@@ -234,18 +234,18 @@ namespace evnerel
             {
               long this_i = ntparr[sp_base + na_xs[ptrarr+_j]]%op_dim1;
 
-              int k_1 = _k;
-              while (_k < Msubi.Length && Msubi[_k] == Msubi[k_1])
+              int kstart = _k;
+              while (_k < Msubi.Length && Msubi[_k] == Msubi[kstart])
                 ++_k;
               
-              int j_2 = _j;
+              int jstart = _j;
 
               // Within one column, elements stay in original order, so their row (index / op_dim1)
               // increases, allowing a merge with Msubj.
               while (_j < nelem && ntparr[sp_base+na_xs[ptrarr+_j]]%op_dim1 == this_i)
                 ++_j;
 
-              int _jj = j_2, _kk = k_1;
+              int _jj = jstart, _kk = kstart;
               int _nd_tmp = 0;
 
               while ( _jj < _j && _kk < _k )
@@ -312,15 +312,15 @@ namespace evnerel
             {
               long this_i = ntparr[sp_base+na_xs[ptrarr+_j]]%op_dim1; 
 
-              int k_1 = _k;
+              int kstart = _k;
 
-              while (_k < Msubi.Length && Msubi[_k] == Msubi[k_1])
+              while (_k < Msubi.Length && Msubi[_k] == Msubi[kstart])
                 ++_k;
-              int j_2 = _j;
+              int jstart = _j;
               while (_j < nelem && ntparr[sp_base+na_xs[ptrarr+_j]]%op_dim1 == this_i)
                 ++_j;
 
-              int jj = j_2, kk = k_1;
+              int jj = jstart, kk = kstart;
 
               int _nd_tmp = 0;
 

@@ -160,10 +160,8 @@ namespace evnerel
             {
               // Sparse operand indices are sorted, so the elements of operand row i1 form a run
               // with index / op_dim1 equal to i1.
-              int spdim_1 = sp_this; while (sp_this < nelem && (ntpArr[sp_base+sp_this]/op_dim1 == i1)) ++sp_this;
-              int vardim_1 = ptr_mat;  while (ptr_mat < m_nnz && Msubj[narr[_marr+ptr_mat]] == i1) ++ptr_mat;
-              int spidx = spdim_1;
-              int vardim_idx = vardim_1;
+              int spidx = sp_this; while (sp_this < nelem && (ntpArr[sp_base+sp_this]/op_dim1 == i1)) ++sp_this;
+              int vardim_idx = ptr_mat;  while (ptr_mat < m_nnz && Msubj[narr[_marr+ptr_mat]] == i1) ++ptr_mat;
               int _nd_tmp = 0;
               // Merge the operand row with matrix column i1 on the inner index; only positions
               // present in both give terms.
@@ -269,10 +267,8 @@ namespace evnerel
           int sp_this = 0, ptr_mat = 0;
           for (int i1 = 0, e1 = Mdim1; i1 < e1; ++i1)
           {
-            int spdim_1  = sp_this; while (sp_this < nelem && (ntpArr[sp_base+sp_this]/op_dim1 == i1))  ++sp_this;
-            int vardim_1 = ptr_mat; while (ptr_mat < m_nnz && (Msubj[narr[_marr+ptr_mat]] == i1))  ++ptr_mat;
-            int spidx    = spdim_1;
-            int vardim_idx = vardim_1;
+            int spidx    = sp_this; while (sp_this < nelem && (ntpArr[sp_base+sp_this]/op_dim1 == i1))  ++sp_this;
+            int vardim_idx = ptr_mat; while (ptr_mat < m_nnz && (Msubj[narr[_marr+ptr_mat]] == i1))  ++ptr_mat;
             int _nd_tmp = 0;
             /* merge positions */
             while (spidx < sp_this && vardim_idx < ptr_mat)
