@@ -387,16 +387,13 @@ namespace evnerel.fusion {
                             }//for
                         }//while
 
-                        int _s  = sstart;
-                        int _se = sstop;
-                        _se--;
-                        for (; _s < _se; ++_s, --_se) {
-                            int tmpi32 = xs_i32[target_code_base+_s];
-                            double tmpf64 = xs_f64[target_const_base+_s];
-                            xs_i32[target_code_base+_s]  = xs_i32[target_code_base+_se];
-                            xs_f64[target_const_base+_s] = xs_f64[target_const_base+_se];
-                            xs_i32[target_code_base+_se]  = tmpi32;
-                            xs_f64[target_const_base+_se] = tmpf64;
+                        for (int lo = sstart, hi = sstop - 1; lo < hi; ++lo, --hi) {
+                            int tmpi32 = xs_i32[target_code_base+lo];
+                            double tmpf64 = xs_f64[target_const_base+lo];
+                            xs_i32[target_code_base+lo]  = xs_i32[target_code_base+hi];
+                            xs_f64[target_const_base+lo] = xs_f64[target_const_base+hi];
+                            xs_i32[target_code_base+hi]  = tmpi32;
+                            xs_f64[target_const_base+hi] = tmpf64;
                         }//for
                     }//if
                     src_i32[target_ptr_base+(i+1)] = sstop;
