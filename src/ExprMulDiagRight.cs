@@ -365,22 +365,22 @@ namespace evnerel
         int m_nnz = msubi.Length;
 
         /* Validation */
-        bool rngok = false, ijsorted = false;
+        bool outofrange = false, unsorted = false;
         for (int i = 0; i < m_nnz;  ++i)
           if ( msubi[i] < 0 || msubi[i] >= mdim0 || msubj[i] < 0 || msubj[i] >= mdim1)
-            rngok = true;
+            outofrange = true;
 
         // Entries must be strictly increasing in (row, column), which also rules out duplicates.
         for (int i = 0; i < m_nnz-1; ++i)
           if (msubi[i] > msubi[i+1] || (msubi[i] == msubi[i+1] && msubj[i] >= msubj[i+1]))
-            ijsorted = true;
+            unsorted = true;
 
         // Both checks run over all entries first; the range error is reported before the order
         // error.
-        if (rngok)
+        if (outofrange)
           throw new LengthError("Invalid matrix data");
 
-        if (ijsorted)
+        if (unsorted)
           throw new LengthError("Unsorted matrix data");
 
         return 1;

@@ -116,7 +116,7 @@ namespace evnerel.fusion {
                                         (I32_xs)[tbuf + I32_xs[(int)(buf_cnts + m_inj)]] = m_j;
                                         // Stable placement keeps the order from earlier passes,
                                         // which the LSD sort requires.
-                                        I32_xs[(int)(buf_cnts + m_inj)]+=1;;
+                                        I32_xs[(int)(buf_cnts + m_inj)]+=1;
                                     }
                                     // Swaps buffers so buf_ids always holds the latest ordering.
                                     int tmp=buf_ids;
@@ -140,7 +140,7 @@ namespace evnerel.fusion {
                     // Merges the element indices, ascending, with the mirrored indices in their
                     // sorted order. The output pattern is the union of both.
                     while (k_xs < Nelem || n_xs < Nelem) {
-                        int i_xs = I32_xs[buf_ids + n_xs];;
+                        int i_xs = I32_xs[buf_ids + n_xs];
                         // The position appears only in the input, so the output there is half of
                         // that element.
                         if (k_xs < Nelem && (n_xs == Nelem || I64[Sp_base + k_xs] < L64_xs[buf_index + i_xs])) {
@@ -149,12 +149,12 @@ namespace evnerel.fusion {
                             // as a scaling pair.
                             if (Ncodeatom > 0) new_ncode += I32[Codeptr_base + I32[Ptr_base + k_xs+1]] - I32[Codeptr_base + I32[Ptr_base + k_xs]] + 2*(I32[Ptr_base + k_xs+1]-I32[Ptr_base + k_xs]);
                             ++new_nelem;
-                            ++k_xs;;
+                            ++k_xs;
                         } else if (n_xs < Nelem && (k_xs == Nelem || I64[Sp_base + k_xs] > L64_xs[buf_index + i_xs])) {
                             new_nnz += I32[Ptr_base + i_xs+1] - I32[Ptr_base + i_xs];
                             if (Ncodeatom > 0) new_ncode += I32[Codeptr_base + I32[Ptr_base + i_xs+1]] - I32[Codeptr_base + I32[Ptr_base + i_xs]] + 2*(I32[Ptr_base + i_xs+1] - I32[Ptr_base + i_xs]);
                             ++new_nelem;
-                            ++n_xs;;
+                            ++n_xs;
                         } else if (k_xs != i_xs) {
                             new_nnz += I32[Ptr_base + k_xs+1] - I32[Ptr_base + k_xs];
                             new_nnz += I32[Ptr_base + i_xs+1] - I32[Ptr_base + i_xs];
@@ -171,7 +171,7 @@ namespace evnerel.fusion {
                             ++new_nelem;
                             ++n_xs;
                             ++k_xs;
-                        };
+                        }
                     }
                     
                     // Allocated at the exact counts from the counting pass; the fill pass must

@@ -116,11 +116,11 @@ namespace evnerel.fusion {
           rtot_elem += psize[k];
         } else {
           for (int i = rtot_nnz,ie = rtot_nnz + Knnz; i != ie; ++i) {
-            long outidx = rs_sp[i] / ((long)nelem[k]*post);
-            long inidx  = ((long) rs_sp[i] / post) % (long)nelem[k];
-            long lidx   = (long) rs_sp[i] % post;
+            long outidx = rs_sp[i] / (nelem[k]*post);
+            long inidx  = (rs_sp[i] / post) % nelem[k];
+            long lidx   = rs_sp[i] % post;
     
-            rs_sp[i] = outidx*((long)sum_dims * post)
+            rs_sp[i] = outidx*(sum_dims * post)
               + (inidx + rtot_elem) * post
               + lidx;
           }
@@ -128,16 +128,16 @@ namespace evnerel.fusion {
         }
         rtot_nnz += Knnz;
       }
-      int Dstack_max = (int)resshape[0];
+      int Dstack_max = resshape[0];
       for (int i = 1,ie = nd; i != ie; ++i)
-        if (Dstack_max < resshape[i]) Dstack_max = (int)resshape[i];
+        if (Dstack_max < resshape[i]) Dstack_max = resshape[i];
       int[]/*DimT*/  Hist          = new int[Dstack_max + 1]/*DimT*/;
       int[]/*DimT*/  perm          = new int[nNnz]/*DimT*/;
       int[]/*DimT*/  perm_tmp      = new int[nNnz]/*DimT*/;
       long[] idxsteps = new long[nd];
       idxsteps[nd-1] = 1;
       for (int i = 1,ie = nd; i != ie; ++i)
-        idxsteps[nd-i-1] = idxsteps[nd-i] * (long)resshape[nd-i];
+        idxsteps[nd-i-1] = idxsteps[nd-i] * resshape[nd-i];
       for (int j = 0,je = nNnz; j != je; ++j) perm[j] = j;
       for (int j = 0,je = nd; j != je; ++j) {
         int d = nd-j-1;
