@@ -138,7 +138,7 @@ API int MSK_XX_readdataformat(Task *t, const char *filename, int format, int com
 // A solution file has lines "prosta P", "solsta S", "con I SK XC SLC SUC" and
 // "var J SK XX SLX SUX SNX"; the rest of the solution is zero.
 API int MSK_XX_readsolution(Task *t, int w, const char *filename) {
-  if (w < 0 || w > 2) return task_error(t, RESCODE_ERR_INDEX, "Invalid solution type");
+  if (w < 0 || w > SOLTYPE_ITG) return task_error(t, RESCODE_ERR_INDEX, "Invalid solution type");
   std::ifstream in(filename);
   if (!in) return task_error(t, RESCODE_ERR_FILE_OPEN, std::string("Cannot open ") + filename);
   Solution s;

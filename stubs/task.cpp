@@ -426,7 +426,7 @@ API int MSK_XX_putdouparam(Task *t, int param, double v) {
 }
 
 API int MSK_XX_putstrparam(Task *t, int param, const char *v) {
-  CHECK(param == 0, RESCODE_ERR_PARAM_NAME, "Unknown string parameter");
+  CHECK(param == SPARAM_REMOTE_OPTSERVER_HOST, RESCODE_ERR_PARAM_NAME, "Unknown string parameter");
   t->par.spar[param] = v;
   return RESCODE_OK;
 }
