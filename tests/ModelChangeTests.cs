@@ -152,8 +152,8 @@ namespace evnerel.Tests
                 rs.I32[rs.Ptr_base] = 0; rs.I32[rs.Ptr_base + 1] = 1;
                 rs.I64[rs.Nidxs_base] = 1; rs.F64[rs.Cof_base] = 0;
                 rs.I32[rs.Codeptr_base] = 0; rs.I32[rs.Codeptr_base + 1] = 2;
-                rs.I32[rs.Code_base] = 2; rs.F64[rs.Cconst_base] = 5;
-                rs.I32[rs.Code_base + 1] = 8; rs.F64[rs.Cconst_base + 1] = 1;
+                rs.I32[rs.Code_base] = BinCodeEnv.CONST; rs.F64[rs.Cconst_base] = 5;
+                rs.I32[rs.Code_base + 1] = BinCodeEnv.SUM; rs.F64[rs.Cconst_base + 1] = 1;
             }
         }
 
