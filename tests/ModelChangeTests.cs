@@ -117,7 +117,7 @@ namespace evnerel.Tests
                     Parameter D = M.Parameter("D", new int[] { 2, 2 }, new int[,] { { 0, 1 } });
                     D.SetValue(new double[,] { { 0, 3 }, { 0, 0 } });
                     Variable E = M.Variable("E", new int[] { 2, 2 }, Domain.EqualsTo(1.0).Sparse(new int[,] { { 0, 0 } }));
-                    Constraint c = M.Constraint(left ? (Expression)new ExprMulParamDiagLeft(D, E) : new ExprMulParamDiagRight(E, D), Domain.Unbounded());
+                    Constraint c = M.Constraint(left ? new ExprMulParamDiagLeft(D, E) : new ExprMulParamDiagRight(E, D), Domain.Unbounded());
                     M.Solve();
                     Assert.Equal(new double[] { 0, 0 }, c.Level(), new Tolerance());
                 }
