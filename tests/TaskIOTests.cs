@@ -5,7 +5,8 @@ using Xunit;
 
 namespace evnerel.Tests
 {
-    // Files, summary, remote optimization, log, callbacks and information items of a task (T9, T10).
+    // Files, summary, remote optimization, log, callbacks, information items and solver parameters
+    // of a task (T9, T10, T4).
     public class TaskIOTests
     {
         const double inf = double.PositiveInfinity;

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace evnerel.Tests
 {
-    // The low-level Task API and LinAlg (jobs T1-T5, T8).
+    // The low-level Task API and LinAlg (jobs T1-T3, T5, T8).
     public class TaskTests
     {
         internal static readonly Env env = new Env();
